@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using Stores.Serializations;
-using Gamelogic;
-using Stores.Crypt;
 using ElriNex;
 
 public class AccountManagementTester : MonoBehaviour

@@ -165,7 +165,7 @@ public class CoachController : Singleton<CoachController>
         }
 
         // If the throw phase ended during the wait, nothing is said.
-        if (Dir.rules.Phase != RulesPhase.DoingThrow)
+        if (Dir.rules.Phase != ThrowPhase.Starting)
         {
             // Ignore
             yield break;

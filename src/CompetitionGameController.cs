@@ -3,7 +3,6 @@ using UnityEngine.SocialPlatforms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Gamelogic.Extensions;
 using GameAnalyticsSDK;
 using ElriNex;
 using Timers = System.Timers;
@@ -289,7 +288,7 @@ public class CompetitionGameController : GameController {
 			
 			OurHighScoreList list = Dir.hsm.LeagueCompetitionList;
 			if (list != null) {
-				DateTime? time =
+				int? time =
 				list.Add(Dir.hsm.EntryId, Dir.hsm.EntryName, list.listName,
 				         Dir.rules.FinalScore, Dir.gm.Now, entry.pubData);
 			}
@@ -503,7 +502,7 @@ public class CompetitionGameController : GameController {
 				if (equipment == null)
 					continue;
 				secondPlayer.AddOwnedEquipment(equipment);
-				if (equipment.equipmentType != JavelinEquipment.Type.Consumable)
+				if (equipment.equipmentType != EquipmentType.Consumable)
 					secondPlayer.EnableNonConsumable(equipment);
 			}
 			

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using System.Collections.Generic;
-using Gamelogic.Extensions;
 using ElriNex;
 using Timers = System.Timers;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
-using Gamelogic.Extensions;
 using ElriNex;
 using Timers = System.Timers;
 

@@ -32,7 +32,7 @@ public class ConsumablesContainerController : MonoBehaviour
       }
       //Check if the current equipment is an actual consumable, else skip.
       var equipment = Dir.gm.GetEquipment(enabledEquipmentIds[i]);
-      if (equipment.equipmentType != EquipmentType.consumable) {
+      if (equipment.equipmentType != EquipmentType.Consumable) {
         continue;
       }
       //Make sure the equipment has any effect, else skip.

@@ -53,7 +53,7 @@ public class EquipmentInfoMenuController : MenuController
   {
     if (offerMusicAudio != null) {
       // Offer music fades over one second instead of stopping abruptly.
-      Dir.music.StopSpecialMusic(offerMusicAudio, fadeoutTime: 1f);
+      Dir.music.StopSpecialMusic(offerMusicAudio, fadeOutTime: 1f);
     }
     base.DeactivateWindow();
   }
@@ -91,7 +91,7 @@ public class EquipmentInfoMenuController : MenuController
     Dir.acco.AddOwnedEquipment(Equipment);
     
     //Non-consumable equipment is added to enabled equipment
-    if (Equipment.equipmentType != EquipmentType.consumable) {
+    if (Equipment.equipmentType != EquipmentType.Consumable) {
       Dir.acco.EnableNonConsumable(Equipment);
     }
     
@@ -162,7 +162,7 @@ public class EquipmentInfoMenuController : MenuController
       // Offer audio is treated as music only when clips exist, otherwise a one-shot offer sound
       // plays.
       if (value.offerAudioIsMusic && !value.offerAudio.IsNullOrEmpty()) {
-        offerMusicAudio = Dir.music.PlaySpecialMusic(value.offerAudio.RandomSelect());
+        offerMusicAudio = Dir.music.PlaySpecialMusic(value.offerAudio.RandomSelect(), false);
       } else {
         Dir.gm.PlayOfferSound(value);
       }

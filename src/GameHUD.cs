@@ -123,7 +123,7 @@ public class GameHUD : MenuController
 
     public void OnMenuButtonPressed()
     {
-        if (currentOperation != WindowOperation.idle)
+        if (currentOperation != WindowOperation.none)
             return;
 
         Dir.mm.ShowAbortSessionMenu();
@@ -136,7 +136,7 @@ public class GameHUD : MenuController
     /// </summary>
     public void OnChatButtonPressed()
     {
-        if (currentOperation != WindowOperation.idle)
+        if (currentOperation != WindowOperation.none)
             return;
 
         chatInputField.gameObject.SetActive(true);
@@ -148,7 +148,7 @@ public class GameHUD : MenuController
 
     public void FastForward()
     {
-        if (currentOperation != WindowOperation.idle)
+        if (currentOperation != WindowOperation.none)
             return;
 
         // During a live online match fast-forward is refused even when called from the back key.
@@ -161,7 +161,7 @@ public class GameHUD : MenuController
 
     public void ShowSuperSkillInfo()
     {
-        if (helpOn || currentOperation != WindowOperation.idle)
+        if (helpOn || currentOperation != WindowOperation.none)
             return;
 
         Dir.mm.ShowSuperSkillInfoMenu();
@@ -172,7 +172,7 @@ public class GameHUD : MenuController
     {
         // Input is ignored during help, during window transitions, and without a thrower. While
         // waiting, only the foot buttons act, since a foot press starts the run.
-        if (helpOn || currentOperation != WindowOperation.idle || Dir.thrower == null)
+        if (helpOn || currentOperation != WindowOperation.none || Dir.thrower == null)
             return;
 
         if (Dir.rules.Phase == ThrowPhase.Waiting)
@@ -184,7 +184,7 @@ public class GameHUD : MenuController
 
     public void OnThrowButtonReleased()
     {
-        if (helpOn || currentOperation != WindowOperation.idle || Dir.thrower == null)
+        if (helpOn || currentOperation != WindowOperation.none || Dir.thrower == null)
             return;
 
         if (Dir.rules.Phase == ThrowPhase.Waiting)
@@ -196,7 +196,7 @@ public class GameHUD : MenuController
 
     public void OnLeftFootButtonPressed()
     {
-        if (helpOn || currentOperation != WindowOperation.idle || Dir.thrower == null)
+        if (helpOn || currentOperation != WindowOperation.none || Dir.thrower == null)
             return;
 
         Dir.thrower.leftStepButtonPressed = true;
@@ -205,7 +205,7 @@ public class GameHUD : MenuController
 
     public void OnRightFootButtonPressed()
     {
-        if (helpOn || currentOperation != WindowOperation.idle || Dir.thrower == null)
+        if (helpOn || currentOperation != WindowOperation.none || Dir.thrower == null)
             return;
 
         Dir.thrower.rightStepButtonPressed = true;
@@ -214,7 +214,7 @@ public class GameHUD : MenuController
 
     public void OnOnlineStandingsButtonPressed()
     {
-        if (helpOn || currentOperation != WindowOperation.idle)
+        if (helpOn || currentOperation != WindowOperation.none)
             return;
 
         Dir.mm.ShowOnlineStandingsMenu();
@@ -223,7 +223,7 @@ public class GameHUD : MenuController
 
     public void OnDisconnectPressed()
     {
-        if (helpOn || currentOperation != WindowOperation.idle)
+        if (helpOn || currentOperation != WindowOperation.none)
             return;
 
         if (Dir.nm.client != null && Dir.nm.client.isConnected)
@@ -455,7 +455,7 @@ public class GameHUD : MenuController
     /// </summary>
     void PressHandler(GestureInfo gi)
     {
-        if (helpOn || currentOperation != WindowOperation.idle)
+        if (helpOn || currentOperation != WindowOperation.none)
             return;
 
         // Get UI element hit by press event
@@ -517,7 +517,7 @@ public class GameHUD : MenuController
     /// </summary>
     void ReleaseHandler(GestureInfo gi)
     {
-        if (helpOn || currentOperation != WindowOperation.idle)
+        if (helpOn || currentOperation != WindowOperation.none)
             return;
 
         Button lastSwipeButton = lastSwipeButtons.ContainsKey(gi.FingerId) ? lastSwipeButtons[gi.FingerId] : null;
@@ -537,7 +537,7 @@ public class GameHUD : MenuController
     /// </summary>
     void MoveHandler(GestureInfo gi)
     {
-        if (helpOn || currentOperation != WindowOperation.idle)
+        if (helpOn || currentOperation != WindowOperation.none)
             return;
 
         // Get UI element hit by press event
@@ -764,7 +764,7 @@ public class GameHUD : MenuController
         {
             // With no foot required yet, either foot may start the run; after that the feet must
             // alternate.
-            if (Dir.thrower.NextRunFoot == Thrower.Foot.none)
+            if (Dir.thrower.NextRunFoot == Thrower.Foot.Any)
             {
                 if (!leftFootButton.interactable)
                     leftFootButton.interactable = true;
@@ -859,7 +859,7 @@ public class GameHUD : MenuController
 
     void SimulateButtonPress(Button button, float pressTime = 0f)
     {
-        if (helpOn || currentOperation != WindowOperation.idle)
+        if (helpOn || currentOperation != WindowOperation.none)
             return;
 
         if (button == null)

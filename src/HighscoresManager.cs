@@ -1770,7 +1770,7 @@ public class HighscoresManager : Singleton<HighscoresManager>
         {
             entry = best;
         }
-        else if (targetPrefab.targetType == ThrowTarget.TargetType.NextPB || targetPrefab.targetType == ThrowTarget.TargetType.NextOwn)
+        else if (targetPrefab.targetType == ThrowTarget.TargetType.Next || targetPrefab.targetType == ThrowTarget.TargetType.NextOwn)
         {
             if (bestIndex == null)
             {

@@ -46,7 +46,7 @@ public class MenuEquipmentRowController : MonoBehaviour {
                 activeVisu.SetActive(true);
                 disabledVisu.SetActive(false);
 
-                if(value.equipmentType == JavelinEquipment.EquipmentTypes.Default) {
+                if(value.equipmentType == EquipmentType.Consumable) {
                     // The count is shown only for items that can be active more than once.
                     if(value.maxConcurrentActive > 1) {
                         // Counts duplicate ids, e.g. three matching entries in the enabled list

@@ -32,7 +32,7 @@ public class OurAccountManager : ElriNex.WebAccountManager {
 		for (int r = 0; r < Dir.gm.startEquipment.Count; r++) {
 			newPlayer.AddOwnedEquipment(Dir.gm.startEquipment[r]);
 			// Every starting item is owned; only non-consumables are also enabled.
-			if (Dir.gm.startEquipment[r].equipmentType != Equipment.EquipmentType.Consummable)
+			if (Dir.gm.startEquipment[r].equipmentType != EquipmentType.Consumable)
 				newPlayer.EnableNonConsumable(Dir.gm.startEquipment[r]);
 		}
 

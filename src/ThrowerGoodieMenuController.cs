@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using ElriNex;
 
 public class ThrowerGoodieMenuController : MenuController {
 	public static string ThrowerId;

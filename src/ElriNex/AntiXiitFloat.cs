@@ -137,8 +137,8 @@ public class AntiXiitFloat
     //              OVERRIDES                    //
     // ///////////////////////////////////////// //
 
-    // explicit cast from float to AntiXiitFloat
-    static public explicit operator AntiXiitFloat(float value)
+    // implicit cast from float to AntiXiitFloat
+    static public implicit operator AntiXiitFloat(float value)
     {
         return new AntiXiitFloat(value);
     }

@@ -132,8 +132,8 @@ public class AntiXiitInt
     //              OVERRIDES                    //
     // ///////////////////////////////////////// //
 
-    // explicit cast from int to AntiXiitInt
-    static public explicit operator AntiXiitInt(int value)
+    // implicit cast from int to AntiXiitInt
+    static public implicit operator AntiXiitInt(int value)
     {
         return new AntiXiitInt(value);
     }

@@ -55,7 +55,7 @@ public class OnlineStandingsTopsRowController : MenuTopsRowController
             }
             _entry = value;
 
-            countryFlag.sprite = PelvatixFlags.GetCountryFlagSprite (value.CountryCode);
+            countryFlag.sprite = PhocaFlags.GetCountryFlagSprite (value.CountryCode);
             // The flag is only hidden, never shown again, so a reused row stays flagless after one
             // unknown country.
             if (countryFlag.sprite == null) {

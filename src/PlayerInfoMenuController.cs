@@ -140,7 +140,7 @@ public class PlayerInfoMenuController : MenuController
     private void ShowPlayerInfo(OurPlayerAccount acco)
     {
         headingText.text = acco.PublicName;
-        flagVisu.sprite = PelvatixFlags.GetCountryFlagSprite (acco.CountryCode);
+        flagVisu.sprite = PhocaFlags.GetCountryFlagSprite (acco.CountryCode);
 
         leagueInfoContainer.SetActive (acco.RankingLeague != 0);
         leagueNameText.text = Dir.hsm.GetLeagueName (acco.RankingLeague);

@@ -135,7 +135,7 @@ public class JoinFriendGameMenuController : MenuController
                 ElriNex.WebObjectFetchRequest req = ElriNex.WebObjects.Instance.FetchObjects(new List<ElriNex.WebObjectFilter>() {onlineGamesFilter}, Dir.acco.ActiveSession);
 
                 // Polls the request every 0.1 seconds until it leaves the waiting state.
-                while (req.Result == ElriNex.WebApiRequest.RequestResult.WaitingResult)
+                while (req.Result == ElriNex.WebApiRequest.RequestResult.Pending)
                 {
                     yield return new WaitForSeconds(0.1f);
                 }

@@ -4,7 +4,6 @@ using ElriNex;
 using UnityEngine.Advertisements;
 using System.Collections.Generic;
 using GameAnalyticsSDK;
-using ElriNex.Collections;
 using TMPro;
 using OurTools = Valrotec.OurTools;
 

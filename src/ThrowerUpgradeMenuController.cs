@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using ElriNex;
-using ElriNex.Collections;
 using GameAnalyticsSDK;
 using TMPro;
 using OurTools = Valrotec.OurTools;

@@ -218,7 +218,7 @@ public static class Collections
     /// Compares element by element in order; with deepCompare, nested lists and dictionaries are
     /// compared recursively instead of by Equals.
     /// </summary>
-    static public bool SameContents(IList a, IList b, bool deepCompare, bool tryConversion)
+    static public bool SameContents(IList a, IList b, bool deepCompare = true, bool tryConversion = true)
     {
         if(object.ReferenceEquals(a, b))
             return true;
@@ -280,7 +280,7 @@ public static class Collections
         return true;
     }
 
-    static public bool SameContents(IDictionary a, IDictionary b, bool deepCompare, bool tryConversion)
+    static public bool SameContents(IDictionary a, IDictionary b, bool deepCompare = true, bool tryConversion = true)
     {
         if(object.ReferenceEquals(a, b))
             return true;

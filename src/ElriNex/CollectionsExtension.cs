@@ -38,6 +38,11 @@ public static class ICollectionExtensions
         return Collections.RandomSelect(collection);
     }
 
+    public static bool IsNullOrEmpty<T>(this ICollection<T> collection)
+    {
+        return Collections.IsNullOrEmpty(collection);
+    }
+
     public static ICollection<T> AddRange<T>(
         this ICollection<T> target,
         IEnumerable<T> source,
@@ -82,6 +87,41 @@ public static class IListExtensions
             list[n] = value;
         }
         return list;
+    }
+}
+
+///////////////////////////////////////////////////////////////////////
+// For data dictionaries
+///////////////////////////////////////////////////////////////////////
+public static class DictionaryExtensions
+{
+    public static int? GetInt(this Dictionary<string, object> dataStore, string key, bool storeConverted = true)
+    {
+        return Collections.GetInt(dataStore, key, storeConverted);
+    }
+
+    public static float? GetFloat(this Dictionary<string, object> dataStore, string key, bool storeConverted = true)
+    {
+        return Collections.GetFloat(dataStore, key, storeConverted);
+    }
+
+    public static string GetString(this Dictionary<string, object> dataStore, string key, bool storeConverted = true)
+    {
+        return Collections.GetString(dataStore, key, storeConverted);
+    }
+}
+
+///////////////////////////////////////////////////////////////////////
+// For any value
+///////////////////////////////////////////////////////////////////////
+public static class ObjectExtensions
+{
+    /// <summary>
+    /// True if the value equals one of the candidates.
+    /// </summary>
+    public static bool In<T>(this T value, params T[] candidates)
+    {
+        return Array.IndexOf(candidates, value) >= 0;
     }
 }
 

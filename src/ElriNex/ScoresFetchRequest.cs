@@ -3,9 +3,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using Gamelogic.Utils;
-using Stores.Crypt;
-using Stores.Serializations;
 using MiniJSON;
 
 namespace ElriNex
@@ -78,7 +75,7 @@ namespace ElriNex
                     filterDef[ "sct_likes" ] = string.Join( ",", filter.scoreTypesLike.ToArray() );
 
                 // Write sorting
-                if ( filter.orderby != WebScoresFilter.Field.DEFAULT )
+                if ( filter.orderby != WebScoresFilter.OrderbyField.None )
                 {
                     // Set all specified ordering options.
                     filterDef[ "order_by" ] = ((int) filter.orderby) + "";
@@ -308,7 +305,7 @@ namespace ElriNex
                             scoreInfo.pubData = Json.Deserialize( serializedData ) as Dictionary<string, object>;
                         else
                         {
-                            EDes des = new EDes( typeof( object ), serializedData, SerType.MiniJSON );
+                            EDes des = new EDes( typeof( object ), serializedData, Serializations.SerType.MiniJSON );
                             yield return this.Api.StartCoroutine( des.Deserialize() );
                             scoreInfo.pubData = des.Result as Dictionary<string, object>;
                         }

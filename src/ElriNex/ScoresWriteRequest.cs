@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using MiniJSON;
-using Stores.Crypt;
 
 namespace ElriNex
 {

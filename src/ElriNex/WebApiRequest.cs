@@ -12,6 +12,7 @@ namespace ElriNex
 	{
 		public enum RequestResult {
 			Undetermined = 0,
+			Pending = Undetermined,
 			Ok = 1,
 			AccountConflict = 2,
 			ServerError = 3,

@@ -1,0 +1,330 @@
+// Stand-in for Unity's GameObject, Component, Behaviour and MonoBehaviour: components, activation, messages, coroutines, Invoke.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+
+	public sealed class GameObject : Object
+	{
+		internal List<Component> comps = new List<Component>();
+		internal bool activeSelfFlag = true, prefab, keep;
+		public int layer;
+		public string tag = "Untagged";
+
+		public GameObject() : this("New Game Object") { }
+		public GameObject(string name) : this(name, new Transform()) { }
+		public GameObject(string name, params Type[] components) : this(name, components.Any(c => typeof(RectTransform).IsAssignableFrom(c)) ? new RectTransform() : new Transform())
+		{
+			foreach (var c in components)
+				if (!typeof(Transform).IsAssignableFrom(c))
+					AddComponent(c);
+		}
+		internal GameObject(string name, Transform t)
+		{
+			this.name = name;
+			transform = t;
+			t.go = this;
+			comps.Add(t);
+			Engine.objects.Add(this);
+		}
+
+		public Transform transform { get; internal set; }
+		public GameObject gameObject { get { return this; } }
+		public bool activeSelf { get { return activeSelfFlag; } }
+		public bool activeInHierarchy
+		{
+			get
+			{
+				for (var t = transform; t != null; t = t.parentT)
+					if (!t.go.activeSelfFlag)
+						return false;
+				return true;
+			}
+		}
+		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
+		public SceneManagement.Scene scene { get { return SceneManagement.SceneManager.active; } }
+
+		public void SetActive(bool value)
+		{
+			if (value == activeSelfFlag || destroyed)
+				return;
+			bool was = activeInHierarchy;
+			activeSelfFlag = value;
+			if (was != activeInHierarchy)
+				Engine.Propagate(this, !was);
+		}
+
+		public bool CompareTag(string t) { return tag == t; }
+
+		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+		public Component AddComponent(Type type)
+		{
+			if (typeof(Transform).IsAssignableFrom(type))
+			{
+				if (!type.IsInstanceOfType(transform))
+					transform.ReplaceWith((Transform)Activator.CreateInstance(type, true));
+				return transform;
+			}
+			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+				foreach (var rt in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+					if (rt != null && GetComponent(rt) == null)
+						AddComponent(rt);
+			var c = (Component)Activator.CreateInstance(type, true);
+			c.go = this;
+			comps.Add(c);
+			if (activeInHierarchy && Engine.IsLive(this))
+				Engine.Activate(c);
+			return c;
+		}
+
+		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+		public Component GetComponent(Type type)
+		{
+			foreach (var c in comps)
+				if (type.IsInstanceOfType(c))
+					return c;
+			return null;
+		}
+		public Component GetComponent(string type)
+		{
+			foreach (var c in comps)
+				if (c.GetType().Name == type)
+					return c;
+			return null;
+		}
+		public T[] GetComponents<T>() { return comps.OfType<T>().ToArray(); }
+		public Component[] GetComponents(Type type) { return comps.Where(type.IsInstanceOfType).ToArray(); }
+		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(comps.OfType<T>()); }
+
+		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
+		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
+		public Component GetComponentInChildren(Type type, bool includeInactive) { return Walk(includeInactive).SelectMany(g => g.comps).FirstOrDefault(type.IsInstanceOfType); }
+		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive) { return Walk(includeInactive).SelectMany(g => g.comps.OfType<T>()).ToArray(); }
+		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Walk(includeInactive).SelectMany(g => g.comps).Where(type.IsInstanceOfType).ToArray(); }
+		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
+		public Component GetComponentInParent(Type type)
+		{
+			for (var t = transform; t != null; t = t.parentT)
+				if (t.go.activeInHierarchy)
+				{
+					var c = t.go.GetComponent(type);
+					if (c != null)
+						return c;
+				}
+			return null;
+		}
+		public T[] GetComponentsInParent<T>(bool includeInactive = false)
+		{
+			var r = new List<T>();
+			for (var t = transform; t != null; t = t.parentT)
+				if (includeInactive || t.go.activeInHierarchy)
+					r.AddRange(t.go.comps.OfType<T>());
+			return r.ToArray();
+		}
+
+		IEnumerable<GameObject> Walk(bool includeInactive)
+		{
+			if (!includeInactive && !activeInHierarchy)
+				yield break;
+			yield return this;
+			foreach (var ch in transform.children.ToArray())
+				foreach (var g in ch.go.Walk(includeInactive))
+					yield return g;
+		}
+
+		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		{
+			bool found = false;
+			foreach (var c in comps.ToArray())
+			{
+				var m = c is MonoBehaviour ? Engine.Method(c.GetType(), methodName) : null;
+				if (m == null)
+					continue;
+				found = true;
+				var r = Engine.CallMethod(c, m, value);
+				if (r is IEnumerator e)
+					((MonoBehaviour)c).StartCoroutine(e);
+			}
+			if (!found && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+		}
+		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		{
+			for (var t = transform; t != null; t = t.parentT)
+				t.go.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
+		}
+		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		{
+			foreach (var g in Walk(false).ToArray())
+				g.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
+		}
+
+		public static GameObject Find(string name)
+		{
+			foreach (var g in Engine.objects)
+			{
+				if (g.destroyed || !g.activeInHierarchy || !Engine.IsLive(g))
+					continue;
+				if (name.Contains("/") ? g.transform.GetPath().EndsWith(name.TrimStart('/')) && (!name.StartsWith("/") || g.transform.GetPath() == name.Substring(1)) : g.name == name)
+					return g;
+			}
+			return null;
+		}
+		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
+		public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
+		public static GameObject[] FindGameObjectsWithTag(string tag)
+		{
+			return Engine.objects.Where(g => !g.destroyed && g.tag == tag && g.activeInHierarchy && Engine.IsLive(g)).ToArray();
+		}
+		public static GameObject CreatePrimitive(PrimitiveType type) { return new GameObject(type.ToString()); }
+	}
+
+	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+
+	public class Component : Object
+	{
+		internal GameObject go;
+		public GameObject gameObject { get { return go; } }
+		public Transform transform { get { return go?.transform; } }
+		public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
+		public string tag { get { return go.tag; } set { go.tag = value; } }
+		public bool CompareTag(string t) { return go.tag == t; }
+
+		// Hook for the stand-in's own components when their object becomes active or inactive in the scene.
+		internal virtual void OnActivated(bool on) { }
+		internal virtual void MarkDestroyed() { destroyed = true; }
+
+		public T GetComponent<T>() { return go.GetComponent<T>(); }
+		public Component GetComponent(Type type) { return go.GetComponent(type); }
+		public Component GetComponent(string type) { return go.GetComponent(type); }
+		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
+		public Component[] GetComponents(Type type) { return go.GetComponents(type); }
+		public void GetComponents<T>(List<T> results) { go.GetComponents(results); }
+		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
+		public T GetComponentInChildren<T>(bool includeInactive) { return go.GetComponentInChildren<T>(includeInactive); }
+		public Component GetComponentInChildren(Type type) { return go.GetComponentInChildren(type); }
+		public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
+		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { go.GetComponentsInChildren(includeInactive, results); }
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return go.GetComponentsInChildren(type, includeInactive); }
+		public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
+		public Component GetComponentInParent(Type type) { return go.GetComponentInParent(type); }
+		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return go.GetComponentsInParent<T>(includeInactive); }
+		public void SendMessage(string methodName) { go.SendMessage(methodName); }
+		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
+		public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, options); }
+		public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
+		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessageUpwards(methodName, value, options); }
+		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.BroadcastMessage(methodName, parameter, options); }
+	}
+
+	public class Behaviour : Component
+	{
+		internal bool enabledFlag = true;
+		public bool enabled
+		{
+			get { return enabledFlag; }
+			set
+			{
+				if (value == enabledFlag)
+					return;
+				enabledFlag = value;
+				if (this is MonoBehaviour b && b.awoken && !destroyed && go.activeInHierarchy)
+				{
+					if (value)
+						Engine.Enable(b);
+					else
+						Engine.Call(b, Engine.Info(b).OnDisable);
+				}
+			}
+		}
+		public bool isActiveAndEnabled { get { return enabledFlag && go != null && go.activeInHierarchy; } }
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool awoken, started, startQueued;
+		public bool useGUILayout = true;
+
+		public static void print(object message) { Debug.Log(message); }
+
+		public Coroutine StartCoroutine(IEnumerator routine) { return Start(routine, null); }
+		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			var m = Engine.Method(GetType(), methodName);
+			if (m == null)
+			{
+				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+				return null;
+			}
+			return Start(Engine.CallMethod(this, m, value) as IEnumerator, methodName);
+		}
+		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
+
+		Coroutine Start(IEnumerator routine, string methodName)
+		{
+			if (routine == null)
+				return null;
+			if (destroyed || !go.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				return null;
+			}
+			var c = new Coroutine(this, routine, methodName);
+			Engine.coroutines.Add(c);
+			Engine.Advance(c);
+			return c;
+		}
+
+		public void StopCoroutine(Coroutine routine) { routine?.Finish(); }
+		public void StopCoroutine(IEnumerator routine)
+		{
+			foreach (var c in Engine.coroutines)
+				if (c.owner == this && c.root == routine)
+					c.Finish();
+		}
+		public void StopCoroutine(string methodName)
+		{
+			foreach (var c in Engine.coroutines)
+				if (c.owner == this && c.method == methodName)
+					c.Finish();
+		}
+		public void StopAllCoroutines()
+		{
+			foreach (var c in Engine.coroutines)
+				if (c.owner == this)
+					c.Finish();
+		}
+
+		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, 0); }
+		public void InvokeRepeating(string methodName, float time, float repeatRate)
+		{
+			Engine.invokes.Add(new Engine.InvokeCall { owner = this, name = methodName, time = Time.time + time, rate = repeatRate });
+		}
+		public void CancelInvoke()
+		{
+			foreach (var i in Engine.invokes)
+				if (i.owner == this)
+					i.done = true;
+		}
+		public void CancelInvoke(string methodName)
+		{
+			foreach (var i in Engine.invokes)
+				if (i.owner == this && i.name == methodName)
+					i.done = true;
+		}
+		public bool IsInvoking() { return Engine.invokes.Any(i => i.owner == this && !i.done); }
+		public bool IsInvoking(string methodName) { return Engine.invokes.Any(i => i.owner == this && i.name == methodName && !i.done); }
+	}
+}

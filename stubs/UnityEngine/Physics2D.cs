@@ -1,0 +1,223 @@
+// Stand-in for Unity's 2D physics: Rigidbody2D moved each FixedUpdate (velocity, gravity, drag, forces), Collider2D bounds,
+// Physics2D.Linecast against the colliders on the given layers, LayerMask with named layers (the start may register more).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum ForceMode2D { Force, Impulse }
+	public enum RigidbodyType2D { Dynamic, Kinematic, Static }
+
+	public struct LayerMask
+	{
+		static Dictionary<string, int> layers;
+		public int value;
+		public static implicit operator int(LayerMask m) { return m.value; }
+		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
+
+		static Dictionary<string, int> Layers { get { if (layers == null) ResetLayers(); return layers; } }
+		internal static void ResetLayers()
+		{
+			layers = new Dictionary<string, int> { { "Default", 0 }, { "TransparentFX", 1 }, { "Ignore Raycast", 2 }, { "Water", 4 }, { "UI", 5 }, { "Ground", 8 } };
+		}
+
+		public static void Register(string name, int layer) { Layers[name] = layer; }
+		public static int NameToLayer(string layerName) { return Layers.TryGetValue(layerName, out var l) ? l : -1; }
+		public static string LayerToName(int layer) { foreach (var p in Layers) if (p.Value == layer) return p.Key; return ""; }
+		public static int GetMask(params string[] layerNames)
+		{
+			int m = 0;
+			foreach (var n in layerNames)
+			{
+				int l = NameToLayer(n);
+				if (l >= 0) m |= 1 << l;
+			}
+			return m;
+		}
+	}
+
+	public struct RaycastHit2D
+	{
+		public Collider2D collider { get; internal set; }
+		public Vector2 point { get; internal set; }
+		public Vector2 normal { get; internal set; }
+		public float distance { get; internal set; }
+		public float fraction { get; internal set; }
+		public Transform transform { get { return collider != null ? collider.transform : null; } }
+		public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
+		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
+	}
+
+	public class Rigidbody2D : Component
+	{
+		Vector2 force;
+		public Vector2 velocity;
+		public float angularVelocity, drag, angularDrag = 0.05f, gravityScale = 1, mass = 1, rotation;
+		public bool isKinematic, freezeRotation, simulated = true;
+		public RigidbodyType2D bodyType { get { return isKinematic ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; } set { isKinematic = value != RigidbodyType2D.Dynamic; } }
+		public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
+
+		public Rigidbody2D() { Engine.bodies.Add(this); }
+
+		public void AddForce(Vector2 f) { AddForce(f, ForceMode2D.Force); }
+		public void AddForce(Vector2 f, ForceMode2D mode)
+		{
+			if (mode == ForceMode2D.Impulse) velocity += f / mass;
+			else force += f;
+		}
+		public void AddTorque(float torque) { angularVelocity += torque / mass; }
+		public void MovePosition(Vector2 p) { position = p; }
+		public void MoveRotation(float angle) { transform.rotation = Quaternion.Euler(0, 0, angle); }
+		public void Sleep() { velocity = Vector2.zero; }
+		public void WakeUp() { }
+		public bool IsSleeping() { return false; }
+		public bool IsAwake() { return true; }
+
+		internal void Simulate(float dt)
+		{
+			if (!simulated || isKinematic)
+			{
+				force = Vector2.zero;
+				if (simulated && velocity != Vector2.zero) position += velocity * dt;
+				return;
+			}
+			velocity += (Physics2D.gravity * gravityScale + force / mass) * dt;
+			velocity *= Mathf.Clamp01(1 - drag * dt);
+			force = Vector2.zero;
+			position += velocity * dt;
+			if (!freezeRotation && angularVelocity != 0)
+			{
+				angularVelocity *= Mathf.Clamp01(1 - angularDrag * dt);
+				transform.Rotate(0, 0, angularVelocity * dt);
+			}
+		}
+	}
+
+	public class Collider2D : Behaviour
+	{
+		public Vector2 offset;
+		public bool isTrigger;
+		public Collider2D() { Engine.colliders.Add(this); }
+		public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
+		protected virtual Vector2 LocalSize { get { return Vector2.zero; } }
+		public Bounds bounds
+		{
+			get
+			{
+				var s = Vector3.Scale(LocalSize, transform.lossyScale);
+				return new Bounds(transform.TransformPoint(offset), new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), 0));
+			}
+		}
+		public bool OverlapPoint(Vector2 point) { var b = bounds; return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y; }
+	}
+
+	public class BoxCollider2D : Collider2D
+	{
+		public Vector2 size = Vector2.one;
+		protected override Vector2 LocalSize { get { return size; } }
+	}
+
+	public class CircleCollider2D : Collider2D
+	{
+		public float radius = 0.5f;
+		protected override Vector2 LocalSize { get { return Vector2.one * radius * 2; } }
+	}
+
+	public class EdgeCollider2D : Collider2D
+	{
+		public Vector2[] points = { new Vector2(-0.5f, 0), new Vector2(0.5f, 0) };
+		protected override Vector2 LocalSize
+		{
+			get
+			{
+				Vector2 mn = points[0], mx = points[0];
+				foreach (var p in points) { mn = Vector2.Min(mn, p); mx = Vector2.Max(mx, p); }
+				return mx - mn;
+			}
+		}
+	}
+
+	public class PolygonCollider2D : Collider2D
+	{
+		public Vector2[] points = new Vector2[0];
+		protected override Vector2 LocalSize
+		{
+			get
+			{
+				if (points.Length == 0) return Vector2.zero;
+				Vector2 mn = points[0], mx = points[0];
+				foreach (var p in points) { mn = Vector2.Min(mn, p); mx = Vector2.Max(mx, p); }
+				return mx - mn;
+			}
+		}
+	}
+
+	public static class Physics2D
+	{
+		public static Vector2 gravity = new Vector2(0, -9.81f);
+		public const int DefaultRaycastLayers = -5, AllLayers = -1, IgnoreRaycastLayer = 4;
+
+		internal static void Simulate(float dt)
+		{
+			if (Engine.bodies.Count == 0)
+				return;
+			Engine.bodies.RemoveAll(b => b.destroyed);
+			foreach (var b in Engine.bodies.ToArray())
+				if (b.gameObject.activeInHierarchy && Engine.IsLive(b.gameObject))
+					b.Simulate(dt);
+		}
+
+		public static RaycastHit2D Linecast(Vector2 start, Vector2 end) { return Linecast(start, end, DefaultRaycastLayers); }
+
+		// The nearest active collider on the layers whose bounds the segment crosses (slab test).
+		public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask)
+		{
+			Engine.colliders.RemoveAll(c => c.destroyed);
+			var best = new RaycastHit2D();
+			float bestT = float.MaxValue;
+			var d = end - start;
+			foreach (var c in Engine.colliders)
+			{
+				if (!c.isActiveAndEnabled || (layerMask & (1 << c.gameObject.layer)) == 0 || !Engine.IsLive(c.gameObject))
+					continue;
+				var b = c.bounds;
+				float t0 = 0, t1 = 1;
+				int axis = -1;
+				for (int i = 0; i < 2 && t0 <= t1; i++)
+				{
+					float o = start[i], dir = d[i], mn = b.min[i], mx = b.max[i];
+					if (Mathf.Abs(dir) < 1e-9f)
+					{
+						if (o < mn || o > mx) t0 = 2;
+						continue;
+					}
+					float a = (mn - o) / dir, e = (mx - o) / dir;
+					if (a > e) { var tmp = a; a = e; e = tmp; }
+					if (a > t0) { t0 = a; axis = i; }
+					t1 = Mathf.Min(t1, e);
+				}
+				if (t0 <= t1 && t0 < bestT)
+				{
+					bestT = t0;
+					var n = Vector2.zero;
+					if (axis >= 0) n[axis] = -Mathf.Sign(d[axis]);
+					best = new RaycastHit2D { collider = c, point = start + d * t0, normal = n, fraction = t0, distance = d.magnitude * t0 };
+				}
+			}
+			return best;
+		}
+
+		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+		{
+			return Linecast(origin, origin + direction.normalized * Mathf.Min(distance, 1e6f), layerMask);
+		}
+
+		public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
+		{
+			foreach (var c in Engine.colliders)
+				if (!c.destroyed && c.isActiveAndEnabled && (layerMask & (1 << c.gameObject.layer)) != 0 && Engine.IsLive(c.gameObject) && c.OverlapPoint(point))
+					return c;
+			return null;
+		}
+	}
+}

@@ -175,7 +175,7 @@ namespace UnityEngine
 			{
 				if (g.destroyed || !g.activeInHierarchy || !Engine.IsLive(g))
 					continue;
-				if (name.Contains("/") ? g.transform.GetPath().EndsWith(name.TrimStart('/')) && (!name.StartsWith("/") || g.transform.GetPath() == name.Substring(1)) : g.name == name)
+				if (name.Contains("/") ? g.transform.PathName().EndsWith(name.TrimStart('/')) && (!name.StartsWith("/") || g.transform.PathName() == name.Substring(1)) : g.name == name)
 					return g;
 			}
 			return null;

@@ -166,8 +166,8 @@ namespace UnityEngine
 		internal bool looping;
 		public float normalizedTime { get { return length <= 0 ? 1 : (Time.time - start) / length; } }
 		public int shortNameHash { get { return hash; } }
+		public int nameHash { get { return hash; } }
 		public int fullPathHash { get { return hash; } }
-		public float length_ { get { return length; } }
 		public bool loop { get { return looping; } }
 		public bool IsName(string name) { return Animator.StringToHash(name) == hash || Animator.StringToHash(name.Substring(name.LastIndexOf('.') + 1)) == hash; }
 	}
@@ -193,6 +193,14 @@ namespace UnityEngine
 			currentState = stateName;
 			float len = stateLength / Mathf.Max(0.0001f, Mathf.Abs(speed));
 			state = new AnimatorStateInfo { hash = StringToHash(stateName), length = len, start = Time.time - normalizedTime * len };
+		}
+		// A hash of 0 keeps the current state and sets its time.
+		public void Play(int stateNameHash, int layer, float normalizedTime)
+		{
+			if (stateNameHash != 0)
+				state.hash = stateNameHash;
+			state.length = stateLength / Mathf.Max(0.0001f, Mathf.Abs(speed));
+			state.start = Time.time - normalizedTime * state.length;
 		}
 		public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return state; }

@@ -37,7 +37,23 @@ namespace UnityEngine
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
 		public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * (width - 1)), (int)(v * (height - 1))); }
 		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
+		public Color[] GetPixels(int miplevel) { return GetPixels(); }
 		public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
+		public void SetPixels(Color[] colors, int miplevel) { SetPixels(colors); }
+		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+		{
+			var r = new Color[blockWidth * blockHeight];
+			for (int j = 0; j < blockHeight; j++)
+				for (int i = 0; i < blockWidth; i++)
+					r[j * blockWidth + i] = GetPixel(x + i, y + j);
+			return r;
+		}
+		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+		{
+			for (int j = 0; j < blockHeight; j++)
+				for (int i = 0; i < blockWidth; i++)
+					SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+		}
 		public Color32[] GetPixels32() { return Array.ConvertAll(pixels, c => (Color32)c); }
 		public void SetPixels32(Color32[] colors) { SetPixels(Array.ConvertAll(colors, c => (Color)c)); }
 		public void Apply() { }

@@ -144,8 +144,7 @@ namespace UnityEngine
 		}
 		public Transform FindChild(string n) { return Find(n); }
 
-		// The names from the root down, joined by '/'.
-		public string GetPath() { return parentT == null ? go.name : parentT.GetPath() + "/" + go.name; }
+		internal string PathName() { return parentT == null ? go.name : parentT.PathName() + "/" + go.name; }
 
 		// Swaps this transform for another kind (e.g. RectTransform) on the same object, keeping hierarchy and values.
 		internal void ReplaceWith(Transform t)

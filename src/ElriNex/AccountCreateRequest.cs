@@ -120,7 +120,7 @@ public class AccountCreateRequest : WebAccountRequest {
     yield return base.HandleRequest();
 
     // Honor earlier set Result if not OK.
-    if(Result != RequestResult.Ok) {
+    if(Result != RequestResult.Undetermined) {
       InvokeCallback();
       yield break;
     }
@@ -146,7 +146,7 @@ public class AccountCreateRequest : WebAccountRequest {
 
       // Server-side changes are merged into the local account; if that fails the request reports
       // ClientError.
-      if(!srvChanges.IsEmpty()) {
+      if(srvChanges != null && !srvChanges.IsEmpty()) {
         // There were changes introduced to the account being created on
         // the server side.
         // Given our client is the one initiating account creation,

@@ -128,7 +128,7 @@ public class AccountsFetchRequest : WebAccountRequest {
     yield return base.HandleRequest();
 
     // Honor earlier set Result if not OK.
-    if(Result != RequestResult.Ok) {
+    if(Result != RequestResult.Undetermined) {
       InvokeCallback();
       yield break;
     }
@@ -173,6 +173,7 @@ public class AccountsFetchRequest : WebAccountRequest {
       acc.lastSyncState = new WebAccountCore(acc);
     } // for each pc
 
+    Result = RequestResult.Ok;
     InvokeCallback();
     yield break;
   }

@@ -123,7 +123,7 @@ public class CredentialAddRequest : WebAccountRequest {
     yield return base.HandleRequest();
 
     // Honor earlier set Result if not OK.
-    if(Result != RequestResult.Ok) {
+    if(Result != RequestResult.Undetermined) {
       InvokeCallback();
       yield break;
     }

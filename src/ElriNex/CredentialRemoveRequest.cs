@@ -104,7 +104,7 @@ public class CredentialRemoveRequest : WebAccountRequest {
     yield return base.HandleRequest();
 
     // Honor earlier set Result if not OK.
-    if(Result != RequestResult.Ok) {
+    if(Result != RequestResult.Undetermined) {
       InvokeCallback();
       yield break;
     }

@@ -87,7 +87,7 @@ public class LoginRequest : WebAccountRequest {
     yield return base.HandleRequest();
 
     // Honor earlier set Result if not OK.
-    if(Result != RequestResult.Ok) {
+    if(Result != RequestResult.Undetermined) {
       InvokeCallback();
       yield break;
     }
@@ -151,6 +151,9 @@ public class LoginRequest : WebAccountRequest {
       yield break;
     }
 
+    if(Result == RequestResult.Undetermined) {
+      Result = RequestResult.Ok;
+    }
     InvokeCallback();
     yield break;
   }

@@ -142,14 +142,14 @@ namespace ElriNex
             yield return base.HandleRequest();
             
             // Check if the handling was succesful
-            if ( this.Result != RequestResult.Ok )
+            if ( this.Result != RequestResult.Undetermined )
             {
                 this.InvokeCallback();
                 yield break;
             }
             
             // Check if we had no scores.
-            if ( this.ResponseObject.ContainsKey( "scores" ) && this.ResponseObject[ "scores" ] == null )
+            if ( !this.ResponseObject.ContainsKey( "scores" ) || this.ResponseObject[ "scores" ] == null )
             {
                 this.Scores = null;
                 this.Result = WebApiRequest.RequestResult.Ok;

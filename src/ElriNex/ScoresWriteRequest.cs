@@ -216,7 +216,7 @@ namespace ElriNex
             yield return base.HandleRequest();
 
             // Check if the handling was succesful
-            if ( this.Result != RequestResult.Ok )
+            if ( this.Result != RequestResult.Undetermined )
             {
                 this.InvokeCallback();
                 yield break;

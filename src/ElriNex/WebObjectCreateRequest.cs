@@ -100,7 +100,7 @@ namespace ElriNex {
 			yield return base.HandleRequest();
 			// Both client and server errors end here; unlike sync requests, a create does not
 			// handle ConcurrentChange.
-			if(Result != RequestResult.Ok) {
+			if(Result != RequestResult.Undetermined) {
 				InvokeCallback();
 				yield break;
 			}

@@ -96,7 +96,7 @@ namespace ElriNex
 		{
 			yield return base.HandleRequest();
 			
-			if ( Result != RequestResult.Ok )
+			if ( Result != RequestResult.Undetermined )
 			{
 				InvokeCallback();
 				yield break;

@@ -130,7 +130,7 @@ namespace ElriNex
 		{
 			yield return base.HandleRequest();
 			
-			if ( Result != RequestResult.Ok )
+			if ( Result != RequestResult.Undetermined )
 			{
 				// On a concurrent change the server copy is merged into SyncState and the diff
 				// recomputed; any other failure goes straight to the callback with its error.

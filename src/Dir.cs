@@ -31,14 +31,15 @@ public static class Dir
 	public static Thrower thrower;
 	public static JavelinController javelin;
 	public static GameHelpController help;
+	// The social managers set themselves when SocialManager creates them.
+	public static FacebookManager fbm;
+	public static GCManager gcm;
+	public static GPGManager gpgm;
 
 	public static Camera cam { get { return Camera.main; } }
 	public static CameraFollow cf { get { return Find<CameraFollow>(); } }
 	public static ServerController sc { get { return ServerController.Exists ? ServerController.Instance : null; } }
 	public static JavelinNetworkPlayer lnp { get { return JavelinNetworkPlayer.Local; } }
-	public static FacebookManager fbm { get { return Find<FacebookManager>(); } }
-	public static GCManager gcm { get { return Find<GCManager>(); } }
-	public static GPGManager gpgm { get { return Find<GPGManager>(); } }
 
 	// The current mode's controller; practice until a mode is chosen.
 	static GameController _gc;

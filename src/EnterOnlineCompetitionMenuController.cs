@@ -112,7 +112,7 @@ public class EnterOnlineCompetitionMenuController : MenuController
 
   void Update()
   {
-    if (currentOperation == WindowController.WindowOperation.deactivating) {
+    if (currentOperation == ElriNex.WindowController.WindowOperation.deactivating) {
       return;
     }
     if (Input.GetKeyDown(KeyCode.Escape)) {

@@ -143,7 +143,7 @@ public class LeagueStandingsMenuController : MenuController
             MenuLeagueDailyStandingRowController row = Instantiate(dailyStandingsRowPrefab);
 
             row.Rank = a;
-            row.Entry = top.Entries[a];
+            row.Entry = (OurWebScore)top.Entries[a];
             row.transform.SetParent(rowsContainer.transform, false);
 
             row.gameObject.SetActive(true);
@@ -181,7 +181,7 @@ public class LeagueStandingsMenuController : MenuController
             MenuLeagueWeeklyStandingRowController row = Instantiate(weeklyStandingsRowPrefab);
             
             row.Rank = a;
-            row.Entry = top.Entries[a];
+            row.Entry = (OurWebScore)top.Entries[a];
             row.transform.SetParent(rowsContainer.transform, false);
 
             row.gameObject.SetActive(true);

@@ -721,7 +721,7 @@ public partial class OnlineGameController : GameController
 			SLog.e("OnlineGameController::OnServerSentFriendRoomClosed - received room close for " + organizerId + " with reason " + reason + " while our target game is " + TargetFriendGame + ". NO-OP.");
 			return;
 		}
-		if (reason == ServerController.FriendRoomCloseReason.GameStarted) {
+		if (reason == ServerController.FriendRoomCloseReason.GameStarts) {
 			// Nothing to do when the game started
 		} else if (reason == ServerController.FriendRoomCloseReason.OrganizerDropped) {
 			Dir.mm.ShowFriendRoomDroppedMenu();

@@ -41,14 +41,14 @@ public class SyncTMProText : MonoBehaviour
         // Logs once and disables itself so the error does not repeat every frame.
         if (TargetText == null)
         {
-            SLog.e("SyncTMProText::Update - TargetText is null at " + ElriNex.UnityExtensions.GetPath(transform) + ".");
+            SLog.e("SyncTMProText::Update - TargetText is null at " + ElriNex.Transforms.GetPath(transform) + ".");
             enabled = false;
             return;
         }
 
         if (SourceText == null)
         {
-            SLog.e("SyncTMProText::Update - SourceText is null at " + ElriNex.UnityExtensions.GetPath(transform) + ".");
+            SLog.e("SyncTMProText::Update - SourceText is null at " + ElriNex.Transforms.GetPath(transform) + ".");
             enabled = false;
             return;
         }

@@ -44,12 +44,12 @@ public struct SmallVector2
 		this.y = (SmallFloat) y;
 	}
 
-	public static explicit operator Vector2( SmallVector2 sv )
+	public static implicit operator Vector2( SmallVector2 sv )
 	{
 		return new Vector2( (float) sv.x, (float) sv.y );
 	}
 
-	public static explicit operator SmallVector2( Vector2 v )
+	public static implicit operator SmallVector2( Vector2 v )
 	{
 		return new SmallVector2( v.x, v.y );
 	}

@@ -40,7 +40,7 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (var g in objects)
+			foreach (var g in objects.ToArray())
 				MarkDestroyed(g);
 			objects.Clear(); behaviours.Clear(); toStart.Clear(); coroutines.Clear(); invokes.Clear(); toDestroy.Clear();
 			bodies.Clear(); colliders.Clear(); scenes.Clear(); Exceptions.Clear();
@@ -276,19 +276,20 @@ namespace UnityEngine
 		}
 
 		// Sends activation changes to a subtree whose activeInHierarchy changed to 'on'.
-		internal static void Propagate(GameObject g, bool on)
+		// (destroying: deactivate regardless of the flags)
+		internal static void Propagate(GameObject g, bool on, bool destroying = false)
 		{
 			if (!IsLive(g))
 				return;
 			foreach (var c in g.comps.ToArray())
 			{
-				if (on != g.activeInHierarchy)
+				if (!destroying && on != g.activeInHierarchy)
 					return;
 				if (on) Activate(c); else Deactivate(c);
 			}
 			foreach (var ch in g.transform.children.ToArray())
 				if (ch.go.activeSelf)
-					Propagate(ch.go, on);
+					Propagate(ch.go, on, destroying);
 		}
 
 		internal static void Destroy(Object o, float t)
@@ -329,7 +330,7 @@ namespace UnityEngine
 			{
 				bool live = IsLive(g);
 				if (live && g.activeInHierarchy)
-					Propagate(g, false);
+					Propagate(g, false, true);
 				if (live)
 					SendDestroy(g);
 				g.transform.Detach();

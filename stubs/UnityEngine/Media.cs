@@ -117,10 +117,11 @@ namespace UnityEngine
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) { return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency }; }
 	}
 
-	// Playback is simulated with time: a clip "plays" for its length (a clip with no length plays until stopped unless it loops forever).
+	// Playback is simulated with time: a clip plays for its length (a blank clip for the frame of Play), or until stopped when looping.
 	public class AudioSource : Behaviour
 	{
 		float startTime = -1, pausedAt = -1;
+		int playFrame = -1;
 		public AudioClip clip;
 		public float volume = 1, pitch = 1, time;
 		public bool loop, mute, playOnAwake = true;
@@ -130,12 +131,12 @@ namespace UnityEngine
 			{
 				if (startTime < 0 || pausedAt >= 0)
 					return false;
-				if (!loop && clip != null && clip.length > 0 && Time.unscaledTime - startTime >= clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)))
+				if (!loop && Time.frameCount != playFrame && (clip == null || Time.unscaledTime - startTime >= clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch))))
 					startTime = -1;
 				return startTime >= 0;
 			}
 		}
-		public void Play() { startTime = Time.unscaledTime; pausedAt = -1; }
+		public void Play() { startTime = Time.unscaledTime; playFrame = Time.frameCount; pausedAt = -1; }
 		public void Play(ulong delay) { Play(); }
 		public void PlayDelayed(float delay) { Play(); }
 		public void PlayOneShot(AudioClip c) { }

@@ -176,7 +176,8 @@ namespace UnityEngine
 
 		internal static void LogException(Exception ex)
 		{
-			Exceptions.Add(ex);
+			if (Exceptions.Count < 1000)
+				Exceptions.Add(ex);
 			Console.Error.WriteLine("Exception: " + ex);
 		}
 

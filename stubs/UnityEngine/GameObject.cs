@@ -175,7 +175,8 @@ namespace UnityEngine
 			{
 				if (g.destroyed || !g.activeInHierarchy || !Engine.IsLive(g))
 					continue;
-				if (name.Contains("/") ? g.transform.PathName().EndsWith(name.TrimStart('/')) && (!name.StartsWith("/") || g.transform.PathName() == name.Substring(1)) : g.name == name)
+				var path = name.Contains("/") ? g.transform.PathName() : g.name;
+				if (path == name.TrimStart('/') || (!name.StartsWith("/") && path.EndsWith("/" + name)))
 					return g;
 			}
 			return null;

@@ -34,6 +34,8 @@ public class SaveLoadTests
 		Dir.gm.allEquipment = new List<JavelinEquipment> { shoes };
 		Dir.gm.levels = new List<JavelinLevel> { level };
 		Dir.iap = Make<IAPManager>("IAP");
+		Dir.iap.productId1 = "coins1";
+		Dir.iap.coins1 = 1000;
 		Dir.save = new GameObject("SaveLoad").AddComponent<SaveLoad>();
 
 		Assert.False(Dir.save.Load());
@@ -42,7 +44,7 @@ public class SaveLoadTests
 		acco.PublicName = "Tester";
 		acco.Coins = 345;
 		acco.AddOwnedEquipment(shoes);
-		acco.AddPurchase(Dir.iap.productId1);
+		acco.AddPurchase("coins1");
 		Dir.acco = acco;
 		Dir.save.SaveConf();
 		Dir.save.WaitForSaveToFinish();

@@ -82,7 +82,7 @@ public class AdManager : Singleton<AdManager>
 		}
 		else
 		{
-			SLog.c("AdManager::LoadInterstitial - disabled because ads removed by user");
+			SLog.d("AdManager::LoadInterstitial - disabled because ads removed by user");
 		}
 		Initialized = true;
 	}
@@ -250,7 +250,7 @@ public class AdManager : Singleton<AdManager>
 		}
 		else
 		{
-			SLog.c("AdManager::ShowVideoAd - unity video NOT available");
+			SLog.w("AdManager::ShowVideoAd - unity video NOT available");
 		}
 		StartCoroutine(WaitVideoRoutine());
 	}

@@ -1,0 +1,63 @@
+using System;
+using UnityEngine;
+using ElriNex;
+
+/// <summary>
+/// What the Facebook, Game Center and Google Play Games sign-in managers share. A sign-in joins
+/// the service's user id to the player's account (Dir.am.OnSocialLogin) and keeps the user's name
+/// with it; a refused one leaves the account as it was.
+/// </summary>
+public abstract class SocialLoginManager : MonoBehaviour
+{
+	public OurAccountManager.AccountDelegate AccountUpdatedCallbacks;
+
+	public LoginStatus LoginStatus { get; protected set; }
+	public string UserId { get; protected set; }
+	public string UserName { get; protected set; }
+
+	protected OurPlayerAccount player;
+
+	public abstract void UpdatePlayerBasicInfo(OurPlayerAccount acco);
+
+	public virtual void Logout()
+	{
+		LoginStatus = LoginStatus.NotLoggedIn;
+		UserId = null;
+		UserName = null;
+	}
+
+	protected void OnLoginFailed(string error)
+	{
+		SLog.w(GetType() + "::Login - sign-in failed: " + error);
+		LoginStatus = LoginStatus.Failed;
+	}
+
+	protected void OnLoggedIn(AuthMethod method, string id, string token, string name)
+	{
+		UserId = id;
+		LoginStatus = LoginStatus.LoggedIn;
+		Dir.am.OnSocialLogin(player, method, id, token);
+		OnUserName(name);
+	}
+
+	protected void OnUserName(string name)
+	{
+		UserName = name;
+		UpdatePlayerBasicInfo(player);
+		if (AccountUpdatedCallbacks != null)
+			AccountUpdatedCallbacks(player);
+	}
+
+	/// <summary>
+	/// Reports the account's achievements that the service knows (by its own id) as complete.
+	/// </summary>
+	protected void ReportAchievements(OurPlayerAccount acco, Func<Achievement, string> serviceId)
+	{
+		foreach (Achievement achievement in Dir.achm.allAchievements)
+		{
+			string id = serviceId(achievement);
+			if (!string.IsNullOrEmpty(id) && acco.HasAchievement(achievement.achievementId))
+				Social.ReportProgress(id, 100.0, ok => { if (!ok) SLog.w(GetType() + "::SendSocialAchievements - reporting " + id + " failed."); });
+		}
+	}
+}

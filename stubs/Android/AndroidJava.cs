@@ -1,0 +1,57 @@
+// Stand-in for Unity's AndroidJavaClass/AndroidJavaObject (calls into Java on an Android device):
+// there is no device here, so calls do nothing and return default values. Each call is noted in
+// Calls ("class.method(args)") so that a caller can see what would have reached Java.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class AndroidJavaObject : IDisposable
+	{
+		public static readonly List<string> Calls = new List<string>();
+		readonly string className;
+
+		public AndroidJavaObject(string className, params object[] args)
+		{
+			this.className = className;
+		}
+
+		public void Call(string methodName, params object[] args)
+		{
+			Calls.Add(className + "." + methodName + "(" + string.Join(", ", args) + ")");
+		}
+
+		public T Call<T>(string methodName, params object[] args)
+		{
+			Call(methodName, args);
+			return default(T);
+		}
+
+		public void CallStatic(string methodName, params object[] args)
+		{
+			Call(methodName, args);
+		}
+
+		public T CallStatic<T>(string methodName, params object[] args)
+		{
+			Call(methodName, args);
+			return default(T);
+		}
+
+		public T GetStatic<T>(string fieldName)
+		{
+			return default(T);
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+
+	public class AndroidJavaClass : AndroidJavaObject
+	{
+		public AndroidJavaClass(string className) : base(className)
+		{
+		}
+	}
+}

@@ -47,7 +47,8 @@ namespace UnityEngine
 			pendingScene = null; inFrame = inEndOfFrame = QuitRequested = false; fixedAcc = 0; fixedCount = 0;
 			SceneManagement.SceneManager.active = new SceneManagement.Scene(null, -1);
 			Time.Reset(); Input.Reset(); PlayerPrefs.Flush(); PlayerPrefs.Drop(); Application.openedUrls.Clear(); Random.InitState(12345);
-			Camera.current = null; LayerMask.ResetLayers(); Physics2D.gravity = new Vector2(0, -9.81f);
+			LayerMask.ResetLayers(); Physics2D.gravity = new Vector2(0, -9.81f);
+			AudioListener.volume = 1; AudioListener.pause = false; Application.systemLanguage = SystemLanguage.English; Application.targetFrameRate = -1;
 			OnReset?.Invoke();
 		}
 

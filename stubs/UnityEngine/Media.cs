@@ -9,7 +9,6 @@ namespace UnityEngine
 
 	public class Camera : Behaviour
 	{
-		internal static Camera current;
 		public float orthographicSize = 5, fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, depth, aspect = 16f / 9;
 		public bool orthographic = true;
 		public Color backgroundColor = Color.black;

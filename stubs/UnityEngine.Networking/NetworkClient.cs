@@ -8,6 +8,15 @@ namespace UnityEngine.Networking
 		public static List<NetworkClient> allClients = new List<NetworkClient>();
 		public static bool active { get; private set; }
 
+		static NetworkClient()
+		{
+			Engine.OnReset += () =>
+			{
+				allClients.Clear();
+				active = false;
+			};
+		}
+
 		readonly Dictionary<short, NetworkMessageDelegate> handlers = new Dictionary<short, NetworkMessageDelegate>();
 
 		public NetworkConnection connection { get; set; }

@@ -10,6 +10,11 @@ namespace UnityEngine.Networking
 		static readonly Dictionary<short, NetworkMessageDelegate> handlers = new Dictionary<short, NetworkMessageDelegate>();
 		static uint lastNetId;
 
+		static NetworkServer()
+		{
+			Engine.OnReset += Shutdown;
+		}
+
 		public static bool active { get; private set; }
 		public static bool localClientActive { get; private set; }
 		public static int listenPort { get; private set; }
@@ -31,6 +36,7 @@ namespace UnityEngine.Networking
 			objects.Clear();
 			handlers.Clear();
 			active = false;
+			localClientActive = false;
 		}
 
 		public static void RegisterHandler(short msgType, NetworkMessageDelegate handler)

@@ -35,11 +35,12 @@ public class iTween : MonoBehaviour
 		t.onCompleteParams = args["oncompleteparams"];
 	}
 
-	// Called every frame: moves a step of a smooth damp towards position (world space).
+	// Called every frame: one smooth-damp step towards position (world space), with iTween's
+	// smoothing time of 5% of time.
 	public static void MoveUpdate(GameObject target, Vector3 position, float time)
 	{
 		Transform tr = target.transform;
-		float x = 2f / time * Time.deltaTime;
+		float x = 2f / (time * 0.05f) * Time.deltaTime;
 		tr.position = position + (tr.position - position) * ((1f + x) / (1f + x + 0.48f * x * x + 0.235f * x * x * x));
 	}
 

@@ -1,6 +1,8 @@
 // Stand-in for Unity's AndroidJavaClass/AndroidJavaObject (calls into Java on an Android device):
 // there is no device here, so calls do nothing and return default values. Each call is noted in
-// Calls ("class.method(args)") so that a caller can see what would have reached Java.
+// Calls ("class.method(args)") so that a caller can see what would have reached Java. Like the game's
+// activity plugin, it keeps the rewarded video's result that the game relays to it
+// (UnityVideoAdFinished/Failed/Skipped) and answers WasVideoShown with it.
 using System;
 using System.Collections.Generic;
 
@@ -9,6 +11,7 @@ namespace UnityEngine
 	public class AndroidJavaObject : IDisposable
 	{
 		public static readonly List<string> Calls = new List<string>();
+		static bool videoShown;
 		readonly string className;
 
 		public AndroidJavaObject(string className, params object[] args)
@@ -18,6 +21,8 @@ namespace UnityEngine
 
 		public void Call(string methodName, params object[] args)
 		{
+			if (methodName.StartsWith("UnityVideoAd") || methodName == "ShowVideoAd")
+				videoShown = methodName == "UnityVideoAdFinished";
 			Calls.Add(className + "." + methodName + "(" + string.Join(", ", args) + ")");
 		}
 
@@ -35,7 +40,7 @@ namespace UnityEngine
 		public T CallStatic<T>(string methodName, params object[] args)
 		{
 			Call(methodName, args);
-			return default(T);
+			return methodName == "WasVideoShown" ? (T) (object) videoShown : default(T);
 		}
 
 		public T GetStatic<T>(string fieldName)

@@ -73,6 +73,11 @@ namespace UnityEngine.UI
 		{
 			ActivateInputField();
 		}
+
+		void OnDisable()
+		{
+			DeactivateInputField();
+		}
 	}
 
 	public class Slider : Selectable

@@ -15,8 +15,6 @@ namespace UnityEngine.Networking
 
 		public bool IsEmpty() { return Value == 0; }
 
-		public static NetworkInstanceId Invalid = new NetworkInstanceId(uint.MaxValue);
-
 		public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) { return a.Value == b.Value; }
 		public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) { return a.Value != b.Value; }
 		public override bool Equals(object obj) { return obj is NetworkInstanceId && ((NetworkInstanceId)obj).Value == Value; }

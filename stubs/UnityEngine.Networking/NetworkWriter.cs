@@ -17,8 +17,6 @@ namespace UnityEngine.Networking
 			w = new BinaryWriter(stream, encoding);
 		}
 
-		public short Position { get { return (short)stream.Position; } }
-
 		public byte[] ToArray() { return stream.ToArray(); }
 
 		public void Write(byte value) { w.Write(value); }
@@ -47,13 +45,6 @@ namespace UnityEngine.Networking
 		public void Write(Color value) { Write(value.r); Write(value.g); Write(value.b); Write(value.a); }
 		public void Write(NetworkInstanceId value) { WritePackedUInt32(value.Value); }
 		public void Write(MessageBase msg) { msg.Serialize(this); }
-
-		/// <summary>A ushort length and the bytes.</summary>
-		public void WriteBytesAndSize(byte[] buffer, int count)
-		{
-			w.Write((ushort)count);
-			w.Write(buffer, 0, count);
-		}
 
 		/// <summary>1 to 5 bytes, smaller values shorter.</summary>
 		public void WritePackedUInt32(uint value)
@@ -157,9 +148,6 @@ namespace UnityEngine.Networking
 
 		public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
 
-		public uint Position { get { return (uint)stream.Position; } }
-		public int Length { get { return (int)stream.Length; } }
-
 		public byte ReadByte() { return r.ReadByte(); }
 		public sbyte ReadSByte() { return r.ReadSByte(); }
 		public short ReadInt16() { return r.ReadInt16(); }
@@ -183,11 +171,6 @@ namespace UnityEngine.Networking
 		public Quaternion ReadQuaternion() { return new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
 		public Color ReadColor() { return new Color(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle()); }
 		public NetworkInstanceId ReadNetworkId() { return new NetworkInstanceId(ReadPackedUInt32()); }
-
-		public byte[] ReadBytesAndSize()
-		{
-			return r.ReadBytes(r.ReadUInt16());
-		}
 
 		public uint ReadPackedUInt32()
 		{

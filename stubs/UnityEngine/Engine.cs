@@ -47,7 +47,8 @@ namespace UnityEngine
 			pendingScene = null; inFrame = inEndOfFrame = QuitRequested = false; fixedAcc = 0; fixedCount = 0;
 			SceneManagement.SceneManager.active = new SceneManagement.Scene(null, -1);
 			Time.Reset(); Input.Reset(); PlayerPrefs.Flush(); PlayerPrefs.Drop(); Application.openedUrls.Clear(); Random.InitState(12345);
-			Camera.current = null; LayerMask.ResetLayers(); Physics2D.gravity = new Vector2(0, -9.81f);
+			LayerMask.ResetLayers(); Physics2D.gravity = new Vector2(0, -9.81f);
+			AudioListener.volume = 1; AudioListener.pause = false; Application.systemLanguage = SystemLanguage.English; Application.targetFrameRate = -1;
 			OnReset?.Invoke();
 		}
 
@@ -120,7 +121,7 @@ namespace UnityEngine
 			i.Awake = Make(FindMethod(t, "Awake", 0)); i.OnEnable = Make(FindMethod(t, "OnEnable", 0)); i.Start = Make(FindMethod(t, "Start", 0));
 			i.Update = Make(FindMethod(t, "Update", 0)); i.FixedUpdate = Make(FindMethod(t, "FixedUpdate", 0)); i.LateUpdate = Make(FindMethod(t, "LateUpdate", 0));
 			i.OnDisable = Make(FindMethod(t, "OnDisable", 0)); i.OnDestroy = Make(FindMethod(t, "OnDestroy", 0));
-			i.OnLevelWasLoaded = FindMethod(t, "OnLevelWasLoaded", 1); i.OnApplicationPause = FindMethod(t, "OnApplicationPause", 1);
+			i.OnLevelWasLoaded = FindMethod(t, "OnLevelWasLoaded", -1); i.OnApplicationPause = FindMethod(t, "OnApplicationPause", -1);
 			infos[t] = i;
 			return i;
 		}

@@ -1,5 +1,6 @@
 // Stand-in for Unity's AndroidJavaClass/AndroidJavaObject (calls into Java on an Android device):
-// there is no device here, so calls do nothing and return default values. Each call is noted in
+// there is no device here, so calls do nothing and return default values (a Java object asked for is
+// an empty one, whose calls again return defaults). Each call is noted in
 // Calls ("class.method(args)") so that a caller can see what would have reached Java.
 using System;
 using System.Collections.Generic;
@@ -24,7 +25,7 @@ namespace UnityEngine
 		public T Call<T>(string methodName, params object[] args)
 		{
 			Call(methodName, args);
-			return default(T);
+			return Result<T>();
 		}
 
 		public void CallStatic(string methodName, params object[] args)
@@ -35,7 +36,12 @@ namespace UnityEngine
 		public T CallStatic<T>(string methodName, params object[] args)
 		{
 			Call(methodName, args);
-			return default(T);
+			return Result<T>();
+		}
+
+		T Result<T>()
+		{
+			return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(className) : default(T);
 		}
 
 		public T GetStatic<T>(string fieldName)

@@ -1,0 +1,187 @@
+using System;
+using System.IO;
+using System.Threading;
+using Backend;
+using Example;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The jobs (../shared/jobs.md) run as the start runs them: the same scene, the backend stand-in
+/// on a free loopback port, the player's commands, frames stepped with simulated time.
+/// </summary>
+public abstract class JobTest : IDisposable
+{
+	protected const float Dt = 1 / 30f;
+	protected BackendServer backend = BackendServer.Start(0, "dev");
+	protected Options options;
+	protected Commands commands;
+	protected StringWriter output = new StringWriter();
+
+	protected JobTest()
+	{
+		options = new Options { Backend = backend.Url, AppKey = "dev", DataDir = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N")) };
+	}
+
+	public void Dispose()
+	{
+		backend.Dispose();
+		Engine.Reset();
+		try { Directory.Delete(options.DataDir, true); } catch (IOException) { }
+	}
+
+	/// <summary>
+	/// Starts the client and waits until the player is logged in and the start menu shows.
+	/// </summary>
+	protected void Start()
+	{
+		commands = new Commands(output, Wait);
+		Scene.StartClient(options);
+		Assert.True(Until(() => Dir.acco != null && Dir.acco.ActiveSession != null && !string.IsNullOrEmpty(Dir.acco.PublicId) && Dir.mm.IsMenuEnabled(Dir.mm.startMenu)), Log());
+	}
+
+	protected string Log()
+	{
+		return output + string.Join("\n", Engine.Exceptions);
+	}
+
+	/// <summary>
+	/// Each command, then a frame.
+	/// </summary>
+	protected void Run(params string[] lines)
+	{
+		foreach (string line in lines)
+		{
+			commands.Run(line);
+			commands.Step(Dt);
+		}
+	}
+
+	protected void Wait(float seconds)
+	{
+		for (float t = 0; t < seconds || t == 0; t += Dt)
+			commands.Step(Dt);
+	}
+
+	/// <summary>
+	/// Frames until the condition holds (answers from the backend take real time).
+	/// </summary>
+	protected bool Until(Func<bool> condition, float seconds = 30)
+	{
+		for (float t = 0; t < seconds; t += Dt)
+		{
+			if (condition())
+				return true;
+			commands.Step(Dt);
+			Thread.Sleep(1);
+		}
+		return condition();
+	}
+
+	protected bool Open(MenuController menu)
+	{
+		return Until(() => Dir.mm.IsMenuEnabled(menu) && menu.currentOperation == ElriNex.WindowController.WindowOperation.none, 10);
+	}
+
+	/// <summary>
+	/// One throw as a player makes it: past the help and offers, feet tapped in turn once the
+	/// javelin points about 45° up, the throw button pressed at the throw start line and released;
+	/// a foul runs over the line instead. Ends when the result is shown.
+	/// </summary>
+	protected void Throw(bool foul = false)
+	{
+		Assert.True(Until(() => Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting && (Dir.help != null || Dir.hud.gameObject.activeInHierarchy || Dir.mm.IsAnyMenuActive)), Log());
+		if (Dir.mm.IsMenuEnabled(Dir.mm.incentiveEquipmentMenu))
+			Run("press IncentiveEquipmentMenuController.Continue");
+		if (Dir.help != null)
+		{
+			Wait(1);
+			Run("press GameHelpController.Continue");
+		}
+		Assert.True(Until(() => Dir.help == null && Dir.hud.gameObject.activeInHierarchy && Dir.hud.currentOperation == ElriNex.WindowController.WindowOperation.none), Log());
+		Assert.True(Until(() => Math.Abs(Dir.javelin.LocalAngle - 45) < 5, 5));
+		for (int i = 0; i < 600 && Dir.rules.Phase <= ThrowPhase.Running && Dir.thrower.Position.x < (foul ? Scene.ThrowLineX + 2 : Scene.ThrowStartX - 0.5f); i++)
+			Run(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
+		if (!foul)
+			Run("press GameHUD.OnThrowButtonPressed", "wait 0.1", "press GameHUD.OnThrowButtonReleased");
+		Assert.True(Until(() => Dir.mm.IsMenuEnabled(Dir.mm.throwResultMenu)), Log());
+	}
+}
+
+public class StartJobs : JobTest
+{
+	[Fact]
+	public void Job01_FirstLaunchRegistersAGuestAndShowsTheLevels()
+	{
+		Start();
+		Assert.StartsWith("Guest ", Dir.acco.PublicName);
+		Assert.Equal("HEL", Dir.lev.levelId);
+		Assert.Equal("HEL", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		string shown = Commands.Show();
+		Assert.Contains("== StartMenuController", shown);
+		Assert.Contains("Helsinki", shown);
+		Assert.Contains("Rio", shown);
+	}
+
+	[Fact]
+	public void Job02_StartAgainLoadsTheSavedPlayerAndSyncsChanges()
+	{
+		Start();
+		string id = Dir.acco.PublicId;
+		Dir.acco.Coins = Dir.acco.SafeCoins + 123;
+		int coins = Dir.acco.Coins;
+		Dir.gm.ChangeLanguage("fi");
+		Wait(3);
+		Start();
+		Assert.Equal(id, Dir.acco.PublicId);
+		Assert.Equal(coins, Dir.acco.Coins);
+		Assert.Equal("fi", Dir.acco.LanguageCode);
+		Assert.True(Dir.acco.ActiveSession != null);
+	}
+
+	[Fact]
+	public void Job03_ProfileNameAndNationality()
+	{
+		Start();
+		Run("press StartMenuController.Settings");
+		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.PlayerProfile");
+		Assert.True(Open(Dir.mm.profileMenu));
+		Run("type PlayerProfileMenuController.nameInputField ab");
+		Assert.StartsWith("Guest ", Dir.acco.PublicName);
+		Assert.Contains("[continueButton] off", Commands.Show());
+		Run("type PlayerProfileMenuController.nameInputField Javelin Ace");
+		Assert.Equal("Javelin Ace", Dir.acco.PublicName);
+		Run("press PlayerProfileMenuController.ChooseNationality");
+		Assert.True(Open(Dir.mm.nationalitySelectionMenu));
+		MenuNationalitySelectionEntry entry = UnityEngine.Object.FindObjectsOfType<MenuNationalitySelectionEntry>()[3];
+		entry.OnSelect();
+		Assert.True(Open(Dir.mm.profileMenu));
+		Assert.Equal(entry.countryCode, Dir.acco.CountryCode);
+	}
+
+	[Fact]
+	public void Job04_SocialSignInIsRefusedAndTheAccountStays()
+	{
+		Start();
+		string id = Dir.acco.PublicId;
+		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
+		Assert.True(Open(Dir.mm.profileMenu));
+		Run("press PlayerProfileMenuController.LoginFacebook", "wait 2", "press PlayerProfileMenuController.LoginGooglePlayGames", "wait 2", "press PlayerProfileMenuController.LoginGameCenter", "wait 2");
+		Assert.Equal(id, Dir.acco.PublicId);
+		Assert.True(string.IsNullOrEmpty(Dir.acco.fbId) && string.IsNullOrEmpty(Dir.acco.gpgId) && string.IsNullOrEmpty(Dir.acco.gcId));
+		Assert.True(Dir.mm.IsMenuEnabled(Dir.mm.profileMenu));
+	}
+
+	[Fact]
+	public void Job05_AnotherPlayersAccountAndScoresAreFetched()
+	{
+		Start();
+		string otherId = Dir.acco.PublicId, otherName = Dir.acco.PublicName;
+		options.DataDir += "-b";
+		Start();
+		Assert.NotEqual(otherId, Dir.acco.PublicId);
+		Dir.mm.ShowPlayerInfoMenu(otherId);
+		Assert.True(Until(() => Commands.Show().Contains(otherName)), Commands.Show());
+	}
+}

@@ -1,0 +1,138 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Example;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class PlayJobs : JobTest
+{
+	[Fact]
+	public void Job06_PracticeThrowScoresFromTheLandingAndAFoulScoresZero()
+	{
+		Start();
+		int coins = Dir.acco.Coins;
+		Run("press MenuLevelItemController.OnClick 0");
+		Throw();
+		float d = Dir.rules.FinalScore;
+		Assert.True(d > 45, "distance " + d);
+		Assert.Equal(Dir.javelin.tip.position.x - Dir.lev.ThrowLine.transform.position.x, d, 3);
+		Assert.Contains(d.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), Commands.Show());
+		Assert.True(Dir.acco.Coins > coins);
+		Assert.True(Dir.acco.SuperSkill > 0);
+		Assert.Equal(d, Dir.hsm.GetTodaysBestResult("HEL"), 3);
+		Assert.True(Until(() => File.Exists(Path.Combine(options.DataDir, "conf.json"))));
+
+		coins = Dir.acco.Coins;
+		Run("press ThrowResultMenuController.Continue");
+		Throw(foul: true);
+		Assert.Equal(ThrowPhase.Overstepped, Dir.rules.Phase);
+		Assert.Equal(0, Dir.rules.FinalScore);
+		Assert.Equal(coins, Dir.acco.Coins);
+		Assert.Equal(d, Dir.hsm.GetTodaysBestResult("HEL"), 3);
+	}
+
+	[Fact]
+	public void Job07_ChangeLevelLoadsItsSceneAndPlayGoesOn()
+	{
+		Start();
+		Run("press MenuLevelItemController.OnClick 1");
+		Assert.True(Until(() => SceneManager.GetActiveScene().name == "LA" && Dir.lev.levelId == "LA" && Dir.thrower != null), Log());
+		Throw();
+		Assert.True(Dir.hsm.GetTodaysBestResult("LA") > 0);
+		Assert.Equal(0, Dir.hsm.GetTodaysBestResult("HEL"));
+	}
+
+	[Fact]
+	public void Job08_OfflineCompetitionAgainstARecordedOpponent()
+	{
+		// The opponent: another player's three practice throws, made into an entry by the game.
+		Start();
+		Run("press MenuLevelItemController.OnClick 0");
+		for (int i = 0; i < 3; i++)
+		{
+			Throw();
+			Run("press ThrowResultMenuController.Continue");
+		}
+		OurWebScore entry = Dir.cgc.MakeCompetitionEntry(Dir.gm.ThrowRecords.Skip(Dir.gm.ThrowRecords.Count - 4).Take(3).ToList());
+		Assert.NotNull(entry);
+
+		options.DataDir += "-b";
+		Start();
+		Dir.acco.Coins = Dir.acco.SafeCoins + 1000;
+		int coins = Dir.acco.Coins;
+		Dir.mm.ShowOfferCompetitionMenu(entry);
+		Assert.True(Open(Dir.mm.offerCompetitionMenu));
+		Run("press OfferCompetitionMenuController.Pay");
+		Assert.Equal(GameMode.Competition, Dir.gm.CurrentMode);
+		Assert.True(Dir.acco.Coins < coins);
+		int own = 0, theirs = 0;
+		while (own + theirs < 6)
+		{
+			Assert.True(Until(() => Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting || Dir.mm.IsMenuEnabled(Dir.mm.throwResultMenu)), Log());
+			if (Dir.cgc.IsCompetitorsTurn)
+			{
+				theirs++;
+				Assert.True(Until(() => Dir.mm.IsMenuEnabled(Dir.mm.throwResultMenu), 60), Log());
+			}
+			else
+			{
+				own++;
+				Throw();
+			}
+			Run("press ThrowResultMenuController.Continue");
+		}
+		Assert.Equal(3, own);
+		Assert.True(Open(Dir.mm.competitionResultMenu), Log());
+		bool won = Dir.cgc.PlayerWon;
+		int before = Dir.acco.Coins;
+		Run("press CompetitionResultMenuController.Continue");
+		Assert.Equal(CompetitionState.Closed, Dir.cgc.State);
+		Assert.Equal(won ? before + Dir.cgc.Bet : before, Dir.acco.Coins);
+		Assert.Contains(Enumerable.Range(0, Dir.hsm.LeagueCompetitionList.Count), i => Dir.hsm.LeagueCompetitionList.GetPlayerId(i) == Dir.hsm.EntryId);
+	}
+
+	[Fact]
+	public void Job09_FastForwardAbortMenuAndHelp()
+	{
+		Start();
+		Run("press MenuLevelItemController.OnClick 0");
+		Throw();
+		Run("press ThrowResultMenuController.Continue");
+		// Fast forward before the throw scores it at once; the session menu can continue or end.
+		Assert.True(Until(() => Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting && Dir.hud.gameObject.activeInHierarchy && Dir.hud.currentOperation == ElriNex.WindowController.WindowOperation.none), Log());
+		Run("press GameHUD.FastForward");
+		Assert.True(Until(() => Dir.mm.IsMenuEnabled(Dir.mm.throwResultMenu) || Dir.gm.Throws == 2), Log());
+		Assert.Equal(2, Dir.gm.Throws);
+		Run("press ThrowResultMenuController.Continue");
+		Assert.True(Until(() => Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting && Dir.hud.gameObject.activeInHierarchy && Dir.hud.currentOperation == ElriNex.WindowController.WindowOperation.none), Log());
+		Run("press GameHUD.OnMenuButtonPressed");
+		Assert.True(Open(Dir.mm.abortSessionMenu));
+		Run("press AbortSessionMenuController.ContinueSession");
+		Assert.True(Until(() => Dir.hud.gameObject.activeInHierarchy));
+		Run("press GameHUD.OnMenuButtonPressed");
+		Assert.True(Open(Dir.mm.abortSessionMenu));
+		Run("press AbortSessionMenuController.Help");
+		Assert.True(Until(() => Dir.help != null), Log());
+		Run("press GameHelpController.Next", "press GameHelpController.Next", "press GameHelpController.Next", "press GameHelpController.Next", "press GameHelpController.Next");
+		Assert.True(Until(() => Dir.help == null));
+		Run("press GameHUD.OnMenuButtonPressed");
+		Assert.True(Open(Dir.mm.abortSessionMenu));
+		Run("press AbortSessionMenuController.EndSession");
+		Assert.True(Open(Dir.mm.startMenu));
+	}
+
+	[Fact]
+	public void Job10_SpecialThrowsWhenTheThrowerHasThem()
+	{
+		Start();
+		Dir.acco.AddThrowerRage(Dir.acco.ActiveThrowerId);
+		Dir.acco.ActivateThrowerRage(Dir.acco.ActiveThrowerId);
+		Run("press MenuLevelItemController.OnClick 0");
+		Throw();
+		Run("press ThrowResultMenuController.Continue");
+		Assert.True(Until(() => Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting));
+		Assert.True(Dir.gm.IsRageThrow || Dir.gm.CurrentThrowRecord.wasRageOn, "rage");
+	}
+}

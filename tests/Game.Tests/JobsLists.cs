@@ -1,0 +1,68 @@
+using UnityEngine;
+using Xunit;
+
+public class ListAndSettingJobs : JobTest
+{
+	[Fact]
+	public void Job19_ScoresGoToTheBackendAndTheListsComeBack()
+	{
+		Start();
+		Run("type PlayerProfileMenuController.nameInputField Thrower One");
+		Dir.gm.ChangeCountryCode("FI");
+		Dir.acco.PublicName = "Thrower One";
+		Run("press MenuLevelItemController.OnClick 0");
+		Throw();
+		float d = Dir.rules.FinalScore;
+		Run("press ThrowResultMenuController.ShowTops");
+		Assert.True(Open(Dir.mm.topsMenu), Log());
+		Assert.True(Until(() => Commands.Show().Contains(d.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture))), Commands.Show());
+		Wait(5);
+
+		options.DataDir += "-b";
+		Start();
+		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL") != null && Dir.hsm.GetWorldDailyTop("HEL").Count > 0), Log());
+		Assert.Equal(d, Dir.hsm.GetWorldDailyTop("HEL").GetBestScore(), 2);
+	}
+
+	[Fact]
+	public void Job20_LeagueStandingsAndTheLeagueChangedNotice()
+	{
+		Start();
+		Run("press StartMenuController.LeagueStandings");
+		Assert.True(Open(Dir.mm.leagueStandingsMenu));
+		Assert.Equal(LeagueStandingsMenuController.Mode.Daily, LeagueStandingsMenuController.CurrentMode);
+		Run("press LeagueStandingsMenuController.ToggleMode");
+		Assert.Equal(LeagueStandingsMenuController.Mode.Weekly, LeagueStandingsMenuController.CurrentMode);
+		Run("press LeagueStandingsMenuController.Continue");
+		Assert.True(Open(Dir.mm.startMenu));
+		Dir.mm.ShowLeagueChangedMenu();
+		Assert.True(Open(Dir.mm.leagueChangedMenu));
+		Run("press LeagueChangedMenuController.Continue");
+		Assert.Equal(Dir.acco.RankingLeague, Dir.acco.InformedRankingLeague);
+		Assert.True(Open(Dir.mm.startMenu));
+	}
+
+	[Fact]
+	public void Job21_SoundLanguageAndControls()
+	{
+		Start();
+		Run("press StartMenuController.Settings");
+		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.ToggleSounds");
+		Assert.Equal(0, AudioListener.volume);
+		Run("press SettingsMenuController.ToggleSounds");
+		Assert.Equal(1, AudioListener.volume);
+		Run("press SettingsMenuController.LanguageMenu");
+		Assert.True(Open(Dir.mm.languageMenu));
+		Run("press LanguageMenuController.SetLanguage fi");
+		Assert.Equal("fi", Dir.acco.LanguageCode);
+		Assert.Equal("fi", Dir.lm.language);
+		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.ControlsMenu");
+		Assert.True(Open(Dir.mm.adjustControlsMenu));
+		Vector3 p = Dir.mm.adjustControlsMenu.movableThrowButton.transform.position;
+		Run("touch " + p.x + " " + p.y, "move " + (p.x - 50) + " " + (p.y + 20), "release");
+		Run("press AdjustControlsMenuController.Continue");
+		Assert.NotNull(Dir.acco.preferredThrowButtonPos);
+	}
+}

@@ -1,0 +1,146 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class ShopJobs : JobTest
+{
+	void ShowEquipment(string id)
+	{
+		Run("press StartMenuController.Shop");
+		Assert.True(Open(Dir.mm.shopRootMenu));
+		Run("press ShopRootMenuController.Equipment");
+		Assert.True(Open(Dir.mm.equipmentMenu));
+		MenuEquipmentRowController row = Object.FindObjectsOfType<MenuEquipmentRowController>().First(r => r.Equipment.equipmentId == id);
+		row.OnClicked();
+		Assert.True(Open(Dir.mm.equipmentInfoMenu), Log());
+	}
+
+	[Fact]
+	public void Job11_EquipmentIsBoughtWithCoinsAndActivated()
+	{
+		Start();
+		ShowEquipment("shoes_speed");
+		Run("press EquipmentInfoMenuController.Buy");
+		Assert.False(Dir.acco.OwnedEquipment.ContainsKey("shoes_speed"));
+		Run("press EquipmentInfoMenuController.Back");
+		Run("press EquipmentMenuController.Continue");
+		Dir.acco.Coins = Dir.acco.SafeCoins + 600;
+		Dir.mm.ShowStartMenu();
+		Assert.True(Open(Dir.mm.startMenu));
+		ShowEquipment("shoes_speed");
+		Run("press EquipmentInfoMenuController.Buy");
+		Assert.True(Dir.acco.OwnedEquipment.ContainsKey("shoes_speed"));
+		Assert.Contains("shoes_speed", Dir.acco.EnabledEquipment);
+		Assert.Equal(100, Dir.acco.Coins);
+		Assert.True(Open(Dir.mm.equipmentMenu));
+	}
+
+	[Fact]
+	public void Job12_ThrowersAreBoughtUpgradedAndGivenGoodies()
+	{
+		Start();
+		Dir.acco.Coins = Dir.acco.SafeCoins + 100000;
+		Dir.mm.ShowThrowerMenu("veteran");
+		Assert.True(Open(Dir.mm.throwerMenu));
+		Run("press ThrowerMenuController.BuyThrower");
+		Assert.Equal("veteran", Dir.acco.ActiveThrowerId);
+		Assert.True(Dir.acco.OwnsThrower("veteran"));
+		int coins = Dir.acco.Coins;
+		Dir.mm.ShowStrengthUpgradeMenu("veteran");
+		Assert.True(Open(Dir.mm.throwerUpgradeMenu));
+		Run("press ThrowerUpgradeMenuController.Upgrade");
+		Assert.Equal(2, Dir.acco.ThrowerStrength(Dir.acco.ActiveThrower));
+		Assert.True(Dir.acco.Coins < coins);
+		Dir.mm.ShowThrowerRageMenu("veteran");
+		Assert.True(Open(Dir.mm.throwerGoodieMenu));
+		Run("press ThrowerGoodieMenuController.BuyGoodie", "press ThrowerGoodieMenuController.ActivateGoodie");
+		Assert.True(Dir.acco.ThrowerRageActive(Dir.acco.ActiveThrower));
+	}
+
+	[Fact]
+	public void Job13_BuyingCoinsFailsAndNoCoinsAreAdded()
+	{
+		Start();
+		int coins = Dir.acco.Coins;
+		Dir.mm.ShowBuyMenu(Dir.gm.GetEquipment("javelin_pro"), false);
+		Assert.True(Open(Dir.mm.buyMenu));
+		Run("press BuyMenuController.Buy1");
+		Assert.True(Open(Dir.mm.purchasedMenu), Log());
+		Assert.True(Until(() => Dir.iap.failedPurchases.Count > 0), Log());
+		Wait(1);
+		Run("press PurchasedMenuController.Continue");
+		Wait(1);
+		Assert.Equal(coins, Dir.acco.Coins);
+		Assert.Empty(Dir.iap.succeededPurchases);
+	}
+
+	[Fact]
+	public void Job14_IncentiveOfferForCoinsOrAnAd()
+	{
+		Start();
+		Dir.acco.Coins = Dir.acco.SafeCoins + 1000;
+		Run("press MenuLevelItemController.OnClick 0");
+		JavelinEquipment drink = Dir.gm.GetEquipment("energy_drink");
+		Dir.mm.ShowIncentiveEquipmentMenu(drink);
+		Assert.True(Open(Dir.mm.incentiveEquipmentMenu));
+		Run("press IncentiveEquipmentMenuController.Buy");
+		Assert.Equal(1000 - drink.costCoins, Dir.acco.Coins);
+		Assert.True(Dir.acco.OwnedEquipment.ContainsKey("energy_drink"));
+		int owned = Dir.acco.OwnedEquipment["energy_drink"].Count;
+		Dir.mm.ShowIncentiveEquipmentMenu(drink);
+		Assert.True(Open(Dir.mm.incentiveEquipmentMenu));
+		Run("press IncentiveEquipmentMenuController.WatchAd", "wait 3");
+		Assert.Equal(owned + (Dir.adm.VideoShowCount > 0 ? 1 : 0), Dir.acco.OwnedEquipment["energy_drink"].Count);
+	}
+
+	[Fact]
+	public void Job15_NewAchievementsAreClaimedForCoins()
+	{
+		Start();
+		Dir.acco.SetSuperSkillDistance(Dir.gm.GetLevel("HEL"), Dir.gm.Now, 150f, true);
+		Assert.True(Dir.achm.HasNewAchievements);
+		int reward = Dir.achm.NewAchievements.Sum(a => a.rewardCoins), coins = Dir.acco.Coins;
+		Run("press StartMenuController.Achievements");
+		Assert.True(Open(Dir.mm.achievementsMenu));
+		Run("key Escape");
+		Assert.Equal(coins + reward, Dir.acco.Coins);
+		Assert.False(Dir.achm.HasNewAchievements);
+	}
+
+	[Fact]
+	public void Job16_SuperSkillBreakdown()
+	{
+		Start();
+		Dir.acco.SetSuperSkillDistance(Dir.gm.GetLevel("HEL"), Dir.gm.Now, 60f, true);
+		Dir.mm.ShowSuperSkillInfoMenu();
+		Assert.True(Open(Dir.mm.superSkillInfoMenu));
+		Wait(3);
+		Assert.Contains(Dir.acco.SuperSkill.ToString("0"), Commands.Show());
+	}
+
+	[Fact]
+	public void Job17_RatingPromptAndLinksOpenUrls()
+	{
+		Start();
+		Dir.mm.ShowAskRatingMenu();
+		Assert.True(Open(Dir.mm.askRatingMenu));
+		Run("press AskRatingMenuController.OpenRating");
+		Run("press StartMenuController.Settings");
+		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.GameInfo");
+		Assert.True(Open(Dir.mm.gameInfoMenu));
+		Run("press GameInfoMenuController.PrivacyPolicy", "press GameInfoMenuController.MoreGames");
+		Assert.True(Application.openedUrls.Count >= 3, string.Join(" ", Application.openedUrls));
+	}
+
+	[Fact]
+	public void Job18_ShareWritesAScreenshot()
+	{
+		Start();
+		Run("press MenuLevelItemController.OnClick 0");
+		Throw();
+		Run("press ThrowResultMenuController.Share", "wait 2");
+		Assert.NotEmpty(Directory.GetFiles(options.DataDir, "*.png", SearchOption.AllDirectories));
+	}
+}

@@ -1,5 +1,5 @@
 // Stand-in for Unity's 2D physics: Rigidbody2D moved each FixedUpdate (velocity, gravity, drag, forces), Collider2D bounds,
-// Physics2D.Linecast against the colliders on the given layers, LayerMask with named layers (the start may register more).
+// a falling body resting on static colliders, Physics2D.Linecast against the colliders on the given layers, LayerMask with named layers (the start may register more).
 using System;
 using System.Collections.Generic;
 
@@ -85,11 +85,29 @@ namespace UnityEngine
 			velocity *= Mathf.Clamp01(1 - drag * dt);
 			force = Vector2.zero;
 			position += velocity * dt;
+			Land();
 			if (!freezeRotation && angularVelocity != 0)
 			{
 				angularVelocity *= Mathf.Clamp01(1 - angularDrag * dt);
 				transform.Rotate(0, 0, angularVelocity * dt);
 			}
+		}
+
+		// A falling body's colliders come to rest on top of the static colliders (ones without a body) they reach.
+		void Land()
+		{
+			foreach (var c in GetComponents<Collider2D>())
+				foreach (var s in Engine.colliders)
+				{
+					if (velocity.y > 0 || c.isTrigger || s.isTrigger || s.destroyed || !s.enabled || !s.gameObject.activeInHierarchy || !Engine.IsLive(s.gameObject) || s.attachedRigidbody != null)
+						continue;
+					Bounds b = c.bounds, sb = s.bounds;
+					if (b.min.y < sb.max.y && b.max.y > sb.max.y && b.max.x > sb.min.x && b.min.x < sb.max.x)
+					{
+						position += new Vector2(0, sb.max.y - b.min.y);
+						velocity.y = 0;
+					}
+				}
 		}
 	}
 

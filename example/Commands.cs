@@ -156,6 +156,8 @@ namespace Example
 				sb.Append("== ").AppendLine(menu.GetType().Name);
 				foreach (Component c in menu.GetComponentsInChildren<Component>())
 				{
+					if (c.transform.parent != null && c.transform.parent.GetComponent<ElriNex.CounterField>() != null)
+						continue;
 					if (c is TextMeshProUGUI tmp && tmp.enabled && !string.IsNullOrEmpty(tmp.text))
 						sb.Append("  ").Append(c.name).Append(": ").AppendLine(tmp.text.Replace("\n", " / "));
 					else if (c is Text text && text.enabled && !string.IsNullOrEmpty(text.text))

@@ -40,7 +40,7 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (var g in objects)
+			foreach (var g in objects.ToArray())
 				MarkDestroyed(g);
 			objects.Clear(); behaviours.Clear(); toStart.Clear(); coroutines.Clear(); invokes.Clear(); toDestroy.Clear();
 			bodies.Clear(); colliders.Clear(); scenes.Clear(); Exceptions.Clear();

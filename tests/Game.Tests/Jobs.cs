@@ -157,7 +157,7 @@ public class StartJobs : JobTest
 		MenuNationalitySelectionEntry entry = UnityEngine.Object.FindObjectsOfType<MenuNationalitySelectionEntry>()[3];
 		entry.OnSelect();
 		Assert.True(Open(Dir.mm.profileMenu));
-		Assert.Equal(entry.countryCode, Dir.acco.CountryCode);
+		Assert.Equal(entry.countryCodeText.text, Dir.acco.CountryCode);
 	}
 
 	[Fact]

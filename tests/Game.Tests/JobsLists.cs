@@ -1,3 +1,4 @@
+using Example;
 using UnityEngine;
 using Xunit;
 
@@ -21,7 +22,7 @@ public class ListAndSettingJobs : JobTest
 		options.DataDir += "-b";
 		Start();
 		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL") != null && Dir.hsm.GetWorldDailyTop("HEL").Count > 0), Log());
-		Assert.Equal(d, Dir.hsm.GetWorldDailyTop("HEL").GetBestScore(), 2);
+		Assert.Equal(d, Dir.hsm.GetWorldDailyTop("HEL").GetScore(0).Value, 2);
 	}
 
 	[Fact]

@@ -133,6 +133,6 @@ public class PlayJobs : JobTest
 		Throw();
 		Run("press ThrowResultMenuController.Continue");
 		Assert.True(Until(() => Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting));
-		Assert.True(Dir.gm.IsRageThrow || Dir.gm.CurrentThrowRecord.wasRageOn, "rage");
+		Assert.True(Dir.gm.IsRageThrow() || Dir.gm.CurrentThrowRecord.wasRageOn, "rage");
 	}
 }

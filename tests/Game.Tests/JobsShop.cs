@@ -1,3 +1,4 @@
+using Example;
 using System.IO;
 using System.Linq;
 using UnityEngine;

@@ -188,6 +188,10 @@ namespace Example
 			j.tailParticleSystem.AddComponent<ParticleSystem>();
 			j.tailParticleSystem.SetActive(false);
 			j.problemParticleSystem.AddComponent<ParticleSystem>();
+			Animator wobble = Child<Animator>(j, "wobble");
+			wobble.gameObject.SetActive(false);
+			j.wobblingVisualizations = new[] { wobble };
+			j.wobblingVisualizationDragLimits = new[] { 0.05f };
 			return j;
 		}
 
@@ -307,8 +311,8 @@ namespace Example
 
 		/// <summary>
 		/// Sets each unset public or [SerializeField] field of an engine object type: a field named
-		/// *Prefab gets a prefab of its own, any other a new child object (a button inside an area);
-		/// arrays of assets get one blank asset. Fills the game's components it makes in turn;
+		/// *Prefab gets a prefab of its own, any other a new child object (a button inside an area).
+		/// Unset arrays and lists become empty, as Unity loads them; arrays of assets get one blank. Fills the game's components it makes in turn;
 		/// menus start closed.
 		/// </summary>
 		public static void Fill(Component c, int depth)
@@ -319,8 +323,10 @@ namespace Example
 					Type ft = f.FieldType;
 					if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(HideInInspector), false))
 						continue;
-					if (ft.IsArray && f.GetValue(c) == null && typeof(UnityEngine.Object).IsAssignableFrom(ft.GetElementType()))
+					if (ft.IsArray && f.GetValue(c) == null)
 						f.SetValue(c, Blanks(ft.GetElementType()));
+					if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && f.GetValue(c) == null)
+						f.SetValue(c, Activator.CreateInstance(ft));
 					if (!(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract || ft == typeof(MonoBehaviour)
 						|| (f.GetValue(c) as UnityEngine.Object) != null || depth > 4)
 						continue;
@@ -347,7 +353,7 @@ namespace Example
 
 		static Array Blanks(Type element)
 		{
-			if (element.IsAbstract || typeof(Component).IsAssignableFrom(element) || element == typeof(GameObject))
+			if (!typeof(UnityEngine.Object).IsAssignableFrom(element) || element.IsAbstract || typeof(Component).IsAssignableFrom(element) || element == typeof(GameObject))
 				return Array.CreateInstance(element, 0);
 			Array a = Array.CreateInstance(element, 1);
 			a.SetValue(Activator.CreateInstance(element, true), 0);

@@ -103,7 +103,7 @@ public abstract class JobTest : IDisposable
 		for (int i = 0; i < 600 && Dir.rules.Phase <= ThrowPhase.Running && Dir.thrower.Position.x < (foul ? Scene.ThrowLineX + 2 : Scene.ThrowStartX - 0.5f); i++)
 			Run(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
 		if (!foul)
-			Run("press GameHUD.OnThrowButtonPressed", "wait 0.1", "press GameHUD.OnThrowButtonReleased");
+			Run("press GameHUD.OnThrowButtonPressed", "press GameHUD.OnThrowButtonReleased");
 		Assert.True(Until(() => Dir.mm.IsMenuEnabled(Dir.mm.throwResultMenu)), Log());
 	}
 }

@@ -121,7 +121,7 @@ namespace UnityEngine
 			i.Awake = Make(FindMethod(t, "Awake", 0)); i.OnEnable = Make(FindMethod(t, "OnEnable", 0)); i.Start = Make(FindMethod(t, "Start", 0));
 			i.Update = Make(FindMethod(t, "Update", 0)); i.FixedUpdate = Make(FindMethod(t, "FixedUpdate", 0)); i.LateUpdate = Make(FindMethod(t, "LateUpdate", 0));
 			i.OnDisable = Make(FindMethod(t, "OnDisable", 0)); i.OnDestroy = Make(FindMethod(t, "OnDestroy", 0));
-			i.OnLevelWasLoaded = FindMethod(t, "OnLevelWasLoaded", -1); i.OnApplicationPause = FindMethod(t, "OnApplicationPause", -1);
+			i.OnLevelWasLoaded = FindMethod(t, "OnLevelWasLoaded", -1); i.OnApplicationPause = FindMethod(t, "OnApplicationPause", 1);
 			infos[t] = i;
 			return i;
 		}

@@ -341,10 +341,13 @@ public class MenuManager : MonoBehaviour
 	public void ShowLoginRejectedMenu() { ShowMenu(loginRejectedMenu); }
 	public void ShowAbuseNotifyMenu() { ShowMenu(abuseNotifyMenu); }
 
+	/// <summary>
+	/// The buy-in lays out the buttons by what is shown, so it is set once the menu is open.
+	/// </summary>
 	public void ShowEnterOnlineCompetitionMenu(int buyIn)
 	{
-		enterOnlineCompetitionMenu.BuyIn = buyIn;
 		ShowMenu(enterOnlineCompetitionMenu);
+		enterOnlineCompetitionMenu.BuyIn = buyIn;
 	}
 
 	public void ShowReportAbuseMenu(ConsoleMessage message)

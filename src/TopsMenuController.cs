@@ -51,6 +51,11 @@ public class TopsMenuController : MenuController
 		}
 		rows.Clear();
 
+		// A player without a league has no league level list yet.
+		if (list == null)
+		{
+			return;
+		}
 		for (int i = 0; i < list.Entries.Count; i++)
 		{
 			MenuTopsRowController row = Instantiate(topsRowPrefab);

@@ -290,7 +290,7 @@ public class CompetitionGameController : GameController {
 			if (list != null) {
 				int? time =
 				list.Add(Dir.hsm.EntryId, Dir.hsm.EntryName, list.listName,
-				         Dir.rules.FinalScore, Dir.gm.Now, entry.pubData);
+				         entry.score, Dir.gm.Now, entry.pubData);
 			}
 		} catch (Exception e) {
 			SLog.e("CompetitionGameController::CloseCompetition - caught Exception " + e.Message +
@@ -337,7 +337,7 @@ public class CompetitionGameController : GameController {
 		// Keys must match the Get* readers: cc, ss, ee, tr and ct.
 		Dictionary<string, object> pubData = new Dictionary<string, object> {
 			{ "cc", Dir.acco.CountryCode },
-			{ "ss", Dir.thrower.SuperSkill.ReadValue (null) },
+			{ "ss", Dir.acco.SuperSkill },
 			{ "ee", Dir.acco.EnabledEquipment },
 			{ "tr", Dir.acco.ActiveThrower },
 			{ "ct", dicts },

@@ -9,15 +9,17 @@ namespace Example
 	/// <summary>
 	/// `client [--backend URL] [--appkey KEY] [--data DIR]`: builds the game's scene and runs it at
 	/// real time (about 60 frames a second), reading one typed command a line from stdin between
-	/// frames; at the end of stdin, or on quit, it stops.
+	/// frames; at the end of stdin, or on quit, it stops. `server ... netaddress A netport N ...`: the
+	/// same scene, which the game's startup parameter "server" makes the dedicated server (the
+	/// game reads the other parameters itself); it runs until quit.
 	/// </summary>
 	public static class Program
 	{
 		public static int Main(string[] args)
 		{
-			if (args.Length == 0 || args[0] != "client")
+			if (args.Length == 0 || (args[0] != "client" && args[0] != "server"))
 			{
-				Console.Error.WriteLine("usage: Example client [--backend URL] [--appkey KEY] [--data DIR]");
+				Console.Error.WriteLine("usage: Example client|server [--backend URL] [--appkey KEY] [--data DIR] [server: netaddress A netport N minpoolsize N ...]");
 				return 2;
 			}
 			Options o = Options.Parse(args);
@@ -43,7 +45,7 @@ namespace Example
 				{
 					if (lines.TryTake(out string line))
 						commands.Run(line);
-					else if (lines.IsCompleted)
+					else if (lines.IsCompleted && args[0] == "client")
 						break;
 				}
 				int sleep = (int)((last + 1 / 60.0 - clock.Elapsed.TotalSeconds) * 1000);

@@ -74,6 +74,10 @@ namespace Example
 			iap.productId2 = "coins_medium"; iap.coins2 = 5000;
 			iap.productId3 = "coins_large"; iap.coins3 = 15000;
 			Data(gm);
+			// The network prefabs registered with the scene's NetworkManager: the player, and what the server spawns.
+			gm.networkManagerPrefab.playerPrefab = Engine.Prefab("Player");
+			gm.networkManagerPrefab.playerPrefab.AddComponent<JavelinNetworkPlayer>();
+			gm.networkManagerPrefab.spawnPrefabs = new List<GameObject> { gm.serverControllerPrefab.competitionPrefab.gameObject, gm.serverControllerPrefab.roomPrefab.gameObject };
 			root.SetActive(true);
 			return gm;
 		}

@@ -23,6 +23,6 @@ public enum OnlineGameState { None, Menu, WaitingMatchedGame, CreatingFriendGame
 public enum EquipmentType { Javelin, Shoes, Consumable }
 
 // Sent over the network as an Int32.
-public enum ConsoleMessageType { StartGame, Reconnected, Dropped, LeaveCompetition, ChatMsg, Chat = ChatMsg }
+public enum ConsoleMessageType { StartGame, Reconnected, Dropped, LeaveCompetition, Chat }
 
-public enum PlayerInitResult { Ok, GameContinues, InvalidPlayerInfo, IncompatibleVersion, RejectDuplicateLogin, Success = Ok }
+public enum PlayerInitResult { Success, GameContinues, InvalidPlayerInfo, IncompatibleVersion, RejectDuplicateLogin }

@@ -105,7 +105,7 @@ public class GameManager : Singleton<GameManager>
 		return true;
 	}
 
-	public bool IsClient { get{ return true; }}
+	public bool IsClient { get{ return !HasStartupParam("server"); }}
 	public bool IsDebug
 	{
 		get
@@ -637,6 +637,9 @@ public class GameManager : Singleton<GameManager>
 		// This will take care of all needed network tasks - all other network communication
 		// must wait for its completion.
 		LoginAccount();
+		// The startup parameter "server" makes this the dedicated server.
+		if(!IsClient)
+			DontDestroyOnLoad(Instantiate(serverControllerPrefab));
 
 		GameAnalytics.NewDesignEvent("GameRun", GameStartCount);
 	}

@@ -63,6 +63,9 @@ public class JavelinNetworkPlayer : NetworkBehaviour
 				cliPeers = new List<JavelinNetworkPlayer>();
 			}
 			cliPeers.Add(this);
+			if (PlayerCreatedCallbacks != null) {
+				PlayerCreatedCallbacks(this);
+			}
 
 		} else {
 			srvSimulatedCompetitions = new List<NetworkCompetitionState>();

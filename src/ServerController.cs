@@ -207,7 +207,7 @@ public class ServerController : Singleton<ServerController> {
 			}
 		}
 		
-		return PlayerInitResult.Ok;
+		return PlayerInitResult.Success;
 	}
 	
 	void CloseCompetition(NetworkCompetitionState comp) {
@@ -796,7 +796,7 @@ public class ServerController : Singleton<ServerController> {
 			}
 			
 			// == Establish session ==
-			if (Dir.acco.HasEffectiveCredentials() && (Dir.acco.ActiveSession == null || (DateTime.Now - Dir.acco.ActiveSession.ValidTo).TotalSeconds < 300)) {
+			if (Dir.acco.HasEffectiveCredentials() && (Dir.acco.ActiveSession == null || (Dir.acco.ActiveSession.ValidTo - DateTime.Now).TotalSeconds < 300)) {
 				// reacquire session
 				LoginRequest loginRequest = WebAccounts.Instance.Login(Dir.acco, Dir.acco.effectiveCredentials[0]);
 				while (loginRequest.Result == WebApiRequest.RequestResult.Pending) {
@@ -937,7 +937,7 @@ public class ServerController : Singleton<ServerController> {
 			return;
 		}
 		
-		ConsoleMessage consoleMessage = new ConsoleMessage() { msgType=ConsoleMessageType.ChatMsg, serverTime=Time.realtimeSinceStartup, sender=player.info.publicId, message=message};
+		ConsoleMessage consoleMessage = new ConsoleMessage() { msgType=ConsoleMessageType.Chat, serverTime=Time.realtimeSinceStartup, sender=player.info.publicId, message=message};
 		player.srvCompetition.consoleMessages.Add(consoleMessage);
 		
 	}

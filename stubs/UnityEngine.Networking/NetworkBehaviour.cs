@@ -1,6 +1,7 @@
 // Stand-in for Unity's UNet NetworkBehaviour: the role and owner of its object (from the NetworkIdentity), SyncVar dirty bits, the serialize / observer hooks the weaver's code overrides, and sync-list message delegates.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Networking
 {
@@ -58,17 +59,63 @@ namespace UnityEngine.Networking
 			SetDirtyBit(dirtyBit);
 		}
 
-		public virtual bool OnSerialize(NetworkWriter writer, bool initialState)
+		static readonly Dictionary<Type, FieldInfo[]> syncVars = new Dictionary<Type, FieldInfo[]>();
+		object[] syncVarsSent;
+
+		static FieldInfo[] SyncVars(Type type)
 		{
-			if (!initialState)
-				writer.WritePackedUInt32(0);
-			return false;
+			FieldInfo[] fs;
+			if (!syncVars.TryGetValue(type, out fs))
+				syncVars[type] = fs = Array.FindAll(type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic), f => f.IsDefined(typeof(SyncVarAttribute), false));
+			return fs;
 		}
 
+		/// <summary>
+		/// What the weaver writes for a class's [SyncVar] fields: all of them for the initial state, else a mask of those changed
+		/// since the last call and their values.
+		/// </summary>
+		public virtual bool OnSerialize(NetworkWriter writer, bool initialState)
+		{
+			FieldInfo[] fs = SyncVars(GetType());
+			if (initialState)
+			{
+				foreach (var f in fs)
+					writer.WriteValue(f.GetValue(this), f.FieldType);
+				return fs.Length > 0;
+			}
+			if (syncVarsSent == null)
+				syncVarsSent = new object[fs.Length];
+			uint mask = 0;
+			for (int i = 0; i < fs.Length; i++)
+				if (!Equals(fs[i].GetValue(this), syncVarsSent[i]))
+					mask |= 1u << i;
+			writer.WritePackedUInt32(mask);
+			for (int i = 0; i < fs.Length; i++)
+				if ((mask & (1u << i)) != 0)
+				{
+					syncVarsSent[i] = fs[i].GetValue(this);
+					writer.WriteValue(syncVarsSent[i], fs[i].FieldType);
+				}
+			return mask != 0;
+		}
+
+		/// <summary>Reads what OnSerialize wrote; a changed value goes through its hook, which sets the field.</summary>
 		public virtual void OnDeserialize(NetworkReader reader, bool initialState)
 		{
-			if (!initialState)
-				reader.ReadPackedUInt32();
+			FieldInfo[] fs = SyncVars(GetType());
+			uint mask = initialState ? uint.MaxValue : reader.ReadPackedUInt32();
+			for (int i = 0; i < fs.Length; i++)
+			{
+				if ((mask & (1u << i)) == 0)
+					continue;
+				object v = reader.ReadValue(fs[i].FieldType);
+				string hook = fs[i].GetCustomAttribute<SyncVarAttribute>().hook;
+				MethodInfo m = initialState || hook == null ? null : Engine.FindMethod(GetType(), hook, 1);
+				if (m != null)
+					m.Invoke(this, new[] { v });
+				else
+					fs[i].SetValue(this, v);
+			}
 		}
 
 		public virtual bool OnCheckObserver(NetworkConnection conn)

@@ -35,7 +35,7 @@ namespace UnityEngine.Networking
 		{
 			this.serverIp = serverIp;
 			this.serverPort = serverPort;
-			Debug.LogWarning("NetworkClient::Connect - no transport to reach " + serverIp + ":" + serverPort + ".");
+			NetTransport.Connect(this, serverIp, serverPort);
 		}
 
 		public void RegisterHandler(short msgType, NetworkMessageDelegate handler)

@@ -53,13 +53,22 @@ namespace UnityEngine.Networking
 				return;
 			observers_.Add(conn);
 			conn.visList.Add(this);
+			NetTransport.SendSpawn(this, conn);
+		}
+
+		internal void RemoveObserver(NetworkConnection conn, short message)
+		{
+			if (!observers_.Remove(conn))
+				return;
+			conn.visList.Remove(this);
+			if (message != 0)
+				NetTransport.SendDestroy(this, conn, message);
 		}
 
 		internal void ClearObservers()
 		{
-			foreach (var conn in observers_)
-				conn.visList.Remove(this);
-			observers_.Clear();
+			foreach (var conn in observers_.ToArray())
+				RemoveObserver(conn, NetTransport.ObjectDestroy);
 		}
 
 		/// <summary>
@@ -85,10 +94,7 @@ namespace UnityEngine.Networking
 			}
 			foreach (var conn in observers_.ToArray())
 				if (!set.Contains(conn))
-				{
-					observers_.Remove(conn);
-					conn.visList.Remove(this);
-				}
+					RemoveObserver(conn, NetTransport.ObjectHide);
 			foreach (var conn in set)
 				if (conn != null && conn.isReady)
 					AddObserver(conn);

@@ -39,6 +39,7 @@ namespace UnityEngine.Networking
 
 		public NetworkClient StartClient()
 		{
+			NetTransport.manager = this;
 			client = new NetworkClient();
 			client.RegisterHandler(MsgType.Connect, m => OnClientConnect(m.conn));
 			client.RegisterHandler(MsgType.Disconnect, m => OnClientDisconnect(m.conn));
@@ -56,6 +57,7 @@ namespace UnityEngine.Networking
 			{
 				client.Shutdown();
 				client = null;
+				NetTransport.DestroyClientObjects();
 			}
 			isNetworkActive = NetworkServer.active;
 		}

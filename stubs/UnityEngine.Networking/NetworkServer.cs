@@ -23,6 +23,8 @@ namespace UnityEngine.Networking
 
 		public static bool Listen(int serverPort)
 		{
+			if (!NetTransport.Listen(serverPort))
+				return false;
 			listenPort = serverPort;
 			active = true;
 			return true;
@@ -30,6 +32,7 @@ namespace UnityEngine.Networking
 
 		public static void Shutdown()
 		{
+			NetTransport.StopListening();
 			foreach (var conn in connections_.ToArray())
 				conn.Disconnect();
 			connections_.Clear();
@@ -59,7 +62,10 @@ namespace UnityEngine.Networking
 		{
 			connections_.Remove(conn);
 			foreach (var id in new List<NetworkIdentity>(conn.visList))
+			{
+				id.RemoveObserver(conn, 0);
 				id.RebuildObservers(false);
+			}
 		}
 
 		/// <summary>Runs the handler registered for netMsg.msgType; false when there is none.</summary>
@@ -82,6 +88,12 @@ namespace UnityEngine.Networking
 				id.netId = new NetworkInstanceId(++lastNetId);
 			id.isServer = true;
 			objects[id.netId] = id;
+			// What was set before the spawn goes in the spawn message, not in a later update.
+			foreach (var b in id.NetworkBehaviours)
+			{
+				b.OnSerialize(new NetworkWriter(), false);
+				b.ClearAllDirtyBits();
+			}
 			id.RebuildObservers(true);
 		}
 

@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using ElriNex;
+using Example;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The online jobs: the backend stand-in here, the dedicated server and a second player as
+/// `Example server` / `Example client` processes, and this process as the first player, run at
+/// real time.
+/// </summary>
+public class OnlineJobs : JobTest, IDisposable
+{
+	readonly List<Process> processes = new List<Process>();
+	readonly int port;
+
+	public OnlineJobs()
+	{
+		TcpListener t = new TcpListener(IPAddress.Loopback, 0);
+		t.Start();
+		port = ((IPEndPoint)t.LocalEndpoint).Port;
+		t.Stop();
+	}
+
+	void IDisposable.Dispose()
+	{
+		foreach (Process p in processes)
+			try { p.Kill(true); } catch (InvalidOperationException) { }
+		Dispose();
+	}
+
+	/// <summary>
+	/// Example.dll with its arguments; its output is kept in the returned list.
+	/// </summary>
+	Process Launch(List<string> lines, params string[] args)
+	{
+		ProcessStartInfo si = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+		si.ArgumentList.Add(typeof(Program).Assembly.Location);
+		foreach (string a in args)
+			si.ArgumentList.Add(a);
+		Process p = Process.Start(si);
+		processes.Add(p);
+		p.OutputDataReceived += (s, e) => { lock (lines) lines.Add(e.Data); };
+		p.ErrorDataReceived += (s, e) => { lock (lines) lines.Add(e.Data); };
+		p.BeginOutputReadLine();
+		p.BeginErrorReadLine();
+		return p;
+	}
+
+	List<string> serverLog = new List<string>();
+
+	void StartServer(string version = null)
+	{
+		Launch(serverLog, "server", "--backend", backend.Url, "--data", options.DataDir + "-srv", "netaddress", "127.0.0.1", "netport", port.ToString(),
+			"minpoolsize", "2", "goodpoolsize", "2", "minmatchsize", "2", "maxmatchsize", "2", "okwaittime", "1", "longwaittime", "2");
+	}
+
+	/// <summary>
+	/// The second player: a client process named name that goes online; its commands follow.
+	/// </summary>
+	Process StartOther(List<string> log, string name)
+	{
+		Process p = Launch(log, "client", "--backend", backend.Url, "--data", options.DataDir + "-" + name);
+		Send(p, "wait 3", "press StartMenuController.GoOnline", "wait 1", "type PlayerProfileMenuController.nameInputField " + name,
+			"press PlayerProfileMenuController.Continue", "wait 1", "press StartMenuController.GoOnline", "wait 1");
+		return p;
+	}
+
+	static void Send(Process p, params string[] lines)
+	{
+		foreach (string l in lines)
+			p.StandardInput.WriteLine(l);
+		p.StandardInput.Flush();
+	}
+
+	static string Text(List<string> log)
+	{
+		lock (log) return string.Join("\n", log);
+	}
+
+	/// <summary>
+	/// Frames at real time until the condition holds.
+	/// </summary>
+	bool Real(Func<bool> condition, float seconds)
+	{
+		Stopwatch w = Stopwatch.StartNew();
+		while (w.Elapsed.TotalSeconds < seconds)
+		{
+			if (condition())
+				return true;
+			commands.Step(Dt);
+			Thread.Sleep((int)(Dt * 1000));
+		}
+		return condition();
+	}
+
+	/// <summary>
+	/// This player, named name with coins, online with the server's entry fetched from the backend.
+	/// </summary>
+	void GoOnline(string name)
+	{
+		Start();
+		Dir.acco.PublicName = name;
+		Dir.acco.Coins = Dir.acco.SafeCoins + 1000;
+		Run("press StartMenuController.GoOnline");
+		Assert.True(Real(() => Dir.ogc.SelectBestServer() != null && Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu), 40), Log() + Text(serverLog));
+	}
+
+	[Fact]
+	public void Job22_DedicatedServerAdvertisesItselfOnTheBackend()
+	{
+		StartServer();
+		GoOnline("Alice");
+		ServerWebObject server = Dir.ogc.SelectBestServer();
+		Assert.Equal("127.0.0.1", server.NetAddress);
+		Assert.Equal(port, server.Port);
+		Assert.Equal(Dir.gm.GameVersion, server.GameVersion);
+		Assert.True(server.AcceptingConnections);
+		Assert.Equal(0, server.ActiveConnections);
+	}
+
+	[Fact]
+	public void Job23_TwoPlayersAreMatchedAndPlayACompetition()
+	{
+		StartServer();
+		GoOnline("Alice");
+		List<string> bobLog = new List<string>();
+		Process bob = StartOther(bobLog, "Bob");
+		Run("press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.Pay");
+		Send(bob, "press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.WatchAd");
+		Assert.True(Real(() => Dir.ogc.CurrentState == OnlineGameState.Playing && Dir.ogc.Players.Count == 2 && Dir.thrower != null, 60), Log() + Text(bobLog) + Text(serverLog));
+		while (Dir.ogc.ThrowsLeft > 0)
+		{
+			int done = Dir.ogc.CompletedTurns;
+			if (Dir.ogc.IsCompetitorsTurn)
+			{
+				// Bob runs and throws at once; a late throw is a foul, a result all the same.
+				List<string> run = new List<string>();
+				for (int i = 0; i < 50; i++)
+					run.Add(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
+				run.Add("press GameHUD.OnThrowButtonPressed");
+				run.Add("press GameHUD.OnThrowButtonReleased");
+				Send(bob, run.ToArray());
+			}
+			else
+			{
+				Assert.True(Real(() => Dir.rules.Phase == ThrowPhase.Starting && Dir.hud.gameObject.activeInHierarchy, 30), Log());
+				if (Dir.mm.IsAnyMenuActive)
+					Run("key Return");
+				for (int i = 0; i < 600 && Dir.rules.Phase <= ThrowPhase.Running && Dir.thrower.Position.x < Scene.ThrowStartX - 0.5f; i++)
+				{
+					Run(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
+					Thread.Sleep((int)(Dt * 1000));
+				}
+				Run("press GameHUD.OnThrowButtonPressed", "press GameHUD.OnThrowButtonReleased");
+			}
+			Assert.True(Real(() => Dir.ogc.CompletedTurns > done, 60), Log() + Text(bobLog) + Text(serverLog));
+		}
+		Assert.True(Real(() => Dir.mm.IsMenuEnabled(Dir.mm.onlineGameFinishedMenu), 20), Log());
+		string shown = Commands.Show();
+		Assert.Contains("Alice", shown);
+		Assert.Contains("Bob", shown);
+		Send(bob, "wait 3", "show");
+		Assert.True(Real(() => Text(bobLog).Contains("OnlineGameFinishedMenuController"), 20), Text(bobLog));
+	}
+}

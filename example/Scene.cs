@@ -69,6 +69,14 @@ namespace Example
 				gm.menuManagerPrefab.startMenu.levelItems[i] = Child<MenuLevelItemController>(gm.menuManagerPrefab.startMenu, "level" + i);
 				Fill(gm.menuManagerPrefab.startMenu.levelItems[i], 1);
 			}
+			Fill(Child<MenuNationalitySelection>(gm.menuManagerPrefab.nationalitySelectionMenu, "flags"), 1);
+			LanguageRowController languageRow = gm.menuManagerPrefab.languageMenu.languageRowPrefab;
+			languageRow.languageSelectors = new LanguageSelector[3];
+			for (int i = 0; i < 3; i++)
+			{
+				languageRow.languageSelectors[i] = Child<LanguageSelector>(languageRow, "language" + i);
+				Fill(languageRow.languageSelectors[i], 1);
+			}
 			IAPManager iap = gm.iapManagerPrefab;
 			iap.productId1 = "coins_small"; iap.coins1 = 1000;
 			iap.productId2 = "coins_medium"; iap.coins2 = 5000;
@@ -290,9 +298,17 @@ namespace Example
 		/// </summary>
 		public static T Prefab<T>(string name) where T : Component
 		{
-			T c = (T)Add(Engine.Prefab(name), typeof(T));
+			T c = (T)Add(PrefabObject(name), typeof(T));
 			Fill(c, 0);
 			return c;
+		}
+
+		// A prefab asset's root, laid out as UI (a RectTransform) in case it is a menu row.
+		static GameObject PrefabObject(string name)
+		{
+			GameObject g = Engine.Prefab(name);
+			g.AddComponent<RectTransform>();
+			return g;
 		}
 
 		static T Child<T>(Component parent, string name) where T : Component
@@ -324,7 +340,7 @@ namespace Example
 					if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(HideInInspector), false))
 						continue;
 					if (ft.IsArray && f.GetValue(c) == null)
-						f.SetValue(c, Blanks(ft.GetElementType()));
+						f.SetValue(c, Blanks(c, f));
 					if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && f.GetValue(c) == null)
 						f.SetValue(c, Activator.CreateInstance(ft));
 					if (!(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract || ft == typeof(MonoBehaviour)
@@ -332,7 +348,7 @@ namespace Example
 						continue;
 					GameObject g;
 					if (f.Name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
-						g = Engine.Prefab(f.Name);
+						g = PrefabObject(f.Name);
 					else if (typeof(UnityEngine.UI.Button).IsAssignableFrom(ft))
 						g = Child<Transform>(Child<Transform>(c, f.Name + "Area"), f.Name).gameObject;
 					else
@@ -351,13 +367,18 @@ namespace Example
 				}
 		}
 
-		static Array Blanks(Type element)
+		// An unset array: assets get one blank, the engine's components one child each for up to
+		// a week's days, anything else none.
+		static Array Blanks(Component c, FieldInfo f)
 		{
-			if (!typeof(UnityEngine.Object).IsAssignableFrom(element) || element.IsAbstract || typeof(Component).IsAssignableFrom(element) || element == typeof(GameObject))
-				return Array.CreateInstance(element, 0);
-			Array a = Array.CreateInstance(element, 1);
-			a.SetValue(Activator.CreateInstance(element, true), 0);
+			Type e = f.FieldType.GetElementType();
+			bool part = typeof(Component).IsAssignableFrom(e) && !e.IsAbstract && e.Assembly != game && !f.Name.EndsWith("Prefabs");
+			bool asset = typeof(UnityEngine.Object).IsAssignableFrom(e) && !typeof(Component).IsAssignableFrom(e) && e != typeof(GameObject) && !e.IsAbstract;
+			Array a = Array.CreateInstance(e, part ? 7 : asset ? 1 : 0);
+			for (int i = 0; i < a.Length; i++)
+				a.SetValue(asset ? Activator.CreateInstance(e, true) : Add(Child<Transform>(c, f.Name + i).gameObject, e), i);
 			return a;
 		}
+
 	}
 }

@@ -78,27 +78,39 @@ public abstract class JobTest : IDisposable
 		return condition();
 	}
 
-	protected bool Open(MenuController menu)
+	protected bool Open(MenuController menu, float seconds = 10)
 	{
-		return Until(() => Dir.mm.IsMenuEnabled(menu) && menu.currentOperation == ElriNex.WindowController.WindowOperation.none, 10);
+		return Until(() => Dir.mm.IsMenuEnabled(menu) && menu.currentOperation == ElriNex.WindowController.WindowOperation.none, seconds);
 	}
 
 	/// <summary>
-	/// One throw as a player makes it: past the help and offers, feet tapped in turn once the
-	/// javelin points about 45° up, the throw button pressed at the throw start line and released;
-	/// a foul runs over the line instead. Ends when the result is shown.
+	/// One throw as a player makes it: on from the last result and past the menus shown between
+	/// throws (achievements, rating, incentive offer, help), feet tapped in turn once the javelin
+	/// points about 45° up, the throw button pressed at the throw start line and released; a foul
+	/// runs over the line instead. Ends when the result is shown.
 	/// </summary>
 	protected void Throw(bool foul = false)
 	{
-		Assert.True(Until(() => Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting && (Dir.help != null || Dir.hud.gameObject.activeInHierarchy || Dir.mm.IsAnyMenuActive)), Log());
-		if (Dir.mm.IsMenuEnabled(Dir.mm.incentiveEquipmentMenu))
-			Run("press IncentiveEquipmentMenuController.Continue");
-		if (Dir.help != null)
+		Next();
+		Perform(foul);
+	}
+
+	protected void Next()
+	{
+		Assert.True(Until(() =>
 		{
-			Wait(1);
-			Run("press GameHelpController.Continue");
-		}
-		Assert.True(Until(() => Dir.help == null && Dir.hud.gameObject.activeInHierarchy && Dir.hud.currentOperation == ElriNex.WindowController.WindowOperation.none), Log());
+			if (Open(Dir.mm.throwResultMenu, 0)) Run("press ThrowResultMenuController.Continue");
+			else if (Open(Dir.mm.achievementsMenu, 0)) Run("key Escape");
+			else if (Open(Dir.mm.askRatingMenu, 0)) Run("press AskRatingMenuController.Cancel");
+			else if (Open(Dir.mm.incentiveEquipmentMenu, 0)) Run("press IncentiveEquipmentMenuController.Continue");
+			else if (Dir.help != null && Dir.help.currentOperation == ElriNex.WindowController.WindowOperation.none) Run("press GameHelpController.Continue");
+			return Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting && Dir.help == null && Dir.hud.gameObject.activeInHierarchy
+				&& Dir.hud.currentOperation == ElriNex.WindowController.WindowOperation.none;
+		}), Log());
+	}
+
+	protected void Perform(bool foul = false)
+	{
 		Assert.True(Until(() => Math.Abs(Dir.javelin.LocalAngle - 45) < 5, 5));
 		for (int i = 0; i < 600 && Dir.rules.Phase <= ThrowPhase.Running && Dir.thrower.Position.x < (foul ? Scene.ThrowLineX + 2 : Scene.ThrowStartX - 0.5f); i++)
 			Run(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");

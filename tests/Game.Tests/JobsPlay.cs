@@ -25,11 +25,10 @@ public class PlayJobs : JobTest
 		Assert.True(Until(() => File.Exists(Path.Combine(options.DataDir, "conf.json"))));
 
 		coins = Dir.acco.Coins;
-		Run("press ThrowResultMenuController.Continue");
 		Throw(foul: true);
 		Assert.Equal(ThrowPhase.Overstepped, Dir.rules.Phase);
 		Assert.Equal(0, Dir.rules.FinalScore);
-		Assert.Equal(coins, Dir.acco.Coins);
+		Assert.Equal(0, Dir.rules.ThrowCoinReward);
 		Assert.Equal(d, Dir.hsm.GetTodaysBestResult("HEL"), 3);
 	}
 
@@ -51,11 +50,8 @@ public class PlayJobs : JobTest
 		Start();
 		Run("press MenuLevelItemController.OnClick 0");
 		for (int i = 0; i < 3; i++)
-		{
 			Throw();
-			Run("press ThrowResultMenuController.Continue");
-		}
-		OurWebScore entry = Dir.cgc.MakeCompetitionEntry(Dir.gm.ThrowRecords.Skip(Dir.gm.ThrowRecords.Count - 4).Take(3).ToList());
+		OurWebScore entry = Dir.cgc.MakeCompetitionEntry(Dir.gm.ThrowRecords.Skip(Dir.gm.ThrowRecords.Count - 3).ToList());
 		Assert.NotNull(entry);
 
 		options.DataDir += "-b";
@@ -67,22 +63,19 @@ public class PlayJobs : JobTest
 		Run("press OfferCompetitionMenuController.Pay");
 		Assert.Equal(GameMode.Competition, Dir.gm.CurrentMode);
 		Assert.True(Dir.acco.Coins < coins);
-		int own = 0, theirs = 0;
-		while (own + theirs < 6)
+		int own = 0;
+		for (int turn = 0; turn < 6; turn++)
 		{
-			Assert.True(Until(() => Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting || Dir.mm.IsMenuEnabled(Dir.mm.throwResultMenu)), Log());
+			Next();
 			if (Dir.cgc.IsCompetitorsTurn)
-			{
-				theirs++;
 				Assert.True(Until(() => Dir.mm.IsMenuEnabled(Dir.mm.throwResultMenu), 60), Log());
-			}
 			else
 			{
 				own++;
-				Throw();
+				Perform();
 			}
-			Run("press ThrowResultMenuController.Continue");
 		}
+		Run("press ThrowResultMenuController.Continue");
 		Assert.Equal(3, own);
 		Assert.True(Open(Dir.mm.competitionResultMenu), Log());
 		bool won = Dir.cgc.PlayerWon;
@@ -99,14 +92,12 @@ public class PlayJobs : JobTest
 		Start();
 		Run("press MenuLevelItemController.OnClick 0");
 		Throw();
-		Run("press ThrowResultMenuController.Continue");
 		// Fast forward before the throw scores it at once; the session menu can continue or end.
-		Assert.True(Until(() => Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting && Dir.hud.gameObject.activeInHierarchy && Dir.hud.currentOperation == ElriNex.WindowController.WindowOperation.none), Log());
+		Next();
 		Run("press GameHUD.FastForward");
 		Assert.True(Until(() => Dir.mm.IsMenuEnabled(Dir.mm.throwResultMenu) || Dir.gm.Throws == 2), Log());
 		Assert.Equal(2, Dir.gm.Throws);
-		Run("press ThrowResultMenuController.Continue");
-		Assert.True(Until(() => Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting && Dir.hud.gameObject.activeInHierarchy && Dir.hud.currentOperation == ElriNex.WindowController.WindowOperation.none), Log());
+		Next();
 		Run("press GameHUD.OnMenuButtonPressed");
 		Assert.True(Open(Dir.mm.abortSessionMenu));
 		Run("press AbortSessionMenuController.ContinueSession");
@@ -131,8 +122,7 @@ public class PlayJobs : JobTest
 		Dir.acco.ActivateThrowerRage(Dir.acco.ActiveThrowerId);
 		Run("press MenuLevelItemController.OnClick 0");
 		Throw();
-		Run("press ThrowResultMenuController.Continue");
-		Assert.True(Until(() => Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting));
+		Next();
 		Assert.True(Dir.gm.IsRageThrow() || Dir.gm.CurrentThrowRecord.wasRageOn, "rage");
 	}
 }

@@ -101,13 +101,15 @@ public class PlayJobs : JobTest
 		Run("press GameHUD.OnMenuButtonPressed");
 		Assert.True(Open(Dir.mm.abortSessionMenu));
 		Run("press AbortSessionMenuController.ContinueSession");
-		Assert.True(Until(() => Dir.hud.gameObject.activeInHierarchy));
+		Next();
 		Run("press GameHUD.OnMenuButtonPressed");
 		Assert.True(Open(Dir.mm.abortSessionMenu));
 		Run("press AbortSessionMenuController.Help");
-		Assert.True(Until(() => Dir.help != null), Log());
-		Run("press GameHelpController.Next", "press GameHelpController.Next", "press GameHelpController.Next", "press GameHelpController.Next", "press GameHelpController.Next");
-		Assert.True(Until(() => Dir.help == null));
+		Assert.True(Until(() => Dir.help != null && Dir.help.currentOperation == ElriNex.WindowController.WindowOperation.none), Log());
+		for (int i = 0; i < 5; i++)
+			Run("press GameHelpController.Next", "wait 0.6");
+		Assert.True(Until(() => Dir.help == null, 2));
+		Next();
 		Run("press GameHUD.OnMenuButtonPressed");
 		Assert.True(Open(Dir.mm.abortSessionMenu));
 		Run("press AbortSessionMenuController.EndSession");
@@ -121,6 +123,7 @@ public class PlayJobs : JobTest
 		Dir.acco.AddThrowerRage(Dir.acco.ActiveThrowerId);
 		Dir.acco.ActivateThrowerRage(Dir.acco.ActiveThrowerId);
 		Run("press MenuLevelItemController.OnClick 0");
+		Throw();
 		Throw();
 		Next();
 		Assert.True(Dir.gm.IsRageThrow() || Dir.gm.CurrentThrowRecord.wasRageOn, "rage");

@@ -124,15 +124,23 @@ public class ShopJobs : JobTest
 	public void Job17_RatingPromptAndLinksOpenUrls()
 	{
 		Start();
-		Dir.mm.ShowAskRatingMenu();
-		Assert.True(Open(Dir.mm.askRatingMenu));
-		Run("press AskRatingMenuController.OpenRating");
 		Run("press StartMenuController.Settings");
 		Assert.True(Open(Dir.mm.settingsMenu));
 		Run("press SettingsMenuController.GameInfo");
 		Assert.True(Open(Dir.mm.gameInfoMenu));
 		Run("press GameInfoMenuController.PrivacyPolicy", "press GameInfoMenuController.MoreGames");
-		Assert.True(Application.openedUrls.Count >= 3, string.Join(" ", Application.openedUrls));
+		Assert.Equal(2, Application.openedUrls.Count);
+		Run("press GameInfoMenuController.Continue");
+		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.Continue");
+		Assert.True(Open(Dir.mm.startMenu));
+		Run("press MenuLevelItemController.OnClick 0");
+		Throw();
+		Dir.mm.ShowAskRatingMenu();
+		Assert.True(Open(Dir.mm.askRatingMenu));
+		Run("press AskRatingMenuController.OpenRating");
+		Assert.Equal(3, Application.openedUrls.Count);
+		Assert.True(Dir.gm.RatingAsked);
 	}
 
 	[Fact]
@@ -142,6 +150,6 @@ public class ShopJobs : JobTest
 		Run("press MenuLevelItemController.OnClick 0");
 		Throw();
 		Run("press ThrowResultMenuController.Share", "wait 2");
-		Assert.NotEmpty(Directory.GetFiles(options.DataDir, "*.png", SearchOption.AllDirectories));
+		Assert.True(File.Exists(Path.Combine(options.DataDir, Dir.share.shareFilename)), Log());
 	}
 }

@@ -39,6 +39,8 @@ namespace Example
 	public static class Scene
 	{
 		public static readonly string[] LevelIds = { "HEL", "LA", "RIO" };
+		// Where the HUD's foot and throw buttons sit on the 1280×720 screen (pixels).
+		public const float LeftFootX = 200, RightFootX = 450, ThrowButtonX = 1080, ButtonsY = 150;
 		static readonly Assembly game = typeof(GameManager).Assembly;
 
 		/// <summary>
@@ -61,6 +63,10 @@ namespace Example
 			Web(gm.webObjectsPrefab, o, "objects/");
 			Web(gm.webScoresPrefab, o, "scores/");
 			gm.hudPrefab.gameObject.AddComponent<TouchScreenGestureReader>();
+			AdjustControlsMenuController controls = gm.menuManagerPrefab.adjustControlsMenu;
+			Place(LeftFootX, gm.hudPrefab.leftFootButton, controls.movableLeftFootButton);
+			Place(RightFootX, gm.hudPrefab.rightFootButton, controls.movableRightFootButton);
+			Place(ThrowButtonX, gm.hudPrefab.throwButton, controls.movableThrowButton);
 			gm.menuManagerPrefab.adjustControlsMenu.gameObject.AddComponent<TouchScreenGestureReader>();
 			gm.menuManagerPrefab.startMenu.gameObject.AddComponent<AudioSource>();
 			gm.menuManagerPrefab.startMenu.levelItems = new MenuLevelItemController[LevelIds.Length];
@@ -98,6 +104,16 @@ namespace Example
 			Dir.mm.onlineGameFinishedMenu.chatInputField.onEndEdit.AddListener(s => Dir.mm.onlineGameFinishedMenu.OnChatInputDone());
 			Dir.hud.chatInputField.onEndEdit.AddListener(s => Dir.hud.OnChatInputDone());
 			return gm;
+		}
+
+		// Anchors the buttons' areas at a screen point (the HUD puts them back there unless moved).
+		static void Place(float x, params UnityEngine.UI.Button[] buttons)
+		{
+			foreach (UnityEngine.UI.Button b in buttons)
+			{
+				RectTransform area = (RectTransform)b.transform.parent;
+				area.anchorMin = area.anchorMax = new Vector2(x / Screen.width, ButtonsY / Screen.height);
+			}
 		}
 
 		static void Web(WebApi api, Options o, string path)
@@ -327,9 +343,11 @@ namespace Example
 
 		/// <summary>
 		/// Sets each unset public or [SerializeField] field of an engine object type: a field named
-		/// *Prefab gets a prefab of its own, any other a new child object (a button inside an area).
-		/// Unset arrays and lists become empty, as Unity loads them; arrays of assets get one blank. Fills the game's components it makes in turn;
-		/// menus start closed.
+		/// *Prefab gets a prefab of its own, a raycaster goes on the object itself (over all its
+		/// graphics), any other a new child object (a button inside an area it is pressed by).
+		/// Unset arrays and lists become empty, as Unity loads them (arrays of assets get a blank
+		/// one, of the engine's components a few children). Fills the game's components it makes
+		/// in turn; menus cover the screen and start closed.
 		/// </summary>
 		public static void Fill(Component c, int depth)
 		{
@@ -349,8 +367,10 @@ namespace Example
 					GameObject g;
 					if (f.Name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
 						g = PrefabObject(f.Name);
+					else if (ft == typeof(UnityEngine.UI.GraphicRaycaster))
+						g = c.gameObject;
 					else if (typeof(UnityEngine.UI.Button).IsAssignableFrom(ft))
-						g = Child<Transform>(Child<Transform>(c, f.Name + "Area"), f.Name).gameObject;
+						g = Child<Transform>(Child<UnityEngine.UI.Image>(c, f.Name + "Area"), f.Name).gameObject;
 					else
 						g = Child<Transform>(c, f.Name).gameObject;
 					if (ft == typeof(GameObject))
@@ -363,7 +383,13 @@ namespace Example
 					if (ft.Assembly == game)
 						Fill(made, depth + 1);
 					if (made is WindowController && g.transform.parent != null)
+					{
+						RectTransform screen = (RectTransform)g.transform;
+						screen.anchorMin = Vector2.zero;
+						screen.anchorMax = Vector2.one;
+						screen.sizeDelta = Vector2.zero;
 						g.SetActive(false);
+					}
 				}
 		}
 

@@ -61,8 +61,7 @@ public class ListAndSettingJobs : JobTest
 		Assert.True(Open(Dir.mm.settingsMenu));
 		Run("press SettingsMenuController.ControlsMenu");
 		Assert.True(Open(Dir.mm.adjustControlsMenu));
-		Vector3 p = Dir.mm.adjustControlsMenu.movableThrowButton.transform.position;
-		Run("touch " + p.x + " " + p.y, "move " + (p.x - 50) + " " + (p.y + 20), "release");
+		Run("touch " + Scene.ThrowButtonX + " " + Scene.ButtonsY, "move " + (Scene.ThrowButtonX - 100) + " " + (Scene.ButtonsY + 50), "release");
 		Run("press AdjustControlsMenuController.Continue");
 		Assert.NotNull(Dir.acco.preferredThrowButtonPos);
 	}

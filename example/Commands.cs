@@ -149,7 +149,7 @@ namespace Example
 		{
 			StringBuilder sb = new StringBuilder();
 			var menus = Dir.mm == null ? new System.Collections.Generic.List<MenuController>() : Dir.mm.ActiveMenus;
-			if (Dir.hud != null && Dir.hud.gameObject.activeInHierarchy)
+			if (Dir.hud != null && Dir.mm.IsMenuEnabled(Dir.hud))
 				menus.Add(Dir.hud);
 			foreach (MenuController menu in menus)
 			{

@@ -8,8 +8,8 @@ namespace Example
 {
 	/// <summary>
 	/// `client [--backend URL] [--appkey KEY] [--data DIR]`: builds the game's scene and runs it at
-	/// real time (about 60 frames a second), reading one typed command a line from stdin between
-	/// frames; at the end of stdin, or on quit, it stops.
+	/// real time, 60 frames a second, reading one typed command a line from stdin between frames;
+	/// at the end of stdin, or on quit, it stops.
 	/// </summary>
 	public static class Program
 	{
@@ -30,23 +30,24 @@ namespace Example
 				lines.CompleteAdding();
 			}) { IsBackground = true }.Start();
 
+			// Frames of 1/60 s kept in step with the clock, so that a piped session plays the same way each time.
+			const float dt = 1 / 60f;
 			Stopwatch clock = Stopwatch.StartNew();
-			double last = 0, waitUntil = 0;
-			Commands commands = new Commands(Console.Out, s => waitUntil = Math.Max(waitUntil, clock.Elapsed.TotalSeconds + s));
+			long frame = 0, waitUntil = 0;
+			Commands commands = new Commands(Console.Out, s => waitUntil = Math.Max(waitUntil, frame + (long)Math.Round(s / dt)));
 			Scene.StartClient(o);
 			while (!Engine.QuitRequested && !commands.Quit)
 			{
-				double now = clock.Elapsed.TotalSeconds;
-				commands.Step((float)Math.Min(now - last, 0.1));
-				last = now;
-				if (now >= waitUntil)
+				commands.Step(dt);
+				frame++;
+				if (frame >= waitUntil)
 				{
-					if (lines.TryTake(out string line))
+					if (lines.TryTake(out string line, 5))
 						commands.Run(line);
 					else if (lines.IsCompleted)
 						break;
 				}
-				int sleep = (int)((last + 1 / 60.0 - clock.Elapsed.TotalSeconds) * 1000);
+				int sleep = (int)(frame * dt * 1000 - clock.ElapsedMilliseconds);
 				if (sleep > 0)
 					Thread.Sleep(sleep);
 			}

@@ -75,10 +75,10 @@ namespace UnityEngine
 
 		internal void Simulate(float dt)
 		{
+			// A kinematic body is out of physics control (Unity 5's isKinematic): only scripts move it.
 			if (!simulated || isKinematic)
 			{
 				force = Vector2.zero;
-				if (simulated && velocity != Vector2.zero) position += velocity * dt;
 				return;
 			}
 			velocity += (Physics2D.gravity * gravityScale + force / mass) * dt;

@@ -36,7 +36,7 @@ namespace UnityEngine
 		public static Camera[] allCameras { get { return Array.FindAll(Object.FindObjectsOfType<Camera>(), c => c.enabled); } }
 		public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
 		public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
-		public void Render() { }
+		public void Render() { targetTexture?.Create(); }
 
 		float HalfH { get { return orthographic ? orthographicSize : nearClipPlane * Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2); } }
 		float Aspect { get { return (float)pixelWidth / pixelHeight; } }

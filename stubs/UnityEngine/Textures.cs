@@ -124,8 +124,10 @@ namespace UnityEngine
 
 	public class RenderTexture : Texture
 	{
+		static RenderTexture activeRT;
 		bool created;
-		public static RenderTexture active;
+		// Rendering into a texture or making it active creates it, as in Unity.
+		public static RenderTexture active { get { return activeRT; } set { activeRT = value; value?.Create(); } }
 		public int depth;
 		public RenderTextureFormat format;
 		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }

@@ -32,7 +32,6 @@ namespace UnityEngine
 		internal static string pendingScene;
 		internal static bool inFrame, inEndOfFrame, anyDestroyed;
 		internal static int fixedCount;
-		static float fixedAcc;
 		public static bool QuitRequested { get; internal set; }
 		public static bool Verbose;
 		public static List<Exception> Exceptions = new List<Exception>();
@@ -44,7 +43,7 @@ namespace UnityEngine
 				MarkDestroyed(g);
 			objects.Clear(); behaviours.Clear(); toStart.Clear(); coroutines.Clear(); invokes.Clear(); toDestroy.Clear();
 			bodies.Clear(); colliders.Clear(); scenes.Clear(); Exceptions.Clear();
-			pendingScene = null; inFrame = inEndOfFrame = QuitRequested = false; fixedAcc = 0; fixedCount = 0;
+			pendingScene = null; inFrame = inEndOfFrame = QuitRequested = false; fixedCount = 0;
 			SceneManagement.SceneManager.active = new SceneManagement.Scene(null, -1);
 			Time.Reset(); Input.Reset(); PlayerPrefs.Flush(); PlayerPrefs.Drop(); Application.openedUrls.Clear(); Random.InitState(12345);
 			LayerMask.ResetLayers(); Physics2D.gravity = new Vector2(0, -9.81f);
@@ -72,21 +71,16 @@ namespace UnityEngine
 			inFrame = true;
 			Time.Advance(dt);
 			Input.BeginFrame();
-			float fdt = Time.fixedDeltaTime;
-			fixedAcc += Time.deltaTime;
-			int n = 0;
-			while (fixedAcc >= fdt && n++ < 10)
+			for (int n = 0; Time.NextFixed(n); n++)
 			{
-				fixedAcc -= fdt;
 				Time.inFixed = true;
 				RunStarts();
 				Send(b => Info(b).FixedUpdate);
-				Physics2D.Simulate(fdt);
+				Physics2D.Simulate(Time.fixedDeltaTime);
 				fixedCount++;
 				RunCoroutines(Coroutine.Kind.Fixed);
 				Time.inFixed = false;
 			}
-			if (fixedAcc > fdt) fixedAcc = 0;
 			RunStarts();
 			Send(b => Info(b).Update);
 			RunInvokes();

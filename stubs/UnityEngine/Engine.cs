@@ -9,6 +9,7 @@
 //                                       live. Parent children to it before adding their components.
 //   Engine.Exceptions                   exceptions thrown by messages and coroutines (logged, as Unity does, and kept for tests).
 //   Engine.Verbose                      Debug.Log goes to stderr only when true (warnings and errors always do).
+//   Engine.OnReset                      event for other stand-ins to drop their static state on Reset.
 //   Input.SetKey/SetMouse/SetTouches, Application.persistentDataPath (settable), Application.openedUrls, LayerMask.Register(name, layer).
 using System;
 using System.Collections;

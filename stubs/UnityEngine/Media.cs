@@ -36,7 +36,8 @@ namespace UnityEngine
 		public static Camera[] allCameras { get { return Array.FindAll(Object.FindObjectsOfType<Camera>(), c => c.enabled); } }
 		public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
 		public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
-		public void Render() { targetTexture?.Create(); }
+		// Rendering into a render texture creates it, as Unity does on first use.
+		public void Render() { if (targetTexture != null) targetTexture.Create(); }
 
 		float HalfH { get { return orthographic ? orthographicSize : nearClipPlane * Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2); } }
 		float Aspect { get { return (float)pixelWidth / pixelHeight; } }

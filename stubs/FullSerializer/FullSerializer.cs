@@ -147,6 +147,13 @@ namespace FullSerializer
 				fsPropertyAttribute attr = (fsPropertyAttribute) member.GetCustomAttributes(typeof(fsPropertyAttribute), true).FirstOrDefault();
 				if (attr != null && attr.Name != null)
 					property.PropertyName = attr.Name;
+				// As FullSerializer, a value of another type than the declared abstract one keeps its type ("$type").
+				Type mt = member is FieldInfo ? ((FieldInfo) member).FieldType : ((PropertyInfo) member).PropertyType;
+				Type it = mt.IsArray ? mt.GetElementType() : mt.IsGenericType ? mt.GetGenericArguments().Last() : null;
+				if (mt.IsAbstract && mt != typeof(object))
+					property.TypeNameHandling = TypeNameHandling.Auto;
+				if (it != null && it.IsAbstract)
+					property.ItemTypeNameHandling = TypeNameHandling.Auto;
 				return property;
 			}
 

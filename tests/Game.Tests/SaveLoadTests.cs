@@ -45,6 +45,7 @@ public class SaveLoadTests
 		acco.Coins = 345;
 		acco.AddOwnedEquipment(shoes);
 		acco.AddPurchase("coins1");
+		acco.AddEffectiveCredential(new ElriNex.SecretKeyCredential("device-1", "secret"));
 		Dir.acco = acco;
 		Dir.save.SaveConf();
 		Dir.save.WaitForSaveToFinish();
@@ -58,6 +59,7 @@ public class SaveLoadTests
 		Assert.Equal(345, loaded.SafeCoins);
 		Assert.True(loaded.OwnedEquipment.ContainsKey("shoes1"));
 		Assert.True(loaded.HasPurchases);
+		Assert.Equal("device-1", loaded.effectiveCredentials[0].Id);
 		Assert.False(loaded.Xiits);
 	}
 }

@@ -43,14 +43,19 @@ public class BackendTests : IDisposable
 		return api;
 	}
 
-	static T Run<T>(T request) where T : WebApiRequest
+	static void StepUntil(Func<bool> done)
 	{
 		DateTime end = DateTime.Now.AddSeconds(10);
-		while (request.Result == WebApiRequest.RequestResult.Pending && DateTime.Now < end)
+		while (!done() && DateTime.Now < end)
 		{
 			Engine.Step(0.02f);
 			Thread.Sleep(2);
 		}
+	}
+
+	static T Run<T>(T request) where T : WebApiRequest
+	{
+		StepUntil(() => request.Result != WebApiRequest.RequestResult.Pending);
 		return request;
 	}
 
@@ -82,7 +87,10 @@ public class BackendTests : IDisposable
 		a.PubDataSet("coins", "20");
 		Assert.Equal(WebApiRequest.RequestResult.Ok, Run(accounts.UpdateAccount(a, session)).Result);
 		b.PubDataSet("coins", "30");
-		AccountUpdateRequest stale = Run(accounts.UpdateAccount(b, login.Session));
+		// Its result is read in the callback, once the request has unpacked the server's account.
+		AccountUpdateRequest stale = null;
+		accounts.UpdateAccount(b, login.Session, r => stale = (AccountUpdateRequest)r);
+		StepUntil(() => stale != null);
 		Assert.Equal(WebApiRequest.ServerErrorCode.ConcurrentChange, stale.ServerError);
 		Assert.Equal("20", stale.ServerAccount.PubDataGetString("coins"));
 	}

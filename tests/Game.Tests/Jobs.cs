@@ -143,7 +143,9 @@ public class StartJobs : JobTest
 		Dir.acco.Coins = Dir.acco.SafeCoins + 123;
 		int coins = Dir.acco.Coins;
 		Dir.gm.ChangeLanguage("fi");
-		Wait(3);
+		Assert.True(Until(() => !Dir.acco.HasChangesToServer()), Log());
+		Wait(1);
+		Assert.True(Until(() => !Dir.save.IsSaveInProgress()));
 		Start();
 		Assert.Equal(id, Dir.acco.PublicId);
 		Assert.Equal(coins, Dir.acco.Coins);

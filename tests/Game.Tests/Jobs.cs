@@ -8,7 +8,9 @@ using Xunit;
 
 /// <summary>
 /// The jobs (../shared/jobs.md) run as the start runs them: the same scene, the backend stand-in
-/// on a free loopback port, the player's commands, frames stepped with simulated time.
+/// on a free loopback port, the player's commands, frames stepped with simulated time. Where a job
+/// needs a league, the test sets the league the game's server would rank the player into (the
+/// backend stand-in ranks no one).
 /// </summary>
 public abstract class JobTest : IDisposable
 {

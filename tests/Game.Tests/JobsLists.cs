@@ -8,20 +8,26 @@ public class ListAndSettingJobs : JobTest
 	public void Job19_ScoresGoToTheBackendAndTheListsComeBack()
 	{
 		Start();
+		Dir.acco.RankingLeague = 1;
+		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
+		Assert.True(Open(Dir.mm.profileMenu));
 		Run("type PlayerProfileMenuController.nameInputField Thrower One");
-		Dir.gm.ChangeCountryCode("FI");
-		Dir.acco.PublicName = "Thrower One";
+		Dir.mm.ShowStartMenu();
 		Run("press MenuLevelItemController.OnClick 0");
 		Throw();
 		float d = Dir.rules.FinalScore;
 		Run("press ThrowResultMenuController.ShowTops");
 		Assert.True(Open(Dir.mm.topsMenu), Log());
-		Assert.True(Until(() => Commands.Show().Contains(d.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture))), Commands.Show());
-		Wait(5);
+		Assert.Contains("Thrower One", Commands.Show());
+		Assert.Contains(d.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), Commands.Show());
+		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").LastSentScore == d, 60), Log());
+		Until(() => false, 3);
 
+		// Another player fetches the lists with this score in them.
 		options.DataDir += "-b";
 		Start();
-		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL") != null && Dir.hsm.GetWorldDailyTop("HEL").Count > 0), Log());
+		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").Count > 0, 60), Log());
+		Assert.Equal("Thrower One", Dir.hsm.GetWorldDailyTop("HEL").GetEntry(0).playerName);
 		Assert.Equal(d, Dir.hsm.GetWorldDailyTop("HEL").GetScore(0).Value, 2);
 	}
 
@@ -29,6 +35,7 @@ public class ListAndSettingJobs : JobTest
 	public void Job20_LeagueStandingsAndTheLeagueChangedNotice()
 	{
 		Start();
+		Dir.acco.RankingLeague = 1;
 		Run("press StartMenuController.LeagueStandings");
 		Assert.True(Open(Dir.mm.leagueStandingsMenu));
 		Assert.Equal(LeagueStandingsMenuController.Mode.Daily, LeagueStandingsMenuController.CurrentMode);

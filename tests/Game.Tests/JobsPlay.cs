@@ -56,6 +56,10 @@ public class PlayJobs : JobTest
 
 		options.DataDir += "-b";
 		Start();
+		Dir.acco.RankingLeague = 1;
+		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
+		Assert.True(Open(Dir.mm.profileMenu));
+		Run("type PlayerProfileMenuController.nameInputField Challenger");
 		Dir.acco.Coins = Dir.acco.SafeCoins + 1000;
 		int coins = Dir.acco.Coins;
 		Dir.mm.ShowOfferCompetitionMenu(entry);

@@ -39,6 +39,8 @@ namespace Example
 	public static class Scene
 	{
 		public static readonly string[] LevelIds = { "HEL", "LA", "RIO" };
+		// Where the HUD's foot and throw buttons sit on the 1280×720 screen (pixels).
+		public const float LeftFootX = 200, RightFootX = 450, ThrowButtonX = 1080, ButtonsY = 150;
 		static readonly Assembly game = typeof(GameManager).Assembly;
 
 		/// <summary>
@@ -61,6 +63,10 @@ namespace Example
 			Web(gm.webObjectsPrefab, o, "objects/");
 			Web(gm.webScoresPrefab, o, "scores/");
 			gm.hudPrefab.gameObject.AddComponent<TouchScreenGestureReader>();
+			AdjustControlsMenuController controls = gm.menuManagerPrefab.adjustControlsMenu;
+			Place(LeftFootX, gm.hudPrefab.leftFootButton, controls.movableLeftFootButton);
+			Place(RightFootX, gm.hudPrefab.rightFootButton, controls.movableRightFootButton);
+			Place(ThrowButtonX, gm.hudPrefab.throwButton, controls.movableThrowButton);
 			gm.menuManagerPrefab.adjustControlsMenu.gameObject.AddComponent<TouchScreenGestureReader>();
 			gm.menuManagerPrefab.startMenu.gameObject.AddComponent<AudioSource>();
 			gm.menuManagerPrefab.startMenu.levelItems = new MenuLevelItemController[LevelIds.Length];
@@ -68,6 +74,14 @@ namespace Example
 			{
 				gm.menuManagerPrefab.startMenu.levelItems[i] = Child<MenuLevelItemController>(gm.menuManagerPrefab.startMenu, "level" + i);
 				Fill(gm.menuManagerPrefab.startMenu.levelItems[i], 1);
+			}
+			Fill(Child<MenuNationalitySelection>(gm.menuManagerPrefab.nationalitySelectionMenu, "flags"), 1);
+			LanguageRowController languageRow = gm.menuManagerPrefab.languageMenu.languageRowPrefab;
+			languageRow.languageSelectors = new LanguageSelector[3];
+			for (int i = 0; i < 3; i++)
+			{
+				languageRow.languageSelectors[i] = Child<LanguageSelector>(languageRow, "language" + i);
+				Fill(languageRow.languageSelectors[i], 1);
 			}
 			IAPManager iap = gm.iapManagerPrefab;
 			iap.productId1 = "coins_small"; iap.coins1 = 1000;
@@ -94,6 +108,16 @@ namespace Example
 			Dir.mm.onlineGameFinishedMenu.chatInputField.onEndEdit.AddListener(s => Dir.mm.onlineGameFinishedMenu.OnChatInputDone());
 			Dir.hud.chatInputField.onEndEdit.AddListener(s => Dir.hud.OnChatInputDone());
 			return gm;
+		}
+
+		// Anchors the buttons' areas at a screen point (the HUD puts them back there unless moved).
+		static void Place(float x, params UnityEngine.UI.Button[] buttons)
+		{
+			foreach (UnityEngine.UI.Button b in buttons)
+			{
+				RectTransform area = (RectTransform)b.transform.parent;
+				area.anchorMin = area.anchorMax = new Vector2(x / Screen.width, ButtonsY / Screen.height);
+			}
 		}
 
 		static void Web(WebApi api, Options o, string path)
@@ -294,9 +318,17 @@ namespace Example
 		/// </summary>
 		public static T Prefab<T>(string name) where T : Component
 		{
-			T c = (T)Add(Engine.Prefab(name), typeof(T));
+			T c = (T)Add(PrefabObject(name), typeof(T));
 			Fill(c, 0);
 			return c;
+		}
+
+		// A prefab asset's root, laid out as UI (a RectTransform) in case it is a menu row.
+		static GameObject PrefabObject(string name)
+		{
+			GameObject g = Engine.Prefab(name);
+			g.AddComponent<RectTransform>();
+			return g;
 		}
 
 		static T Child<T>(Component parent, string name) where T : Component
@@ -315,9 +347,11 @@ namespace Example
 
 		/// <summary>
 		/// Sets each unset public or [SerializeField] field of an engine object type: a field named
-		/// *Prefab gets a prefab of its own, any other a new child object (a button inside an area).
-		/// Unset arrays and lists become empty, as Unity loads them; arrays of assets get one blank. Fills the game's components it makes in turn;
-		/// menus start closed.
+		/// *Prefab gets a prefab of its own, a raycaster goes on the object itself (over all its
+		/// graphics), any other a new child object (a button inside an area it is pressed by).
+		/// Unset arrays and lists become empty, as Unity loads them (arrays of assets get a blank
+		/// one, of the engine's components a few children). Fills the game's components it makes
+		/// in turn; menus cover the screen and start closed.
 		/// </summary>
 		public static void Fill(Component c, int depth)
 		{
@@ -328,7 +362,7 @@ namespace Example
 					if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(HideInInspector), false))
 						continue;
 					if (ft.IsArray && f.GetValue(c) == null)
-						f.SetValue(c, Blanks(ft.GetElementType()));
+						f.SetValue(c, Blanks(c, f));
 					if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && f.GetValue(c) == null)
 						f.SetValue(c, Activator.CreateInstance(ft));
 					if (!(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract || ft == typeof(MonoBehaviour)
@@ -336,9 +370,11 @@ namespace Example
 						continue;
 					GameObject g;
 					if (f.Name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase))
-						g = Engine.Prefab(f.Name);
+						g = PrefabObject(f.Name);
+					else if (ft == typeof(UnityEngine.UI.GraphicRaycaster))
+						g = c.gameObject;
 					else if (typeof(UnityEngine.UI.Button).IsAssignableFrom(ft))
-						g = Child<Transform>(Child<Transform>(c, f.Name + "Area"), f.Name).gameObject;
+						g = Child<Transform>(Child<UnityEngine.UI.Image>(c, f.Name + "Area"), f.Name).gameObject;
 					else
 						g = Child<Transform>(c, f.Name).gameObject;
 					if (ft == typeof(GameObject))
@@ -351,17 +387,28 @@ namespace Example
 					if (ft.Assembly == game)
 						Fill(made, depth + 1);
 					if (made is WindowController && g.transform.parent != null)
+					{
+						RectTransform screen = (RectTransform)g.transform;
+						screen.anchorMin = Vector2.zero;
+						screen.anchorMax = Vector2.one;
+						screen.sizeDelta = Vector2.zero;
 						g.SetActive(false);
+					}
 				}
 		}
 
-		static Array Blanks(Type element)
+		// An unset array: assets get one blank, the engine's components one child each for up to
+		// a week's days, anything else none.
+		static Array Blanks(Component c, FieldInfo f)
 		{
-			if (!typeof(UnityEngine.Object).IsAssignableFrom(element) || element.IsAbstract || typeof(Component).IsAssignableFrom(element) || element == typeof(GameObject))
-				return Array.CreateInstance(element, 0);
-			Array a = Array.CreateInstance(element, 1);
-			a.SetValue(Activator.CreateInstance(element, true), 0);
+			Type e = f.FieldType.GetElementType();
+			bool part = typeof(Component).IsAssignableFrom(e) && !e.IsAbstract && e.Assembly != game && !f.Name.EndsWith("Prefabs");
+			bool asset = typeof(UnityEngine.Object).IsAssignableFrom(e) && !typeof(Component).IsAssignableFrom(e) && e != typeof(GameObject) && !e.IsAbstract;
+			Array a = Array.CreateInstance(e, part ? 7 : asset ? 1 : 0);
+			for (int i = 0; i < a.Length; i++)
+				a.SetValue(asset ? Activator.CreateInstance(e, true) : Add(Child<Transform>(c, f.Name + i).gameObject, e), i);
 			return a;
 		}
+
 	}
 }

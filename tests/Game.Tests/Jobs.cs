@@ -8,7 +8,9 @@ using Xunit;
 
 /// <summary>
 /// The jobs (../shared/jobs.md) run as the start runs them: the same scene, the backend stand-in
-/// on a free loopback port, the player's commands, frames stepped with simulated time.
+/// on a free loopback port, the player's commands, frames stepped with simulated time. Where a job
+/// needs a league, the test sets the league the game's server would rank the player into (the
+/// backend stand-in ranks no one).
 /// </summary>
 public abstract class JobTest : IDisposable
 {
@@ -78,27 +80,39 @@ public abstract class JobTest : IDisposable
 		return condition();
 	}
 
-	protected bool Open(MenuController menu)
+	protected bool Open(MenuController menu, float seconds = 10)
 	{
-		return Until(() => Dir.mm.IsMenuEnabled(menu) && menu.currentOperation == ElriNex.WindowController.WindowOperation.none, 10);
+		return Until(() => Dir.mm.IsMenuEnabled(menu) && menu.currentOperation == ElriNex.WindowController.WindowOperation.none, seconds);
 	}
 
 	/// <summary>
-	/// One throw as a player makes it: past the help and offers, feet tapped in turn once the
-	/// javelin points about 45° up, the throw button pressed at the throw start line and released;
-	/// a foul runs over the line instead. Ends when the result is shown.
+	/// One throw as a player makes it: on from the last result and past the menus shown between
+	/// throws (achievements, rating, incentive offer, help), feet tapped in turn once the javelin
+	/// points about 45° up, the throw button pressed at the throw start line and released; a foul
+	/// runs over the line instead. Ends when the result is shown.
 	/// </summary>
 	protected void Throw(bool foul = false)
 	{
-		Assert.True(Until(() => Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting && (Dir.help != null || Dir.hud.gameObject.activeInHierarchy || Dir.mm.IsAnyMenuActive)), Log());
-		if (Dir.mm.IsMenuEnabled(Dir.mm.incentiveEquipmentMenu))
-			Run("press IncentiveEquipmentMenuController.Continue");
-		if (Dir.help != null)
+		Next();
+		Perform(foul);
+	}
+
+	protected void Next()
+	{
+		Assert.True(Until(() =>
 		{
-			Wait(1);
-			Run("press GameHelpController.Continue");
-		}
-		Assert.True(Until(() => Dir.help == null && Dir.hud.gameObject.activeInHierarchy && Dir.hud.currentOperation == ElriNex.WindowController.WindowOperation.none), Log());
+			if (Open(Dir.mm.throwResultMenu, 0)) Run("press ThrowResultMenuController.Continue");
+			else if (Open(Dir.mm.achievementsMenu, 0)) Run("key Escape");
+			else if (Open(Dir.mm.askRatingMenu, 0)) Run("press AskRatingMenuController.Cancel");
+			else if (Open(Dir.mm.incentiveEquipmentMenu, 0)) Run("press IncentiveEquipmentMenuController.Continue");
+			else if (Dir.help != null && Dir.help.currentOperation == ElriNex.WindowController.WindowOperation.none) Run("press GameHelpController.Continue");
+			return Dir.thrower != null && Dir.rules.Phase == ThrowPhase.Starting && Dir.help == null && Dir.hud.gameObject.activeInHierarchy
+				&& Dir.hud.currentOperation == ElriNex.WindowController.WindowOperation.none;
+		}), Log());
+	}
+
+	protected void Perform(bool foul = false)
+	{
 		Assert.True(Until(() => Math.Abs(Dir.javelin.LocalAngle - 45) < 5, 5));
 		for (int i = 0; i < 600 && Dir.rules.Phase <= ThrowPhase.Running && Dir.thrower.Position.x < (foul ? Scene.ThrowLineX + 2 : Scene.ThrowStartX - 0.5f); i++)
 			Run(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
@@ -131,7 +145,9 @@ public class StartJobs : JobTest
 		Dir.acco.Coins = Dir.acco.SafeCoins + 123;
 		int coins = Dir.acco.Coins;
 		Dir.gm.ChangeLanguage("fi");
-		Wait(3);
+		Assert.True(Until(() => !Dir.acco.HasChangesToServer()), Log());
+		Wait(1);
+		Assert.True(Until(() => !Dir.save.IsSaveInProgress()));
 		Start();
 		Assert.Equal(id, Dir.acco.PublicId);
 		Assert.Equal(coins, Dir.acco.Coins);

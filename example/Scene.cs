@@ -92,6 +92,14 @@ namespace Example
 			gm.networkManagerPrefab.playerPrefab = Engine.Prefab("Player");
 			gm.networkManagerPrefab.playerPrefab.AddComponent<JavelinNetworkPlayer>();
 			gm.networkManagerPrefab.spawnPrefabs = new List<GameObject> { gm.serverControllerPrefab.competitionPrefab.gameObject, gm.serverControllerPrefab.roomPrefab.gameObject };
+			OnlineGameFinishedMenuController finished = gm.menuManagerPrefab.onlineGameFinishedMenu;
+			finished.podiumVisus = new UnityEngine.UI.Image[3];
+			finished.podiumTexts = new TMPro.TextMeshProUGUI[3];
+			for (int i = 0; i < 3; i++)
+			{
+				finished.podiumVisus[i] = Child<UnityEngine.UI.Image>(finished, "podium" + i);
+				finished.podiumTexts[i] = Child<TMPro.TextMeshProUGUI>(finished, "podiumText" + i);
+			}
 			root.SetActive(true);
 			return gm;
 		}

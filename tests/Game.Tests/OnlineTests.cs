@@ -28,8 +28,10 @@ public class OnlineJobs : JobTest, IDisposable
 		t.Stop();
 	}
 
+	List<string> dbg;
 	void IDisposable.Dispose()
 	{
+		if (dbg != null) { File.WriteAllText("/tmp/run/bob.log", Text(dbg)); File.WriteAllText("/tmp/run/srv.log", Text(serverLog)); File.WriteAllText("/tmp/run/alice.log", Log()); }
 		foreach (Process p in processes)
 			try { p.Kill(true); } catch (InvalidOperationException) { }
 		Dispose();
@@ -68,7 +70,8 @@ public class OnlineJobs : JobTest, IDisposable
 	{
 		Process p = Launch(log, "client", "--backend", backend.Url, "--data", options.DataDir + "-" + name);
 		Send(p, "wait 3", "press StartMenuController.GoOnline", "wait 1", "type PlayerProfileMenuController.nameInputField " + name,
-			"press PlayerProfileMenuController.Continue", "wait 1", "press StartMenuController.GoOnline", "wait 1");
+			"press PlayerProfileMenuController.Continue", "wait 1", "press StartMenuController.GoOnline", "wait 1", "show");
+		Assert.True(Real(() => Text(log).Contains("== OnlineStartMenuController"), 30), Text(log));
 		return p;
 	}
 
@@ -112,6 +115,12 @@ public class OnlineJobs : JobTest, IDisposable
 		Assert.True(Real(() => Dir.ogc.SelectBestServer() != null && Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu), 40), Log() + Text(serverLog));
 	}
 
+	static string Best(string name)
+	{
+		WebScore s = Dir.hsm.CurrentOnlineTop.GetBestEntry(Dir.ogc.Players.Find(p => p.PublicName == name).PublicId);
+		return name + ", " + s.score.ToString("F2") + " m";
+	}
+
 	[Fact]
 	public void Job22_DedicatedServerAdvertisesItselfOnTheBackend()
 	{
@@ -130,7 +139,7 @@ public class OnlineJobs : JobTest, IDisposable
 	{
 		StartServer();
 		GoOnline("Alice");
-		List<string> bobLog = new List<string>();
+		List<string> bobLog = new List<string>(); dbg = bobLog;
 		Process bob = StartOther(bobLog, "Bob");
 		Run("press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.Pay");
 		Send(bob, "press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.WatchAd");
@@ -140,12 +149,13 @@ public class OnlineJobs : JobTest, IDisposable
 			int done = Dir.ogc.CompletedTurns;
 			if (Dir.ogc.IsCompetitorsTurn)
 			{
-				// Bob runs and throws at once; a late throw is a foul, a result all the same.
+				// Bob, once his turn shows, runs and throws; a late throw is a foul, a result all the same.
 				List<string> run = new List<string>();
 				for (int i = 0; i < 50; i++)
 					run.Add(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
 				run.Add("press GameHUD.OnThrowButtonPressed");
 				run.Add("press GameHUD.OnThrowButtonReleased");
+				Send(bob, "wait 3", "key Return", "wait 0.5", "show");
 				Send(bob, run.ToArray());
 			}
 			else
@@ -163,10 +173,13 @@ public class OnlineJobs : JobTest, IDisposable
 			Assert.True(Real(() => Dir.ogc.CompletedTurns > done, 60), Log() + Text(bobLog) + Text(serverLog));
 		}
 		Assert.True(Real(() => Dir.mm.IsMenuEnabled(Dir.mm.onlineGameFinishedMenu), 20), Log());
-		string shown = Commands.Show();
-		Assert.Contains("Alice", shown);
-		Assert.Contains("Bob", shown);
+		// Both finished menus show both players' best results, as each player computed his own.
+		string shown = Commands.Show(), aliceBest = Best("Alice"), bobBest = Best("Bob");
+		Assert.Contains(aliceBest, shown);
+		Assert.Contains(bobBest, shown);
+		// Two buy-ins of 100: the winner 80 % of them and 20 each, the second 20 % and 20.
+		Assert.Equal(Dir.hsm.CurrentOnlineTop.GetRank(Dir.acco.PublicId) == 0 ? 200 : 80, (int)Dir.mm.onlineGameFinishedMenu.earningsCounter.CountTarget);
 		Send(bob, "wait 3", "show");
-		Assert.True(Real(() => Text(bobLog).Contains("OnlineGameFinishedMenuController"), 20), Text(bobLog));
+		Assert.True(Real(() => Text(bobLog).Contains(aliceBest) && Text(bobLog).Contains(bobBest), 20), Text(bobLog));
 	}
 }

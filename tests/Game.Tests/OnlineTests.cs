@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -28,10 +29,8 @@ public class OnlineJobs : JobTest, IDisposable
 		t.Stop();
 	}
 
-	List<string> dbg;
 	void IDisposable.Dispose()
 	{
-		if (dbg != null) { File.WriteAllText("/tmp/run/bob.log", Text(dbg)); File.WriteAllText("/tmp/run/srv.log", Text(serverLog)); File.WriteAllText("/tmp/run/alice.log", Log()); }
 		foreach (Process p in processes)
 			try { p.Kill(true); } catch (InvalidOperationException) { }
 		Dispose();
@@ -115,6 +114,20 @@ public class OnlineJobs : JobTest, IDisposable
 		Assert.True(Real(() => Dir.ogc.SelectBestServer() != null && Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu), 40), Log() + Text(serverLog));
 	}
 
+	/// <summary>
+	/// Alice here and Bob in his process, each in the starter tier (Bob through an ad), matched into a game.
+	/// </summary>
+	Process Match(List<string> bobLog)
+	{
+		StartServer();
+		GoOnline("Alice");
+		Process bob = StartOther(bobLog, "Bob");
+		Run("press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.Pay");
+		Send(bob, "press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.WatchAd");
+		Assert.True(Real(() => Dir.ogc.CurrentState == OnlineGameState.Playing && Dir.ogc.Players.Count == 2 && Dir.thrower != null, 60), Log() + Text(bobLog) + Text(serverLog));
+		return bob;
+	}
+
 	static string Best(string name)
 	{
 		WebScore s = Dir.hsm.CurrentOnlineTop.GetBestEntry(Dir.ogc.Players.Find(p => p.PublicName == name).PublicId);
@@ -137,13 +150,8 @@ public class OnlineJobs : JobTest, IDisposable
 	[Fact]
 	public void Job23_TwoPlayersAreMatchedAndPlayACompetition()
 	{
-		StartServer();
-		GoOnline("Alice");
-		List<string> bobLog = new List<string>(); dbg = bobLog;
-		Process bob = StartOther(bobLog, "Bob");
-		Run("press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.Pay");
-		Send(bob, "press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.WatchAd");
-		Assert.True(Real(() => Dir.ogc.CurrentState == OnlineGameState.Playing && Dir.ogc.Players.Count == 2 && Dir.thrower != null, 60), Log() + Text(bobLog) + Text(serverLog));
+		List<string> bobLog = new List<string>();
+		Process bob = Match(bobLog);
 		while (Dir.ogc.ThrowsLeft > 0)
 		{
 			int done = Dir.ogc.CompletedTurns;
@@ -181,5 +189,86 @@ public class OnlineJobs : JobTest, IDisposable
 		Assert.Equal(Dir.hsm.CurrentOnlineTop.GetRank(Dir.acco.PublicId) == 0 ? 200 : 80, (int)Dir.mm.onlineGameFinishedMenu.earningsCounter.CountTarget);
 		Send(bob, "wait 3", "show");
 		Assert.True(Real(() => Text(bobLog).Contains(aliceBest) && Text(bobLog).Contains(bobBest), 20), Text(bobLog));
+	}
+
+	[Fact]
+	public void Job24_AFriendJoinsTheRoomAndTheOrganizerStarts()
+	{
+		StartServer();
+		GoOnline("Alice");
+		List<string> bobLog = new List<string>();
+		Process bob = StartOther(bobLog, "Bob");
+		Send(bob, "press OnlineStartMenuController.FriendGame", "wait 0.5", "press JoinFriendGameMenuController.CreateGame", "wait 0.5", "press StartFriendGameMenuController.WatchAd");
+		// Bob's room as the backend lists it; Alice has Bob among her friends, as a social sign-in brings them.
+		OnlineGameWebObject game = null;
+		Assert.True(Real(() => (game = FetchGame("Bob")) != null, 40), Text(bobLog) + Text(serverLog));
+		Assert.Equal(port, game.Port);
+		Assert.Equal(100, game.BuyIn);
+		Dir.acco.GPGFriends = new Dictionary<string, string> { { "gpg-bob", game.OrganizerId } };
+		Run("press OnlineStartMenuController.FriendGame");
+		Assert.True(Real(() => UnityEngine.Object.FindObjectOfType<MenuOnlineGameRowController>() != null, 20), Log());
+		int coins = Dir.acco.Coins;
+		Run("press MenuOnlineGameRowController.BuyIn");
+		Assert.Equal(coins - 100, Dir.acco.Coins);
+		Assert.True(Real(() => Dir.ogc.CurrentRoom != null && Dir.ogc.CurrentRoom.players.Count == 2 && Dir.mm.IsMenuEnabled(Dir.mm.friendGameWaitingMenu), 30), Log() + Text(serverLog));
+		Assert.Equal(game.OrganizerId, Dir.ogc.CurrentRoom.players[0]);
+		Send(bob, "wait 1", "press FriendGameWaitingMenuController.StartGame");
+		Assert.True(Real(() => Dir.ogc.CurrentState == OnlineGameState.Playing && Dir.ogc.Players.Count == 2, 30), Log() + Text(bobLog));
+		Assert.Equal("Bob", Dir.ogc.Players[0].PublicName);
+		Assert.Same(Dir.acco, Dir.ogc.Players[1]);
+	}
+
+	OnlineGameWebObject FetchGame(string organizer)
+	{
+		WebObjectFilter filter = new WebObjectFilter { objectTypes = new List<string> { "OnlineGame" } };
+		WebObjectFetchRequest req = WebObjects.Instance.FetchObjects(new List<WebObjectFilter> { filter }, Dir.acco.ActiveSession);
+		Real(() => req.Result != WebApiRequest.RequestResult.Pending, 10);
+		if (req.Objects != null)
+			foreach (WebObject o in req.Objects)
+				if (new OnlineGameWebObject(o).OrganizerName == organizer)
+					return new OnlineGameWebObject(o);
+		return null;
+	}
+
+	[Fact]
+	public void Job25_AChatLineReachesTheOtherPlayer()
+	{
+		List<string> bobLog = new List<string>();
+		Process bob = Match(bobLog);
+		Send(bob, "press GameHUD.OnChatButtonPressed", "type GameHUD.chatInputField Good luck Alice");
+		Assert.True(Real(() => Dir.ncs.consoleMessages.Any(m => m.msgType == ConsoleMessageType.Chat), 20), Log() + Text(bobLog));
+		ConsoleMessage line = Dir.ncs.consoleMessages.First(m => m.msgType == ConsoleMessageType.Chat);
+		Assert.Equal("Good luck Alice", line.message);
+		Assert.Equal(Dir.ogc.Players.Find(p => p.PublicName == "Bob").PublicId, line.sender);
+		Assert.True(Open(Dir.mm.onlineGameStartsMenu));
+		Run("press OnlineGameStartsMenuController.Continue");
+		Assert.True(Real(() => Commands.Show().Contains("Good luck Alice"), 5), Commands.Show());
+	}
+
+	[Fact]
+	public void Job26_AnAbortedWaitRefundsTheBuyInAndAnotherVersionIsRefused()
+	{
+		StartServer();
+		GoOnline("Alice");
+		int coins = Dir.acco.Coins;
+		Run("press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.Pay");
+		Assert.Equal(coins - 100, Dir.acco.Coins);
+		Assert.True(Real(() => Dir.ogc.WaitingPlayerCount == 1 && Dir.lnp != null && Dir.thrower != null, 30), Log() + Text(serverLog));
+		Wait(1);
+		if (Dir.help != null)
+			Run("press GameHelpController.Continue");
+		Assert.True(Real(() => Dir.hud.gameObject.activeInHierarchy && Dir.hud.currentOperation == WindowController.WindowOperation.none, 10), Log());
+		Run("press GameHUD.OnMenuButtonPressed");
+		Assert.True(Open(Dir.mm.abortSessionMenu));
+		Run("press AbortSessionMenuController.EndSession");
+		Assert.Equal(coins, Dir.acco.Coins);
+		Assert.True(Real(() => Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu) && Dir.nm.client == null, 10), Log());
+
+		// Connected again, the player introduces itself as a client of version 1.5.0: the server refuses it.
+		Run("press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.Pay");
+		Assert.True(Real(() => Dir.ogc.WaitingPlayerCount == 1 && Dir.lnp != null, 30), Log() + Text(serverLog));
+		NetworkPlayerInfo info = Dir.lnp.info;
+		typeof(JavelinNetworkPlayer).GetMethod("CmdInitPlayer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Dir.lnp, new object[] { info, "1.5.0", false });
+		Assert.True(Real(() => Dir.mm.IsMenuEnabled(Dir.mm.loginRejectedMenu) && Dir.nm.client == null, 20), Log() + Text(serverLog));
 	}
 }

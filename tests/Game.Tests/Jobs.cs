@@ -166,8 +166,10 @@ public class StartJobs : JobTest
 		Run("type PlayerProfileMenuController.nameInputField ab");
 		Assert.StartsWith("Guest ", Dir.acco.PublicName);
 		Assert.Contains("[continueButton] off", Commands.Show());
+		Assert.Contains("nameHintText: Too short name!", Commands.Show());
 		Run("type PlayerProfileMenuController.nameInputField Javelin Ace");
 		Assert.Equal("Javelin Ace", Dir.acco.PublicName);
+		Assert.True(Until(() => !Dir.acco.HasChangesToServer()), Log());
 		Run("press PlayerProfileMenuController.ChooseNationality");
 		Assert.True(Open(Dir.mm.nationalitySelectionMenu));
 		MenuNationalitySelectionEntry entry = UnityEngine.Object.FindObjectsOfType<MenuNationalitySelectionEntry>()[3];

@@ -66,6 +66,14 @@ public class ListAndSettingJobs : JobTest
 		Assert.Equal("fi", Dir.acco.LanguageCode);
 		Assert.Equal("fi", Dir.lm.language);
 		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.EnableMusicAdjustment");
+		Dir.mm.settingsMenu.GetComponentInChildren<UnityEngine.UI.Slider>().normalizedValue = 0.25f;
+		Assert.Equal(0.25f, Dir.music.MusicVolume, 3);
+		Run("press SettingsMenuController.GameInfo");
+		Assert.True(Open(Dir.mm.gameInfoMenu));
+		Assert.Contains("versionText: 1.6.0", Commands.Show());
+		Run("press GameInfoMenuController.Continue");
+		Assert.True(Open(Dir.mm.settingsMenu));
 		Run("press SettingsMenuController.ControlsMenu");
 		Assert.True(Open(Dir.mm.adjustControlsMenu));
 		Run("touch " + Scene.ThrowButtonX + " " + Scene.ButtonsY, "move " + (Scene.ThrowButtonX - 100) + " " + (Scene.ButtonsY + 50), "release");

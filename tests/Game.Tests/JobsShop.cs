@@ -53,10 +53,18 @@ public class ShopJobs : JobTest
 		Run("press ThrowerUpgradeMenuController.Upgrade");
 		Assert.Equal(2, Dir.acco.ThrowerStrength(Dir.acco.ActiveThrower));
 		Assert.True(Dir.acco.Coins < coins);
+		Dir.mm.ShowSpeedUpgradeMenu("veteran");
+		Assert.True(Open(Dir.mm.throwerUpgradeMenu));
+		Run("press ThrowerUpgradeMenuController.Upgrade");
+		Assert.Equal(2, Dir.acco.ThrowerSpeed(Dir.acco.ActiveThrower));
 		Dir.mm.ShowThrowerRageMenu("veteran");
 		Assert.True(Open(Dir.mm.throwerGoodieMenu));
 		Run("press ThrowerGoodieMenuController.BuyGoodie", "press ThrowerGoodieMenuController.ActivateGoodie");
 		Assert.True(Dir.acco.ThrowerRageActive(Dir.acco.ActiveThrower));
+		Dir.mm.ShowThrowerZenMenu("veteran");
+		Assert.True(Open(Dir.mm.throwerGoodieMenu));
+		Run("press ThrowerGoodieMenuController.BuyGoodie", "press ThrowerGoodieMenuController.ActivateGoodie");
+		Assert.True(Dir.acco.ThrowerZenActive(Dir.acco.ActiveThrower));
 	}
 
 	[Fact]
@@ -68,8 +76,8 @@ public class ShopJobs : JobTest
 		Assert.True(Open(Dir.mm.buyMenu));
 		Run("press BuyMenuController.Buy1");
 		Assert.True(Open(Dir.mm.purchasedMenu), Log());
-		Assert.True(Until(() => Dir.iap.failedPurchases.Count > 0), Log());
-		Wait(1);
+		Assert.True(Until(() => Dir.mm.purchasedMenu.failedSection.activeSelf), Log());
+		Assert.False(Dir.mm.purchasedMenu.succeededSection.activeSelf);
 		Run("press PurchasedMenuController.Continue");
 		Wait(1);
 		Assert.Equal(coins, Dir.acco.Coins);
@@ -92,7 +100,9 @@ public class ShopJobs : JobTest
 		Dir.mm.ShowIncentiveEquipmentMenu(drink);
 		Assert.True(Open(Dir.mm.incentiveEquipmentMenu));
 		Run("press IncentiveEquipmentMenuController.WatchAd", "wait 3");
-		Assert.Equal(owned + (Dir.adm.VideoShowCount > 0 ? 1 : 0), Dir.acco.OwnedEquipment["energy_drink"].Count);
+		Assert.Equal(1, Dir.adm.VideoShowCount);
+		Assert.Equal(owned + 1, Dir.acco.OwnedEquipment["energy_drink"].Count);
+		Assert.Equal(1000 - drink.costCoins, Dir.acco.Coins);
 	}
 
 	[Fact]

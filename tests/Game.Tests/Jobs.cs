@@ -19,17 +19,19 @@ public abstract class JobTest : IDisposable
 	protected Options options;
 	protected Commands commands;
 	protected StringWriter output = new StringWriter();
+	readonly string dataDir = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
 
 	protected JobTest()
 	{
-		options = new Options { Backend = backend.Url, AppKey = "dev", DataDir = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N")) };
+		options = new Options { Backend = backend.Url, AppKey = "dev", DataDir = dataDir };
 	}
 
 	public void Dispose()
 	{
 		backend.Dispose();
 		Engine.Reset();
-		try { Directory.Delete(options.DataDir, true); } catch (IOException) { }
+		foreach (string dir in new[] { dataDir, dataDir + "-b" })
+			try { Directory.Delete(dir, true); } catch (IOException) { }
 	}
 
 	/// <summary>
@@ -195,11 +197,23 @@ public class StartJobs : JobTest
 	public void Job05_AnotherPlayersAccountAndScoresAreFetched()
 	{
 		Start();
-		string otherId = Dir.acco.PublicId, otherName = Dir.acco.PublicName;
+		Dir.acco.RankingLeague = 1;
+		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
+		Assert.True(Open(Dir.mm.profileMenu));
+		Run("type PlayerProfileMenuController.nameInputField Thrower One");
+		string otherId = Dir.acco.PublicId;
+		Dir.mm.ShowStartMenu();
+		Run("press MenuLevelItemController.OnClick 0");
+		Throw();
+		float d = Dir.rules.FinalScore;
+		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").LastSentScore == d, 60), Log());
+		Until(() => false, 3);
+
 		options.DataDir += "-b";
 		Start();
 		Assert.NotEqual(otherId, Dir.acco.PublicId);
 		Dir.mm.ShowPlayerInfoMenu(otherId);
-		Assert.True(Until(() => Commands.Show().Contains(otherName)), Commands.Show());
+		string shown = d.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+		Assert.True(Until(() => Commands.Show().Contains("headingText: Thrower One") && Commands.Show().Contains("levelTopScores0: " + shown)), Commands.Show());
 	}
 }

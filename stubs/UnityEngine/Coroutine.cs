@@ -1,5 +1,5 @@
-// Stand-in for Unity's coroutine types: Coroutine, YieldInstruction, WaitForSeconds(Realtime), WaitForEndOfFrame, WaitForFixedUpdate,
-// CustomYieldInstruction, WaitUntil, WaitWhile, AsyncOperation. The Engine runs them each frame.
+// Stand-in for Unity's coroutine types: Coroutine, YieldInstruction, WaitForSeconds(Realtime), WaitForEndOfFrame,
+// CustomYieldInstruction, WaitUntil, WaitWhile. The Engine runs them each frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace UnityEngine
 
 	public sealed class Coroutine : YieldInstruction
 	{
-		internal enum Kind { Frame, Seconds, EndOfFrame, Fixed, Wait }
+		internal enum Kind { Frame, Seconds, EndOfFrame, Wait }
 		internal MonoBehaviour owner;
 		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal IEnumerator root;
@@ -50,12 +50,7 @@ namespace UnityEngine
 				if (Engine.inEndOfFrame || !Engine.inFrame)
 					frame++;
 			}
-			else if (y is WaitForFixedUpdate)
-			{
-				kind = Kind.Fixed;
-				frame = Engine.fixedCount;
-			}
-			else if (y is Coroutine || y is CustomYieldInstruction || y is AsyncOperation)
+			else if (y is Coroutine || y is CustomYieldInstruction)
 				kind = Kind.Wait;
 			else
 				kind = Kind.Frame;
@@ -66,7 +61,6 @@ namespace UnityEngine
 			switch (kind)
 			{
 				case Kind.EndOfFrame: return phase == Kind.EndOfFrame && Time.frameCount >= frame;
-				case Kind.Fixed: return phase == Kind.Fixed && Engine.fixedCount > frame;
 			}
 			if (phase != Kind.Frame || Time.frameCount <= frame)
 				return false;
@@ -74,7 +68,7 @@ namespace UnityEngine
 			{
 				case Kind.Seconds: return Time.time >= until;
 				case Kind.Wait:
-					return waitOn is Coroutine c ? c.done : waitOn is CustomYieldInstruction cy ? !cy.keepWaiting : ((AsyncOperation)waitOn).isDone;
+					return waitOn is Coroutine c ? c.done : !((CustomYieldInstruction)waitOn).keepWaiting;
 			}
 			return true;
 		}
@@ -87,7 +81,6 @@ namespace UnityEngine
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -116,12 +109,5 @@ namespace UnityEngine
 		Func<bool> predicate;
 		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
 		public override bool keepWaiting { get { return predicate(); } }
-	}
-
-	public class AsyncOperation : YieldInstruction
-	{
-		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1 : 0; } }
-		public bool allowSceneActivation = true;
 	}
 }

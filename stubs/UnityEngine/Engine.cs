@@ -32,7 +32,6 @@ namespace UnityEngine
 		internal static List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
 		internal static string pendingScene;
 		internal static bool inFrame, inEndOfFrame, anyDestroyed;
-		internal static int fixedCount;
 		public static bool QuitRequested { get; internal set; }
 		public static bool Verbose;
 		public static List<Exception> Exceptions = new List<Exception>();
@@ -44,11 +43,11 @@ namespace UnityEngine
 				MarkDestroyed(g);
 			objects.Clear(); behaviours.Clear(); toStart.Clear(); coroutines.Clear(); invokes.Clear(); toDestroy.Clear();
 			bodies.Clear(); colliders.Clear(); scenes.Clear(); Exceptions.Clear();
-			pendingScene = null; inFrame = inEndOfFrame = QuitRequested = false; fixedCount = 0;
+			pendingScene = null; inFrame = inEndOfFrame = QuitRequested = false;
 			SceneManagement.SceneManager.active = new SceneManagement.Scene(null, -1);
 			Time.Reset(); Input.Reset(); PlayerPrefs.Flush(); PlayerPrefs.Drop(); Application.openedUrls.Clear(); Random.InitState(12345);
 			LayerMask.ResetLayers(); Physics2D.gravity = new Vector2(0, -9.81f);
-			AudioListener.volume = 1; AudioListener.pause = false; Application.systemLanguage = SystemLanguage.English; Application.targetFrameRate = -1;
+			AudioListener.volume = 1; Application.systemLanguage = SystemLanguage.English; Application.targetFrameRate = -1;
 			OnReset?.Invoke();
 		}
 
@@ -78,8 +77,6 @@ namespace UnityEngine
 				RunStarts();
 				Send(b => Info(b).FixedUpdate);
 				Physics2D.Simulate(Time.fixedDeltaTime);
-				fixedCount++;
-				RunCoroutines(Coroutine.Kind.Fixed);
 				Time.inFixed = false;
 			}
 			RunStarts();
@@ -246,8 +243,6 @@ namespace UnityEngine
 				if (b.enabledFlag && !b.destroyed && b.gameObject.activeInHierarchy)
 					Enable(b);
 			}
-			else
-				c.OnActivated(true);
 		}
 
 		internal static void Enable(MonoBehaviour b)
@@ -268,8 +263,6 @@ namespace UnityEngine
 					Call(b, Info(b).OnDisable);
 				b.StopAllCoroutines();
 			}
-			else
-				c.OnActivated(false);
 		}
 
 		// Sends activation changes to a subtree whose activeInHierarchy changed to 'on'.
@@ -471,7 +464,6 @@ namespace UnityEngine
 			try { scenes[idx].Value(); }
 			catch (Exception ex) { LogException(ex); }
 			SendAll(i => i.OnLevelWasLoaded, idx);
-			SceneManagement.SceneManager.RaiseLoaded();
 		}
 	}
 }

@@ -8,10 +8,8 @@ namespace UnityEngine
 	public struct Touch
 	{
 		public int fingerId;
-		public Vector2 position, deltaPosition, rawPosition;
+		public Vector2 position, deltaPosition;
 		public TouchPhase phase;
-		public float deltaTime, pressure;
-		public int tapCount;
 	}
 
 	public static class Input
@@ -19,9 +17,6 @@ namespace UnityEngine
 		static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(), nextDown = new HashSet<KeyCode>(), nextUp = new HashSet<KeyCode>();
 		static Touch[] touchList = new Touch[0];
 		public static Vector3 mousePosition;
-		public static bool multiTouchEnabled = true, simulateMouseWithTouches = true;
-		public static bool touchSupported { get { return true; } }
-		public static bool mousePresent { get { return true; } }
 
 		public static void SetKey(KeyCode key, bool isDown)
 		{
@@ -40,7 +35,7 @@ namespace UnityEngine
 		public static void SetTouches(params Touch[] touches)
 		{
 			touchList = touches ?? new Touch[0];
-			if (simulateMouseWithTouches && touchList.Length > 0)
+			if (touchList.Length > 0)
 			{
 				var t = touchList[0];
 				SetMouse(t.position, t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled);
@@ -81,12 +76,8 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-		public static bool anyKey { get { return held.Count > 0 || down.Count > 0; } }
-		public static bool anyKeyDown { get { return down.Count > 0; } }
 		public static int touchCount { get { return touchList.Length; } }
 		public static Touch GetTouch(int index) { return touchList[index]; }
 		public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
-		public static float GetAxis(string axisName) { return 0; }
-		public static bool GetButtonDown(string buttonName) { return false; }
 	}
 }

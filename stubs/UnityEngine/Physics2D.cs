@@ -1,12 +1,10 @@
-// Stand-in for Unity's 2D physics: Rigidbody2D moved each FixedUpdate (velocity, gravity, drag, forces), Collider2D bounds,
+// Stand-in for Unity's 2D physics: Rigidbody2D moved each FixedUpdate (velocity, gravity, drag, forces), box colliders,
 // a falling body resting on static colliders, Physics2D.Linecast against the colliders on the given layers, LayerMask with named layers (the start may register more).
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public enum ForceMode2D { Force, Impulse }
-	public enum RigidbodyType2D { Dynamic, Kinematic, Static }
 
 	public struct LayerMask
 	{
@@ -23,7 +21,6 @@ namespace UnityEngine
 
 		public static void Register(string name, int layer) { Layers[name] = layer; }
 		public static int NameToLayer(string layerName) { return Layers.TryGetValue(layerName, out var l) ? l : -1; }
-		public static string LayerToName(int layer) { foreach (var p in Layers) if (p.Value == layer) return p.Key; return ""; }
 		public static int GetMask(params string[] layerNames)
 		{
 			int m = 0;
@@ -40,11 +37,6 @@ namespace UnityEngine
 	{
 		public Collider2D collider { get; internal set; }
 		public Vector2 point { get; internal set; }
-		public Vector2 normal { get; internal set; }
-		public float distance { get; internal set; }
-		public float fraction { get; internal set; }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
 		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
 	}
 
@@ -52,45 +44,32 @@ namespace UnityEngine
 	{
 		Vector2 force;
 		public Vector2 velocity;
-		public float angularVelocity, drag, angularDrag = 0.05f, gravityScale = 1, mass = 1, rotation;
-		public bool isKinematic, freezeRotation, simulated = true;
-		public RigidbodyType2D bodyType { get { return isKinematic ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; } set { isKinematic = value != RigidbodyType2D.Dynamic; } }
-		public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
+		public float drag, gravityScale = 1;
+		public bool isKinematic, freezeRotation;
+		Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
 
 		public Rigidbody2D() { Engine.bodies.Add(this); }
 
 		public void AddForce(Vector2 f) { AddForce(f, ForceMode2D.Force); }
 		public void AddForce(Vector2 f, ForceMode2D mode)
 		{
-			if (mode == ForceMode2D.Impulse) velocity += f / mass;
+			if (mode == ForceMode2D.Impulse) velocity += f;
 			else force += f;
 		}
-		public void AddTorque(float torque) { angularVelocity += torque / mass; }
-		public void MovePosition(Vector2 p) { position = p; }
-		public void MoveRotation(float angle) { transform.rotation = Quaternion.Euler(0, 0, angle); }
-		public void Sleep() { velocity = Vector2.zero; }
-		public void WakeUp() { }
-		public bool IsSleeping() { return false; }
-		public bool IsAwake() { return true; }
 
 		internal void Simulate(float dt)
 		{
 			// A kinematic body is out of physics control (Unity 5's isKinematic): only scripts move it.
-			if (!simulated || isKinematic)
+			if (isKinematic)
 			{
 				force = Vector2.zero;
 				return;
 			}
-			velocity += (Physics2D.gravity * gravityScale + force / mass) * dt;
+			velocity += (Physics2D.gravity * gravityScale + force) * dt;
 			velocity *= Mathf.Clamp01(1 - drag * dt);
 			force = Vector2.zero;
 			position += velocity * dt;
 			Land();
-			if (!freezeRotation && angularVelocity != 0)
-			{
-				angularVelocity *= Mathf.Clamp01(1 - angularDrag * dt);
-				transform.Rotate(0, 0, angularVelocity * dt);
-			}
 		}
 
 		// A falling body's colliders come to rest on top of the static colliders (ones without a body) they reach.
@@ -99,7 +78,7 @@ namespace UnityEngine
 			foreach (var c in GetComponents<Collider2D>())
 				foreach (var s in Engine.colliders)
 				{
-					if (velocity.y > 0 || c.isTrigger || s.isTrigger || s.destroyed || !s.enabled || !s.gameObject.activeInHierarchy || !Engine.IsLive(s.gameObject) || s.attachedRigidbody != null)
+					if (velocity.y > 0 || s.destroyed || !s.enabled || !s.gameObject.activeInHierarchy || !Engine.IsLive(s.gameObject) || s.attachedRigidbody != null)
 						continue;
 					Bounds b = c.bounds, sb = s.bounds;
 					if (b.min.y < sb.max.y && b.max.y > sb.max.y && b.max.x > sb.min.x && b.min.x < sb.max.x)
@@ -114,7 +93,6 @@ namespace UnityEngine
 	public class Collider2D : Behaviour
 	{
 		public Vector2 offset;
-		public bool isTrigger;
 		public Collider2D() { Engine.colliders.Add(this); }
 		public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
 		protected virtual Vector2 LocalSize { get { return Vector2.zero; } }
@@ -126,7 +104,6 @@ namespace UnityEngine
 				return new Bounds(transform.TransformPoint(offset), new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), 0));
 			}
 		}
-		public bool OverlapPoint(Vector2 point) { var b = bounds; return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y; }
 	}
 
 	public class BoxCollider2D : Collider2D
@@ -135,45 +112,9 @@ namespace UnityEngine
 		protected override Vector2 LocalSize { get { return size; } }
 	}
 
-	public class CircleCollider2D : Collider2D
-	{
-		public float radius = 0.5f;
-		protected override Vector2 LocalSize { get { return Vector2.one * radius * 2; } }
-	}
-
-	public class EdgeCollider2D : Collider2D
-	{
-		public Vector2[] points = { new Vector2(-0.5f, 0), new Vector2(0.5f, 0) };
-		protected override Vector2 LocalSize
-		{
-			get
-			{
-				Vector2 mn = points[0], mx = points[0];
-				foreach (var p in points) { mn = Vector2.Min(mn, p); mx = Vector2.Max(mx, p); }
-				return mx - mn;
-			}
-		}
-	}
-
-	public class PolygonCollider2D : Collider2D
-	{
-		public Vector2[] points = new Vector2[0];
-		protected override Vector2 LocalSize
-		{
-			get
-			{
-				if (points.Length == 0) return Vector2.zero;
-				Vector2 mn = points[0], mx = points[0];
-				foreach (var p in points) { mn = Vector2.Min(mn, p); mx = Vector2.Max(mx, p); }
-				return mx - mn;
-			}
-		}
-	}
-
 	public static class Physics2D
 	{
 		public static Vector2 gravity = new Vector2(0, -9.81f);
-		public const int DefaultRaycastLayers = -5, AllLayers = -1, IgnoreRaycastLayer = 4;
 
 		internal static void Simulate(float dt)
 		{
@@ -184,8 +125,6 @@ namespace UnityEngine
 				if (b.gameObject.activeInHierarchy && Engine.IsLive(b.gameObject))
 					b.Simulate(dt);
 		}
-
-		public static RaycastHit2D Linecast(Vector2 start, Vector2 end) { return Linecast(start, end, DefaultRaycastLayers); }
 
 		// The nearest active collider on the layers whose bounds the segment crosses (slab test).
 		public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask)
@@ -200,7 +139,6 @@ namespace UnityEngine
 					continue;
 				var b = c.bounds;
 				float t0 = 0, t1 = 1;
-				int axis = -1;
 				for (int i = 0; i < 2 && t0 <= t1; i++)
 				{
 					float o = start[i], dir = d[i], mn = b.min[i], mx = b.max[i];
@@ -211,31 +149,16 @@ namespace UnityEngine
 					}
 					float a = (mn - o) / dir, e = (mx - o) / dir;
 					if (a > e) { var tmp = a; a = e; e = tmp; }
-					if (a > t0) { t0 = a; axis = i; }
+					t0 = Mathf.Max(t0, a);
 					t1 = Mathf.Min(t1, e);
 				}
 				if (t0 <= t1 && t0 < bestT)
 				{
 					bestT = t0;
-					var n = Vector2.zero;
-					if (axis >= 0) n[axis] = -Mathf.Sign(d[axis]);
-					best = new RaycastHit2D { collider = c, point = start + d * t0, normal = n, fraction = t0, distance = d.magnitude * t0 };
+					best = new RaycastHit2D { collider = c, point = start + d * t0 };
 				}
 			}
 			return best;
-		}
-
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			return Linecast(origin, origin + direction.normalized * Mathf.Min(distance, 1e6f), layerMask);
-		}
-
-		public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-		{
-			foreach (var c in Engine.colliders)
-				if (!c.destroyed && c.isActiveAndEnabled && (layerMask & (1 << c.gameObject.layer)) != 0 && Engine.IsLive(c.gameObject) && c.OverlapPoint(point))
-					return c;
-			return null;
 		}
 	}
 }

@@ -14,7 +14,7 @@ namespace UnityEngine
 		{
 			float r = Mathf.Deg2Rad * 0.5f;
 			float cx = (float)Math.Cos(ex * r), sx = (float)Math.Sin(ex * r), cy = (float)Math.Cos(ey * r), sy = (float)Math.Sin(ey * r), cz = (float)Math.Cos(ez * r), sz = (float)Math.Sin(ez * r);
-			return AngleAxisRad(Vector3.up, cy, sy) * AngleAxisRad(Vector3.right, cx, sx) * AngleAxisRad(Vector3.forward, cz, sz);
+			return AngleAxisRad(new Vector3(0, 1, 0), cy, sy) * AngleAxisRad(Vector3.right, cx, sx) * AngleAxisRad(new Vector3(0, 0, 1), cz, sz);
 		}
 		public static Quaternion Euler(Vector3 e) { return Euler(e.x, e.y, e.z); }
 		static Quaternion AngleAxisRad(Vector3 a, float c, float s) { return new Quaternion(a.x * s, a.y * s, a.z * s, c); }
@@ -42,29 +42,7 @@ namespace UnityEngine
 
 		public static Quaternion Inverse(Quaternion q) { float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w; if (n == 0) n = 1; return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n); }
 		public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
-		public static float Angle(Quaternion a, Quaternion b) { float d = Math.Min(Math.Abs(Dot(a, b)), 1); return d > 0.999999f ? 0 : (float)Math.Acos(d) * 2 * Mathf.Rad2Deg; }
 		public Quaternion normalized { get { float n = (float)Math.Sqrt(Dot(this, this)); return n < 1E-6f ? identity : new Quaternion(x / n, y / n, z / n, w / n); } }
-
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
-		public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-		{
-			float d = Dot(a, b);
-			if (d < 0) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); d = -d; }
-			if (d > 0.9995f) return LerpUnclamped(a, b, t);
-			float th = (float)Math.Acos(d), s = (float)Math.Sin(th), wa = (float)Math.Sin((1 - t) * th) / s, wb = (float)Math.Sin(t * th) / s;
-			return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-		}
-		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
-		static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-		{
-			if (Dot(a, b) < 0) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-			return new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t).normalized;
-		}
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-		{
-			float a = Angle(from, to);
-			return a == 0 ? to : SlerpUnclamped(from, to, Math.Min(1, maxDegreesDelta / a));
-		}
 
 		public static Quaternion FromToRotation(Vector3 from, Vector3 to)
 		{
@@ -73,24 +51,11 @@ namespace UnityEngine
 			if (d < -0.999999f)
 			{
 				var ax = Vector3.Cross(Vector3.right, f);
-				if (ax.sqrMagnitude < 1E-6f) ax = Vector3.Cross(Vector3.up, f);
+				if (ax.sqrMagnitude < 1E-6f) ax = Vector3.Cross(new Vector3(0, 1, 0), f);
 				return AngleAxis(180, ax);
 			}
 			var c = Vector3.Cross(f, t);
 			return new Quaternion(c.x, c.y, c.z, 1 + d).normalized;
-		}
-
-		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
-		public static Quaternion LookRotation(Vector3 forward, Vector3 up)
-		{
-			var f = forward.normalized;
-			if (f.sqrMagnitude == 0) return identity;
-			var q1 = FromToRotation(Vector3.forward, f);
-			var u = q1 * Vector3.up;
-			var wantUp = (up - f * Vector3.Dot(up, f)).normalized;
-			if (wantUp.sqrMagnitude == 0) return q1;
-			float ang = Vector3.Angle(u, wantUp) * Math.Sign(Vector3.Dot(Vector3.Cross(u, wantUp), f) == 0 ? 1 : Vector3.Dot(Vector3.Cross(u, wantUp), f));
-			return AngleAxis(ang, f) * q1;
 		}
 
 		public static Quaternion operator *(Quaternion a, Quaternion b)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's textures and sprites: Texture, Texture2D (pixels kept in memory, EncodeToPNG writes a real PNG), RenderTexture, Sprite.
+// Stand-in for Unity's textures and sprites: Texture, Texture2D (pixels kept in memory, EncodeToPNG writes a real PNG), RenderTexture, Sprite (its size only).
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -7,16 +7,12 @@ namespace UnityEngine
 {
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
 	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
-	public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default = 7 }
 
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
 		public FilterMode filterMode = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode;
-		public int anisoLevel = 1;
 	}
 
 	public class Texture2D : Texture
@@ -33,13 +29,11 @@ namespace UnityEngine
 			pixels = new Color[this.width * this.height];
 		}
 
-		public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
+		Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
+		void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
 		public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * (width - 1)), (int)(v * (height - 1))); }
-		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
-		public Color[] GetPixels(int miplevel) { return GetPixels(); }
-		public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
-		public void SetPixels(Color[] colors, int miplevel) { SetPixels(colors); }
+		public Color[] GetPixels(int miplevel) { return (Color[])pixels.Clone(); }
+		public void SetPixels(Color[] colors, int miplevel) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
 		{
 			var r = new Color[blockWidth * blockHeight];
@@ -54,11 +48,7 @@ namespace UnityEngine
 				for (int i = 0; i < blockWidth; i++)
 					SetPixel(x + i, y + j, colors[j * blockWidth + i]);
 		}
-		public Color32[] GetPixels32() { return Array.ConvertAll(pixels, c => (Color32)c); }
-		public void SetPixels32(Color32[] colors) { SetPixels(Array.ConvertAll(colors, c => (Color)c)); }
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public bool Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; return true; }
 
 		// Reads from the active render target: nothing is rendered, so the pixels become blank (opaque black).
 		public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
@@ -69,7 +59,6 @@ namespace UnityEngine
 					SetPixel(destX + x, destY + y, Color.black);
 		}
 
-		public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
 
 		public byte[] EncodeToPNG()
 		{
@@ -128,25 +117,15 @@ namespace UnityEngine
 		bool created;
 		// Rendering into a texture or making it active creates it, as in Unity.
 		public static RenderTexture active { get { return activeRT; } set { activeRT = value; value?.Create(); } }
-		public int depth;
-		public RenderTextureFormat format;
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
+		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
 		public bool Create() { return created = true; }
 		public bool IsCreated() { return created; }
-		public void Release() { created = false; }
-		public static RenderTexture GetTemporary(int width, int height, int depth = 0) { return new RenderTexture(width, height, depth); }
-		public static void ReleaseTemporary(RenderTexture temp) { }
 	}
 
 	public class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get; private set; } = 100;
-		public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0)); } }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100); }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" }; }
+		Vector2 size;
+		internal Bounds bounds { get { return new Bounds(Vector3.zero, size / 100); } }
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { size = rect.size, name = texture.name }; }
 	}
 }

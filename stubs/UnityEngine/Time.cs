@@ -8,15 +8,12 @@ namespace UnityEngine
 		internal static bool inFixed;
 		public static float timeScale = 1;
 		public static float fixedDeltaTime = 0.02f;
-		public static float maximumDeltaTime = 1f / 3;
+		const float maximumDeltaTime = 1f / 3;
 		public static float time { get { return (float)(inFixed ? fixedT : t); } }
 		public static float deltaTime { get { return inFixed ? fixedDeltaTime : dt; } }
-		public static float fixedTime { get { return (float)fixedT; } }
 		public static float unscaledTime { get { return (float)ut; } }
 		public static float unscaledDeltaTime { get { return udt; } }
 		public static float realtimeSinceStartup { get { return (float)ut; } }
-		public static float timeSinceLevelLoad { get { return (float)t; } }
-		public static float smoothDeltaTime { get { return dt; } }
 		public static int frameCount { get; private set; }
 
 		internal static void Advance(float d)

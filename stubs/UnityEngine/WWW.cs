@@ -18,14 +18,13 @@ namespace UnityEngine
 		public byte[] data { get { return Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)))); } }
 	}
 
-	public class WWW : CustomYieldInstruction, IDisposable
+	public class WWW : CustomYieldInstruction
 	{
 		static readonly HttpClient client = new HttpClient();
 		volatile bool done;
 		byte[] body = new byte[0];
 		string err;
 		public string url { get; private set; }
-		public Dictionary<string, string> responseHeaders { get; private set; }
 
 		public WWW(string url) : this(url, null, null) { }
 		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
@@ -33,7 +32,6 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
-			responseHeaders = new Dictionary<string, string>();
 			var req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
 			if (postData != null)
 			{
@@ -54,8 +52,6 @@ namespace UnityEngine
 				using (var resp = await client.SendAsync(req))
 				{
 					body = await resp.Content.ReadAsByteArrayAsync();
-					foreach (var h in resp.Headers.Concat(resp.Content.Headers))
-						responseHeaders[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
 					if (!resp.IsSuccessStatusCode)
 						err = (int)resp.StatusCode + " " + resp.ReasonPhrase;
 				}
@@ -74,10 +70,5 @@ namespace UnityEngine
 		public string text { get { return done ? Encoding.UTF8.GetString(body) : ""; } }
 		public float progress { get { return done ? 1 : 0; } }
 		public float uploadProgress { get { return done ? 1 : 0.5f; } }
-		public int bytesDownloaded { get { return bytes.Length; } }
-		public Texture2D texture { get { return new Texture2D(2, 2); } }
-		public void Dispose() { }
-		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
 	}
 }

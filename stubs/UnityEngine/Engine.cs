@@ -9,6 +9,7 @@
 //                                       live. Parent children to it before adding their components.
 //   Engine.Exceptions                   exceptions thrown by messages and coroutines (logged, as Unity does, and kept for tests).
 //   Engine.Verbose                      Debug.Log goes to stderr only when true (warnings and errors always do).
+//   Engine.OnReset                      event for other stand-ins to drop their static state on Reset.
 //   Input.SetKey/SetMouse/SetTouches, Application.persistentDataPath (settable), Application.openedUrls, LayerMask.Register(name, layer).
 using System;
 using System.Collections;
@@ -31,8 +32,6 @@ namespace UnityEngine
 		internal static List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
 		internal static string pendingScene;
 		internal static bool inFrame, inEndOfFrame, anyDestroyed;
-		internal static int fixedCount;
-		static float fixedAcc;
 		public static bool QuitRequested { get; internal set; }
 		public static bool Verbose;
 		public static List<Exception> Exceptions = new List<Exception>();
@@ -44,11 +43,11 @@ namespace UnityEngine
 				MarkDestroyed(g);
 			objects.Clear(); behaviours.Clear(); toStart.Clear(); coroutines.Clear(); invokes.Clear(); toDestroy.Clear();
 			bodies.Clear(); colliders.Clear(); scenes.Clear(); Exceptions.Clear();
-			pendingScene = null; inFrame = inEndOfFrame = QuitRequested = false; fixedAcc = 0; fixedCount = 0;
+			pendingScene = null; inFrame = inEndOfFrame = QuitRequested = false;
 			SceneManagement.SceneManager.active = new SceneManagement.Scene(null, -1);
 			Time.Reset(); Input.Reset(); PlayerPrefs.Flush(); PlayerPrefs.Drop(); Application.openedUrls.Clear(); Random.InitState(12345);
 			LayerMask.ResetLayers(); Physics2D.gravity = new Vector2(0, -9.81f);
-			AudioListener.volume = 1; AudioListener.pause = false; Application.systemLanguage = SystemLanguage.English; Application.targetFrameRate = -1;
+			AudioListener.volume = 1; Application.systemLanguage = SystemLanguage.English; Application.targetFrameRate = -1;
 			OnReset?.Invoke();
 		}
 
@@ -72,21 +71,14 @@ namespace UnityEngine
 			inFrame = true;
 			Time.Advance(dt);
 			Input.BeginFrame();
-			float fdt = Time.fixedDeltaTime;
-			fixedAcc += Time.deltaTime;
-			int n = 0;
-			while (fixedAcc >= fdt && n++ < 10)
+			for (int n = 0; Time.NextFixed(n); n++)
 			{
-				fixedAcc -= fdt;
 				Time.inFixed = true;
 				RunStarts();
 				Send(b => Info(b).FixedUpdate);
-				Physics2D.Simulate(fdt);
-				fixedCount++;
-				RunCoroutines(Coroutine.Kind.Fixed);
+				Physics2D.Simulate(Time.fixedDeltaTime);
 				Time.inFixed = false;
 			}
-			if (fixedAcc > fdt) fixedAcc = 0;
 			RunStarts();
 			Send(b => Info(b).Update);
 			RunInvokes();
@@ -251,8 +243,6 @@ namespace UnityEngine
 				if (b.enabledFlag && !b.destroyed && b.gameObject.activeInHierarchy)
 					Enable(b);
 			}
-			else
-				c.OnActivated(true);
 		}
 
 		internal static void Enable(MonoBehaviour b)
@@ -273,8 +263,6 @@ namespace UnityEngine
 					Call(b, Info(b).OnDisable);
 				b.StopAllCoroutines();
 			}
-			else
-				c.OnActivated(false);
 		}
 
 		// Sends activation changes to a subtree whose activeInHierarchy changed to 'on'.
@@ -476,7 +464,6 @@ namespace UnityEngine
 			try { scenes[idx].Value(); }
 			catch (Exception ex) { LogException(ex); }
 			SendAll(i => i.OnLevelWasLoaded, idx);
-			SceneManagement.SceneManager.RaiseLoaded();
 		}
 	}
 }

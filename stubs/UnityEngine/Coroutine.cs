@@ -13,7 +13,6 @@ namespace UnityEngine
 		internal enum Kind { Frame, Seconds, EndOfFrame, Wait }
 		internal MonoBehaviour owner;
 		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
-		internal IEnumerator root;
 		internal string method;
 		internal bool done;
 		Kind kind;
@@ -24,7 +23,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string method)
 		{
 			this.owner = owner;
-			root = routine;
 			this.method = method;
 			stack.Push(routine);
 		}

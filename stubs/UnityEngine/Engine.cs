@@ -26,7 +26,7 @@ namespace UnityEngine
 		internal static List<MonoBehaviour> toStart = new List<MonoBehaviour>();
 		internal static List<Coroutine> coroutines = new List<Coroutine>();
 		internal static List<InvokeCall> invokes = new List<InvokeCall>();
-		internal static List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
+		internal static List<Object> toDestroy = new List<Object>();
 		internal static List<Rigidbody2D> bodies = new List<Rigidbody2D>();
 		internal static List<Collider2D> colliders = new List<Collider2D>();
 		internal static List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
@@ -282,26 +282,20 @@ namespace UnityEngine
 					Propagate(ch.go, on, destroying);
 		}
 
-		internal static void Destroy(Object o, float t)
+		internal static void Destroy(Object o)
 		{
-			if ((object)o == null)
-				return;
-			toDestroy.Add(new KeyValuePair<Object, float>(o, Time.time + t));
+			if ((object)o != null)
+				toDestroy.Add(o);
 		}
 
 		static void ProcessDestroys()
 		{
-			if (toDestroy.Count > 0)
+			while (toDestroy.Count > 0)
 			{
 				var arr = toDestroy.ToArray();
 				toDestroy.Clear();
-				foreach (var p in arr)
-				{
-					if (p.Value <= Time.time)
-						DestroyNow(p.Key);
-					else
-						toDestroy.Add(p);
-				}
+				foreach (var o in arr)
+					DestroyNow(o);
 			}
 			if (anyDestroyed)
 			{

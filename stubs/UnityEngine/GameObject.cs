@@ -180,11 +180,8 @@ namespace UnityEngine
 	{
 		internal bool awoken, started, startQueued;
 
-		public static void print(object message) { Debug.Log(message); }
-
 		public Coroutine StartCoroutine(IEnumerator routine) { return Start(routine, null); }
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value)
+		public Coroutine StartCoroutine(string methodName, object value = null)
 		{
 			var m = Engine.Method(GetType(), methodName);
 			if (m == null)
@@ -211,12 +208,6 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(Coroutine routine) { routine?.Finish(); }
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (var c in Engine.coroutines)
-				if (c.owner == this && c.root == routine)
-					c.Finish();
-		}
 		public void StopCoroutine(string methodName)
 		{
 			foreach (var c in Engine.coroutines)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's value types Vector2, Vector3, Vector4.
+// Stand-in for Unity's value types Vector2 and Vector3.
 using System;
 
 namespace UnityEngine
@@ -67,12 +67,5 @@ namespace UnityEngine
 		public override bool Equals(object o) { return o is Vector3 v && x == v.x && y == v.y && z == v.z; }
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
 		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
-	}
-
-	[Serializable]
-	public struct Vector4
-	{
-		public float x, y, z, w;
-		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 	}
 }

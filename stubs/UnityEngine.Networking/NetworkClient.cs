@@ -8,6 +8,15 @@ namespace UnityEngine.Networking
 		public static List<NetworkClient> allClients = new List<NetworkClient>();
 		public static bool active { get; private set; }
 
+		static NetworkClient()
+		{
+			Engine.OnReset += () =>
+			{
+				allClients.Clear();
+				active = false;
+			};
+		}
+
 		readonly Dictionary<short, NetworkMessageDelegate> handlers = new Dictionary<short, NetworkMessageDelegate>();
 
 		public NetworkConnection connection { get; set; }
@@ -26,7 +35,7 @@ namespace UnityEngine.Networking
 		{
 			this.serverIp = serverIp;
 			this.serverPort = serverPort;
-			Debug.LogWarning("NetworkClient::Connect - no transport to reach " + serverIp + ":" + serverPort + ".");
+			NetTransport.Connect(this, serverIp, serverPort);
 		}
 
 		public void RegisterHandler(short msgType, NetworkMessageDelegate handler)

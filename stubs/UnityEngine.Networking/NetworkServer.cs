@@ -10,6 +10,11 @@ namespace UnityEngine.Networking
 		static readonly Dictionary<short, NetworkMessageDelegate> handlers = new Dictionary<short, NetworkMessageDelegate>();
 		static uint lastNetId;
 
+		static NetworkServer()
+		{
+			Engine.OnReset += Shutdown;
+		}
+
 		public static bool active { get; private set; }
 		public static bool localClientActive { get; private set; }
 		public static int listenPort { get; private set; }
@@ -18,6 +23,8 @@ namespace UnityEngine.Networking
 
 		public static bool Listen(int serverPort)
 		{
+			if (!NetTransport.Listen(serverPort))
+				return false;
 			listenPort = serverPort;
 			active = true;
 			return true;
@@ -25,12 +32,14 @@ namespace UnityEngine.Networking
 
 		public static void Shutdown()
 		{
+			NetTransport.StopListening();
 			foreach (var conn in connections_.ToArray())
 				conn.Disconnect();
 			connections_.Clear();
 			objects.Clear();
 			handlers.Clear();
 			active = false;
+			localClientActive = false;
 		}
 
 		public static void RegisterHandler(short msgType, NetworkMessageDelegate handler)
@@ -53,7 +62,10 @@ namespace UnityEngine.Networking
 		{
 			connections_.Remove(conn);
 			foreach (var id in new List<NetworkIdentity>(conn.visList))
+			{
+				id.RemoveObserver(conn, 0);
 				id.RebuildObservers(false);
+			}
 		}
 
 		/// <summary>Runs the handler registered for netMsg.msgType; false when there is none.</summary>
@@ -76,6 +88,12 @@ namespace UnityEngine.Networking
 				id.netId = new NetworkInstanceId(++lastNetId);
 			id.isServer = true;
 			objects[id.netId] = id;
+			// What was set before the spawn goes in the spawn message, not in a later update.
+			foreach (var b in id.NetworkBehaviours)
+			{
+				b.OnSerialize(new NetworkWriter(), false);
+				b.ClearAllDirtyBits();
+			}
 			id.RebuildObservers(true);
 		}
 

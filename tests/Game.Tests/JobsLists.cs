@@ -1,0 +1,83 @@
+using Example;
+using UnityEngine;
+using Xunit;
+
+public class ListAndSettingJobs : JobTest
+{
+	[Fact]
+	public void Job19_ScoresGoToTheBackendAndTheListsComeBack()
+	{
+		Start();
+		Dir.acco.RankingLeague = 1;
+		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
+		Assert.True(Open(Dir.mm.profileMenu));
+		Run("type PlayerProfileMenuController.nameInputField Thrower One");
+		Dir.mm.ShowStartMenu();
+		Run("press MenuLevelItemController.OnClick 0");
+		Throw();
+		float d = Dir.rules.FinalScore;
+		Run("press ThrowResultMenuController.ShowTops");
+		Assert.True(Open(Dir.mm.topsMenu), Log());
+		Assert.Contains("Thrower One", Commands.Show());
+		Assert.Contains(d.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), Commands.Show());
+		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").LastSentScore == d, 60), Log());
+		Until(() => false, 3);
+
+		// Another player fetches the lists with this score in them.
+		options.DataDir += "-b";
+		Start();
+		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").Count > 0, 60), Log());
+		Assert.Equal("Thrower One", Dir.hsm.GetWorldDailyTop("HEL").GetEntry(0).playerName);
+		Assert.Equal(d, Dir.hsm.GetWorldDailyTop("HEL").GetScore(0).Value, 2);
+	}
+
+	[Fact]
+	public void Job20_LeagueStandingsAndTheLeagueChangedNotice()
+	{
+		Start();
+		Dir.acco.RankingLeague = 1;
+		Run("press StartMenuController.LeagueStandings");
+		Assert.True(Open(Dir.mm.leagueStandingsMenu));
+		Assert.Equal(LeagueStandingsMenuController.Mode.Daily, LeagueStandingsMenuController.CurrentMode);
+		Run("press LeagueStandingsMenuController.ToggleMode");
+		Assert.Equal(LeagueStandingsMenuController.Mode.Weekly, LeagueStandingsMenuController.CurrentMode);
+		Run("press LeagueStandingsMenuController.Continue");
+		Assert.True(Open(Dir.mm.startMenu));
+		Dir.mm.ShowLeagueChangedMenu();
+		Assert.True(Open(Dir.mm.leagueChangedMenu));
+		Run("press LeagueChangedMenuController.Continue");
+		Assert.Equal(Dir.acco.RankingLeague, Dir.acco.InformedRankingLeague);
+		Assert.True(Open(Dir.mm.startMenu));
+	}
+
+	[Fact]
+	public void Job21_SoundLanguageAndControls()
+	{
+		Start();
+		Run("press StartMenuController.Settings");
+		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.ToggleSounds");
+		Assert.Equal(0, AudioListener.volume);
+		Run("press SettingsMenuController.ToggleSounds");
+		Assert.Equal(1, AudioListener.volume);
+		Run("press SettingsMenuController.LanguageMenu");
+		Assert.True(Open(Dir.mm.languageMenu));
+		Run("press LanguageMenuController.SetLanguage fi");
+		Assert.Equal("fi", Dir.acco.LanguageCode);
+		Assert.Equal("fi", Dir.lm.language);
+		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.EnableMusicAdjustment");
+		Dir.mm.settingsMenu.GetComponentInChildren<UnityEngine.UI.Slider>().normalizedValue = 0.25f;
+		Assert.Equal(0.25f, Dir.music.MusicVolume, 3);
+		Run("press SettingsMenuController.GameInfo");
+		Assert.True(Open(Dir.mm.gameInfoMenu));
+		Assert.Contains("versionText: 1.6.0", Commands.Show());
+		Run("press GameInfoMenuController.Continue");
+		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.ControlsMenu");
+		Assert.True(Open(Dir.mm.adjustControlsMenu));
+		Run("touch " + Scene.ThrowButtonX + " " + Scene.ButtonsY, "move " + (Scene.ThrowButtonX - 100) + " " + (Scene.ButtonsY + 50), "release");
+		Run("press AdjustControlsMenuController.Continue");
+		Assert.NotNull(Dir.acco.preferredThrowButtonPos);
+	}
+}

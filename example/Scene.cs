@@ -290,7 +290,10 @@ namespace Example
 			stand.rowEnds = new[] { Line(stand.gameObject, "RowEnd", 40).transform };
 			Fill(stand, 0);
 
-			Fill(Make("Coach", made).AddComponent<CoachController>(), 0);
+			CoachController coach = Make("Coach", made).AddComponent<CoachController>();
+			Fill(coach, 0);
+			// A hint sign half a metre wide.
+			coach.positionHintPrefab.gameObject.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(50, 50), new Rect(0, 0, 50, 50), new Vector2(0.5f, 0.5f));
 			foreach (GameObject g in made)
 				g.SetActive(true);
 		}

@@ -88,6 +88,14 @@ public class PlayJobs : JobTest
 		Assert.Equal(CompetitionState.Closed, Dir.cgc.State);
 		Assert.Equal(won ? before + Dir.cgc.Bet : before, Dir.acco.Coins);
 		Assert.Contains(Enumerable.Range(0, Dir.hsm.LeagueCompetitionList.Count), i => Dir.hsm.LeagueCompetitionList.GetPlayerId(i) == Dir.hsm.EntryId);
+
+		// Declining an offer goes to practice.
+		Assert.True(Open(Dir.mm.startMenu), Log());
+		Dir.mm.ShowOfferCompetitionMenu(entry);
+		Assert.True(Open(Dir.mm.offerCompetitionMenu));
+		Run("press OfferCompetitionMenuController.Continue");
+		Assert.Equal(GameMode.Practice, Dir.gm.CurrentMode);
+		Next();
 	}
 
 	[Fact]

@@ -152,6 +152,7 @@ namespace Example
 			pro.javelinPrefab = proJavelin;
 			JavelinEquipment shoes = Equipment("shoes_speed", "Speed Shoes", EquipmentType.Shoes, 500);
 			shoes.runForceAdd = 0.1f;
+			shoes.lastsDays = 7;
 			shoes.shoeColor = Color.red;
 			JavelinEquipment drink = Equipment("energy_drink", "Energy Drink", EquipmentType.Consumable, 150);
 			drink.maxConcurrentActive = 3;

@@ -29,12 +29,20 @@ public class ShopJobs : JobTest
 		Dir.acco.Coins = Dir.acco.SafeCoins + 600;
 		Dir.mm.ShowStartMenu();
 		Assert.True(Open(Dir.mm.startMenu));
+		// The shoes last a week, counted by the server's clock.
+		Assert.True(Until(() => Dir.gm.ServerTime != null));
 		ShowEquipment("shoes_speed");
 		Run("press EquipmentInfoMenuController.Buy");
 		Assert.True(Dir.acco.OwnedEquipment.ContainsKey("shoes_speed"));
 		Assert.Contains("shoes_speed", Dir.acco.EnabledEquipment);
 		Assert.Equal(100, Dir.acco.Coins);
 		Assert.True(Open(Dir.mm.equipmentMenu));
+		System.DateTime validTo = Dir.acco.EquipmentValidTo(Dir.gm.GetEquipment("shoes_speed")).Value;
+		Assert.InRange((validTo - Dir.gm.ServerTime.Value).TotalDays, 6, 7);
+		Object.FindObjectsOfType<MenuEquipmentRowController>().First(r => r.Equipment.equipmentId == "shoes_speed").OnClicked();
+		Assert.True(Open(Dir.mm.equipmentInfoMenu));
+		Wait(0.5f);
+		Assert.Contains("ownedText: " + Valrotec.OurTools.FormatTimespanShort(validTo - Dir.gm.ServerTime.Value), Commands.Show());
 	}
 
 	[Fact]

@@ -413,6 +413,5 @@ namespace Example
 				a.SetValue(asset ? Activator.CreateInstance(e, true) : Add(Child<Transform>(c, f.Name + i).gameObject, e), i);
 			return a;
 		}
-
 	}
 }

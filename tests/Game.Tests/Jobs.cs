@@ -90,13 +90,13 @@ public abstract class JobTest : IDisposable
 	/// <summary>
 	/// One throw as a player makes it: on from the last result and past the menus shown between
 	/// throws (achievements, rating, incentive offer, help), feet tapped in turn once the javelin
-	/// points about 45° up, the throw button pressed at the throw start line and released; a foul
+	/// points about 45° up, the throw button (or Space) pressed at the throw start line and released; a foul
 	/// runs over the line instead. Ends when the result is shown.
 	/// </summary>
-	protected void Throw(bool foul = false)
+	protected void Throw(bool foul = false, bool keys = false)
 	{
 		Next();
-		Perform(foul);
+		Perform(foul, keys);
 	}
 
 	protected void Next()
@@ -113,12 +113,14 @@ public abstract class JobTest : IDisposable
 		}), Log());
 	}
 
-	protected void Perform(bool foul = false)
+	protected void Perform(bool foul = false, bool keys = false)
 	{
 		Assert.True(Until(() => Math.Abs(Dir.javelin.LocalAngle - 45) < 5, 5));
 		for (int i = 0; i < 600 && Dir.rules.Phase <= ThrowPhase.Running && Dir.thrower.Position.x < (foul ? Scene.ThrowLineX + 2 : Scene.ThrowStartX - 0.5f); i++)
 			Run(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
-		if (!foul)
+		if (!foul && keys)
+			Run("key Space down", "key Space up");
+		else if (!foul)
 			Run("press GameHUD.OnThrowButtonPressed", "press GameHUD.OnThrowButtonReleased");
 		Assert.True(Until(() => Dir.mm.IsMenuEnabled(Dir.mm.throwResultMenu)), Log());
 	}

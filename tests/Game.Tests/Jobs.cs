@@ -90,13 +90,14 @@ public abstract class JobTest : IDisposable
 	/// <summary>
 	/// One throw as a player makes it: on from the last result and past the menus shown between
 	/// throws (achievements, rating, incentive offer, help), feet tapped in turn once the javelin
-	/// points about 45° up, the throw button (or Space) pressed at the throw start line and released; a foul
-	/// runs over the line instead. Ends when the result is shown.
+	/// points about 45° up, the throw button pressed at the throw start line and released (or, by
+	/// touch: the feet touched on the screen and Space held for the throw); a foul runs over the
+	/// line instead. Ends when the result is shown.
 	/// </summary>
-	protected void Throw(bool foul = false, bool keys = false)
+	protected void Throw(bool foul = false, bool touch = false)
 	{
 		Next();
-		Perform(foul, keys);
+		Perform(foul, touch);
 	}
 
 	protected void Next()
@@ -113,12 +114,15 @@ public abstract class JobTest : IDisposable
 		}), Log());
 	}
 
-	protected void Perform(bool foul = false, bool keys = false)
+	protected void Perform(bool foul = false, bool touch = false)
 	{
 		Assert.True(Until(() => Math.Abs(Dir.javelin.LocalAngle - 45) < 5, 5));
 		for (int i = 0; i < 600 && Dir.rules.Phase <= ThrowPhase.Running && Dir.thrower.Position.x < (foul ? Scene.ThrowLineX + 2 : Scene.ThrowStartX - 0.5f); i++)
-			Run(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
-		if (!foul && keys)
+			if (touch)
+				Run("touch " + (i % 2 == 0 ? Scene.LeftFootX : Scene.RightFootX) + " " + Scene.ButtonsY, "release");
+			else
+				Run(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
+		if (!foul && touch)
 			Run("key Space down", "key Space up");
 		else if (!foul)
 			Run("press GameHUD.OnThrowButtonPressed", "press GameHUD.OnThrowButtonReleased");

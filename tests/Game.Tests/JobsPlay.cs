@@ -38,7 +38,7 @@ public class PlayJobs : JobTest
 		Start();
 		Run("press MenuLevelItemController.OnClick 1");
 		Assert.True(Until(() => SceneManager.GetActiveScene().name == "LA" && Dir.lev.levelId == "LA" && Dir.thrower != null), Log());
-		Throw(keys: true);
+		Throw(touch: true);
 		Assert.True(Dir.hsm.GetTodaysBestResult("LA") > 0);
 		Assert.Equal(0, Dir.hsm.GetTodaysBestResult("HEL"));
 	}

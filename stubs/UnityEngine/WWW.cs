@@ -1,5 +1,5 @@
-// Stand-in for Unity's WWW and WWWForm: a real HTTP request (POST form-urlencoded when a form or data is given, else GET) run asynchronously;
-// the frame loop is never blocked, isDone turns true when the answer has come.
+// Stand-in for Unity's WWW and WWWForm: a real HTTP POST (form-urlencoded) run asynchronously; the frame loop is never blocked,
+// isDone turns true when the answer has come (uploadProgress 1 once the server has answered, progress 1 once its body is read).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,36 +12,22 @@ namespace UnityEngine
 	public class WWWForm
 	{
 		List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-		public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
 		public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
 		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-		public byte[] data { get { return Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)))); } }
+		internal byte[] data { get { return Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)))); } }
 	}
 
 	public class WWW : CustomYieldInstruction
 	{
 		static readonly HttpClient client = new HttpClient();
-		volatile bool done;
+		volatile bool done, sent, received;
 		byte[] body = new byte[0];
 		string err;
-		public string url { get; private set; }
 
-		public WWW(string url) : this(url, null, null) { }
-		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
-		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		public WWW(string url, WWWForm form)
 		{
-			this.url = url;
-			var req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
-			if (postData != null)
-			{
-				req.Content = new ByteArrayContent(postData);
-				req.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
-			}
-			if (headers != null)
-				foreach (var h in headers)
-					if (h.Key != "Content-Type" && !req.Headers.TryAddWithoutValidation(h.Key, h.Value) && req.Content != null)
-						req.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+			var req = new HttpRequestMessage(HttpMethod.Post, url) { Content = new ByteArrayContent(form.data) };
+			req.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
 			Task.Run(() => Send(req));
 		}
 
@@ -49,9 +35,11 @@ namespace UnityEngine
 		{
 			try
 			{
-				using (var resp = await client.SendAsync(req))
+				using (var resp = await client.SendAsync(req, HttpCompletionOption.ResponseHeadersRead))
 				{
+					sent = true;
 					body = await resp.Content.ReadAsByteArrayAsync();
+					received = true;
 					if (!resp.IsSuccessStatusCode)
 						err = (int)resp.StatusCode + " " + resp.ReasonPhrase;
 				}
@@ -68,7 +56,7 @@ namespace UnityEngine
 		public string error { get { return done ? err : null; } }
 		public byte[] bytes { get { return done ? body : new byte[0]; } }
 		public string text { get { return done ? Encoding.UTF8.GetString(body) : ""; } }
-		public float progress { get { return done ? 1 : 0; } }
-		public float uploadProgress { get { return done ? 1 : 0.5f; } }
+		public float progress { get { return received ? 1 : 0; } }
+		public float uploadProgress { get { return sent ? 1 : 0; } }
 	}
 }

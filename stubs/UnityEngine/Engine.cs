@@ -179,7 +179,7 @@ namespace UnityEngine
 			var arr = behaviours.ToArray();
 			foreach (var b in arr)
 			{
-				if (b.destroyed || !b.started || !b.isActiveAndEnabled)
+				if (b.destroyed || !b.startDone || !b.isActiveAndEnabled)
 					continue;
 				var f = pick(b);
 				if (f != null)
@@ -195,14 +195,14 @@ namespace UnityEngine
 				toStart.Clear();
 				foreach (var b in arr)
 				{
-					if (b.destroyed || b.started)
+					if (b.destroyed || b.startDone)
 						continue;
 					if (!b.isActiveAndEnabled)
 					{
 						b.startQueued = false;
 						continue;
 					}
-					b.started = true;
+					b.startDone = true;
 					Call(b, Info(b).Start);
 				}
 			}
@@ -248,7 +248,7 @@ namespace UnityEngine
 		internal static void Enable(MonoBehaviour b)
 		{
 			Call(b, Info(b).OnEnable);
-			if (!b.started && !b.startQueued)
+			if (!b.startDone && !b.startQueued)
 			{
 				b.startQueued = true;
 				toStart.Add(b);

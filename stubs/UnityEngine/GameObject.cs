@@ -178,7 +178,7 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		internal bool awoken, started, startQueued;
+		internal bool awoken, startDone, startQueued;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Start(routine, null); }
 		public Coroutine StartCoroutine(string methodName, object value = null)
@@ -198,7 +198,7 @@ namespace UnityEngine
 				return null;
 			if (destroyed || !go.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;
 			}
 			var c = new Coroutine(this, routine, methodName);

@@ -80,15 +80,20 @@ public class ShopJobs : JobTest
 	{
 		Start();
 		int coins = Dir.acco.Coins;
-		Dir.mm.ShowBuyMenu(Dir.gm.GetEquipment("javelin_pro"), false);
-		Assert.True(Open(Dir.mm.buyMenu));
-		Run("press BuyMenuController.Buy1");
-		Assert.True(Open(Dir.mm.purchasedMenu), Log());
-		Assert.True(Until(() => Dir.mm.purchasedMenu.failedSection.activeSelf), Log());
-		Assert.False(Dir.mm.purchasedMenu.succeededSection.activeSelf);
-		Run("press PurchasedMenuController.Continue");
-		Wait(1);
-		Assert.Equal(coins, Dir.acco.Coins);
+		for (int pack = 1; pack <= 3; pack++)
+		{
+			Dir.mm.ShowBuyMenu(Dir.gm.GetEquipment("javelin_pro"), false);
+			Assert.True(Open(Dir.mm.buyMenu));
+			Assert.Contains("coins" + pack + ": +" + (pack == 1 ? 1000 : pack == 2 ? 5000 : 15000), Commands.Show());
+			Run("press BuyMenuController.Buy" + pack);
+			Assert.True(Open(Dir.mm.purchasedMenu), Log());
+			Assert.True(Until(() => Dir.iap.failedPurchases.Exists(p => p.productId == new[] { Dir.iap.productId1, Dir.iap.productId2, Dir.iap.productId3 }[pack - 1])), Log());
+			Assert.True(Until(() => Dir.mm.purchasedMenu.failedSection.activeSelf), Log());
+			Assert.False(Dir.mm.purchasedMenu.succeededSection.activeSelf);
+			Run("press PurchasedMenuController.Continue");
+			Wait(1);
+			Assert.Equal(coins, Dir.acco.Coins);
+		}
 		Assert.Empty(Dir.iap.succeededPurchases);
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Backend;
@@ -68,11 +69,13 @@ public abstract class JobTest : IDisposable
 	}
 
 	/// <summary>
-	/// Frames until the condition holds (answers from the backend take real time).
+	/// Frames until the condition holds, for the simulated seconds given and at least 10 real
+	/// seconds (answers from the backend take real time); 0 seconds: the condition now.
 	/// </summary>
 	protected bool Until(Func<bool> condition, float seconds = 30)
 	{
-		for (float t = 0; t < seconds; t += Dt)
+		Stopwatch clock = Stopwatch.StartNew();
+		for (float t = 0; t < seconds || seconds > 0 && clock.ElapsedMilliseconds < 10000; t += Dt)
 		{
 			if (condition())
 				return true;
@@ -80,6 +83,16 @@ public abstract class JobTest : IDisposable
 			Thread.Sleep(1);
 		}
 		return condition();
+	}
+
+	// Frames for a moment of real time, so that requests in flight are answered.
+	protected void Settle()
+	{
+		for (int i = 0; i < 90; i++)
+		{
+			commands.Step(Dt);
+			Thread.Sleep(5);
+		}
 	}
 
 	protected bool Open(MenuController menu, float seconds = 10)
@@ -213,7 +226,7 @@ public class StartJobs : JobTest
 		Throw();
 		float d = Dir.rules.FinalScore;
 		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").LastSentScore == d, 60), Log());
-		Until(() => false, 3);
+		Settle();
 
 		options.DataDir += "-b";
 		Start();

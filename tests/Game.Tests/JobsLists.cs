@@ -21,7 +21,7 @@ public class ListAndSettingJobs : JobTest
 		Assert.Contains("Thrower One", Commands.Show());
 		Assert.Contains(d.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), Commands.Show());
 		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").LastSentScore == d, 60), Log());
-		Until(() => false, 3);
+		Settle();
 
 		// Another player fetches the lists with this score in them.
 		options.DataDir += "-b";

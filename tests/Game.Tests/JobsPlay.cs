@@ -132,12 +132,30 @@ public class PlayJobs : JobTest
 	public void Job10_SpecialThrowsWhenTheThrowerHasThem()
 	{
 		Start();
-		Dir.acco.AddThrowerRage(Dir.acco.ActiveThrowerId);
-		Dir.acco.ActivateThrowerRage(Dir.acco.ActiveThrowerId);
+		string id = Dir.acco.ActiveThrowerId;
+		Dir.acco.AddThrowerRage(id);
+		Dir.acco.ActivateThrowerRage(id);
 		Run("press MenuLevelItemController.OnClick 0");
+		// The first special throw comes after two throws.
 		Throw();
 		Throw();
 		Next();
-		Assert.True(Dir.gm.IsRageThrow() || Dir.gm.CurrentThrowRecord.wasRageOn, "rage");
+		Assert.True(Dir.gm.IsRageThrow(), "rage");
+		Perform();
+		Assert.True(Dir.rules.FinalScore > 0);
+		Dir.acco.DeactivateThrowerRage(id);
+		Dir.acco.AddThrowerZen(id);
+		Dir.acco.ActivateThrowerZen(id);
+		Next();
+		Assert.True(Dir.gm.IsZenThrow(), "zen");
+		Assert.Equal(0.8f, Time.timeScale, 3);
+		Perform();
+		Dir.acco.DeactivateThrowerZen(id);
+		Dir.acco.AddThrowerBunny(id);
+		Dir.acco.ActivateThrowerBunny(id);
+		Next();
+		Assert.True(Dir.gm.IsBunnyThrow(), "bunny");
+		Perform();
+		Assert.True(Dir.rules.FinalScore > 0);
 	}
 }

@@ -174,5 +174,6 @@ public class ShopJobs : JobTest
 		Throw();
 		Run("press ThrowResultMenuController.Share", "wait 2");
 		Assert.True(File.Exists(Path.Combine(options.DataDir, Dir.share.shareFilename)), Log());
+		Assert.Contains(AndroidJavaObject.Calls, c => c.Contains(".LaunchShare(") && c.Contains(Path.Combine(options.DataDir, Dir.share.shareFilename)));
 	}
 }

@@ -213,6 +213,26 @@ public class StartJobs : JobTest
 	}
 
 	[Fact]
+	public void Job04_ACredentialOwnedByAnotherAccountOpensTheCombineMenu()
+	{
+		// The test answers as a sign-in provider would (the stand-ins refuse), through the game's
+		// own handler of a successful sign-in.
+		Start();
+		string otherId = Dir.acco.PublicId;
+		Dir.am.OnSocialLogin(Dir.acco, ElriNex.AuthMethod.GooglePlayGames, "gpg-a", "token");
+		Assert.True(Until(() => Dir.acco.gpgId == "gpg-a"), Log());
+
+		options.DataDir += "-b";
+		Start();
+		Dir.am.OnSocialLogin(Dir.acco, ElriNex.AuthMethod.Facebook, "fb-b", "token");
+		Assert.True(Until(() => Dir.acco.fbId == "fb-b"), Log());
+		Dir.am.OnSocialLogin(Dir.acco, ElriNex.AuthMethod.GooglePlayGames, "gpg-a", "token");
+		Assert.True(Open(Dir.mm.playerCombineMenu), Log());
+		Run("press PlayerCombineMenuController.SwitchPlayer");
+		Assert.True(Until(() => Dir.acco.PublicId == otherId), Log());
+	}
+
+	[Fact]
 	public void Job05_AnotherPlayersAccountAndScoresAreFetched()
 	{
 		Start();

@@ -66,6 +66,13 @@ public class ListAndSettingJobs : JobTest
 		Assert.Equal("fi", Dir.acco.LanguageCode);
 		Assert.Equal("fi", Dir.lm.language);
 		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.Continue");
+		Assert.True(Open(Dir.mm.startMenu));
+		// Texts in Finnish where the translations have them, else in English.
+		Assert.Contains("shopButtonText: Kauppa", Commands.Show());
+		Assert.Contains("targetText: Pick a location and start throwing", Commands.Show());
+		Run("press StartMenuController.Settings");
+		Assert.True(Open(Dir.mm.settingsMenu));
 		Run("press SettingsMenuController.EnableMusicAdjustment");
 		Dir.mm.settingsMenu.GetComponentInChildren<UnityEngine.UI.Slider>().normalizedValue = 0.25f;
 		Assert.Equal(0.25f, Dir.music.MusicVolume, 3);

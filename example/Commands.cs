@@ -71,7 +71,13 @@ namespace Example
 					default: output.WriteLine("unknown command: " + w[0]); break;
 				}
 			}
-			catch (Exception e) when (!(e is TargetInvocationException))
+			catch (TargetInvocationException e)
+			{
+				// As a button's handler in Unity: the exception is logged and the game goes on.
+				Console.Error.WriteLine("Exception: " + e.InnerException);
+				output.WriteLine(line + ": " + e.InnerException.Message);
+			}
+			catch (Exception e)
 			{
 				output.WriteLine(line + ": " + e.Message);
 			}

@@ -106,7 +106,9 @@ namespace Example
 			System.Type t = FindType(tm[0]);
 			MethodInfo m = t.GetMethods(BindingFlags.Public | BindingFlags.Instance)
 				.FirstOrDefault(x => x.Name == tm[1] && x.GetParameters().Length == (arg == null ? 0 : 1))
-				?? t.GetMethods(BindingFlags.Public | BindingFlags.Instance).First(x => x.Name == tm[1] && x.GetParameters().Length == 0);
+				?? t.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(x => x.Name == tm[1] && x.GetParameters().Length == 0);
+			if (m == null)
+				throw new ArgumentException("no public method " + target);
 			ParameterInfo[] ps = m.GetParameters();
 			Component c = Active(t, ps.Length == 0 && arg != null ? int.Parse(arg) : 0);
 			object[] args = ps.Length == 0 ? null : new[] { Convert(arg, ps[0].ParameterType) };

@@ -130,6 +130,7 @@ public class ShopJobs : JobTest
 		Run("key Escape");
 		Assert.Equal(coins + reward, Dir.acco.Coins);
 		Assert.False(Dir.achm.HasNewAchievements);
+		Assert.True(Until(() => !Dir.acco.HasChangesToServer()), Log());
 	}
 
 	[Fact]

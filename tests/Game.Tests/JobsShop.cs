@@ -137,11 +137,14 @@ public class ShopJobs : JobTest
 	public void Job16_SuperSkillBreakdown()
 	{
 		Start();
-		Dir.acco.SetSuperSkillDistance(Dir.gm.GetLevel("HEL"), Dir.gm.Now, 60f, true);
-		Dir.mm.ShowSuperSkillInfoMenu();
+		Run("press MenuLevelItemController.OnClick 0");
+		Throw();
+		Run("press ThrowResultMenuController.ShowSuperSkillInfo");
 		Assert.True(Open(Dir.mm.superSkillInfoMenu));
 		Wait(3);
-		Assert.Contains(Dir.acco.SuperSkill.ToString("0"), Commands.Show());
+		string shown = Commands.Show();
+		Assert.Contains("levelScores0: " + Dir.rules.FinalScore.ToString("F2"), shown);
+		Assert.Contains(Dir.acco.SuperSkill.ToString("F2"), shown);
 	}
 
 	[Fact]

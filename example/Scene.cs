@@ -160,6 +160,7 @@ namespace Example
 			pro.javelinPrefab = proJavelin;
 			JavelinEquipment shoes = Equipment("shoes_speed", "Speed Shoes", EquipmentType.Shoes, 500);
 			shoes.runForceAdd = 0.1f;
+			shoes.lastsDays = 7;
 			shoes.shoeColor = Color.red;
 			JavelinEquipment drink = Equipment("energy_drink", "Energy Drink", EquipmentType.Consumable, 150);
 			drink.maxConcurrentActive = 3;
@@ -298,7 +299,10 @@ namespace Example
 			stand.rowEnds = new[] { Line(stand.gameObject, "RowEnd", 40).transform };
 			Fill(stand, 0);
 
-			Fill(Make("Coach", made).AddComponent<CoachController>(), 0);
+			CoachController coach = Make("Coach", made).AddComponent<CoachController>();
+			Fill(coach, 0);
+			// A hint sign half a metre wide.
+			coach.positionHintPrefab.gameObject.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(50, 50), new Rect(0, 0, 50, 50), new Vector2(0.5f, 0.5f));
 			foreach (GameObject g in made)
 				g.SetActive(true);
 		}
@@ -417,6 +421,5 @@ namespace Example
 				a.SetValue(asset ? Activator.CreateInstance(e, true) : Add(Child<Transform>(c, f.Name + i).gameObject, e), i);
 			return a;
 		}
-
 	}
 }

@@ -1,5 +1,5 @@
-// Stand-in for Unity's coroutine types: Coroutine, YieldInstruction, WaitForSeconds(Realtime), WaitForEndOfFrame, WaitForFixedUpdate,
-// CustomYieldInstruction, WaitUntil, WaitWhile, AsyncOperation. The Engine runs them each frame.
+// Stand-in for Unity's coroutine types: Coroutine, YieldInstruction, WaitForSeconds(Realtime), WaitForEndOfFrame,
+// CustomYieldInstruction, WaitUntil, WaitWhile. The Engine runs them each frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,10 +10,9 @@ namespace UnityEngine
 
 	public sealed class Coroutine : YieldInstruction
 	{
-		internal enum Kind { Frame, Seconds, EndOfFrame, Fixed, Wait }
+		internal enum Kind { Frame, Seconds, EndOfFrame, Wait }
 		internal MonoBehaviour owner;
 		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
-		internal IEnumerator root;
 		internal string method;
 		internal bool done;
 		Kind kind;
@@ -24,7 +23,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string method)
 		{
 			this.owner = owner;
-			root = routine;
 			this.method = method;
 			stack.Push(routine);
 		}
@@ -50,12 +48,7 @@ namespace UnityEngine
 				if (Engine.inEndOfFrame || !Engine.inFrame)
 					frame++;
 			}
-			else if (y is WaitForFixedUpdate)
-			{
-				kind = Kind.Fixed;
-				frame = Engine.fixedCount;
-			}
-			else if (y is Coroutine || y is CustomYieldInstruction || y is AsyncOperation)
+			else if (y is Coroutine || y is CustomYieldInstruction)
 				kind = Kind.Wait;
 			else
 				kind = Kind.Frame;
@@ -66,7 +59,6 @@ namespace UnityEngine
 			switch (kind)
 			{
 				case Kind.EndOfFrame: return phase == Kind.EndOfFrame && Time.frameCount >= frame;
-				case Kind.Fixed: return phase == Kind.Fixed && Engine.fixedCount > frame;
 			}
 			if (phase != Kind.Frame || Time.frameCount <= frame)
 				return false;
@@ -74,7 +66,7 @@ namespace UnityEngine
 			{
 				case Kind.Seconds: return Time.time >= until;
 				case Kind.Wait:
-					return waitOn is Coroutine c ? c.done : waitOn is CustomYieldInstruction cy ? !cy.keepWaiting : ((AsyncOperation)waitOn).isDone;
+					return waitOn is Coroutine c ? c.done : !((CustomYieldInstruction)waitOn).keepWaiting;
 			}
 			return true;
 		}
@@ -87,7 +79,6 @@ namespace UnityEngine
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -116,12 +107,5 @@ namespace UnityEngine
 		Func<bool> predicate;
 		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
 		public override bool keepWaiting { get { return predicate(); } }
-	}
-
-	public class AsyncOperation : YieldInstruction
-	{
-		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1 : 0; } }
-		public bool allowSceneActivation = true;
 	}
 }

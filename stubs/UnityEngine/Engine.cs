@@ -26,13 +26,12 @@ namespace UnityEngine
 		internal static List<MonoBehaviour> toStart = new List<MonoBehaviour>();
 		internal static List<Coroutine> coroutines = new List<Coroutine>();
 		internal static List<InvokeCall> invokes = new List<InvokeCall>();
-		internal static List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
+		internal static List<Object> toDestroy = new List<Object>();
 		internal static List<Rigidbody2D> bodies = new List<Rigidbody2D>();
 		internal static List<Collider2D> colliders = new List<Collider2D>();
 		internal static List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
 		internal static string pendingScene;
 		internal static bool inFrame, inEndOfFrame, anyDestroyed;
-		internal static int fixedCount;
 		public static bool QuitRequested { get; internal set; }
 		public static bool Verbose;
 		public static List<Exception> Exceptions = new List<Exception>();
@@ -44,11 +43,11 @@ namespace UnityEngine
 				MarkDestroyed(g);
 			objects.Clear(); behaviours.Clear(); toStart.Clear(); coroutines.Clear(); invokes.Clear(); toDestroy.Clear();
 			bodies.Clear(); colliders.Clear(); scenes.Clear(); Exceptions.Clear();
-			pendingScene = null; inFrame = inEndOfFrame = QuitRequested = false; fixedCount = 0;
+			pendingScene = null; inFrame = inEndOfFrame = QuitRequested = false;
 			SceneManagement.SceneManager.active = new SceneManagement.Scene(null, -1);
 			Time.Reset(); Input.Reset(); PlayerPrefs.Flush(); PlayerPrefs.Drop(); Application.openedUrls.Clear(); Random.InitState(12345);
 			LayerMask.ResetLayers(); Physics2D.gravity = new Vector2(0, -9.81f);
-			AudioListener.volume = 1; AudioListener.pause = false; Application.systemLanguage = SystemLanguage.English; Application.targetFrameRate = -1;
+			AudioListener.volume = 1; Application.systemLanguage = SystemLanguage.English; Application.targetFrameRate = -1;
 			OnReset?.Invoke();
 		}
 
@@ -78,8 +77,6 @@ namespace UnityEngine
 				RunStarts();
 				Send(b => Info(b).FixedUpdate);
 				Physics2D.Simulate(Time.fixedDeltaTime);
-				fixedCount++;
-				RunCoroutines(Coroutine.Kind.Fixed);
 				Time.inFixed = false;
 			}
 			RunStarts();
@@ -182,7 +179,7 @@ namespace UnityEngine
 			var arr = behaviours.ToArray();
 			foreach (var b in arr)
 			{
-				if (b.destroyed || !b.started || !b.isActiveAndEnabled)
+				if (b.destroyed || !b.startDone || !b.isActiveAndEnabled)
 					continue;
 				var f = pick(b);
 				if (f != null)
@@ -198,14 +195,14 @@ namespace UnityEngine
 				toStart.Clear();
 				foreach (var b in arr)
 				{
-					if (b.destroyed || b.started)
+					if (b.destroyed || b.startDone)
 						continue;
 					if (!b.isActiveAndEnabled)
 					{
 						b.startQueued = false;
 						continue;
 					}
-					b.started = true;
+					b.startDone = true;
 					Call(b, Info(b).Start);
 				}
 			}
@@ -246,14 +243,12 @@ namespace UnityEngine
 				if (b.enabledFlag && !b.destroyed && b.gameObject.activeInHierarchy)
 					Enable(b);
 			}
-			else
-				c.OnActivated(true);
 		}
 
 		internal static void Enable(MonoBehaviour b)
 		{
 			Call(b, Info(b).OnEnable);
-			if (!b.started && !b.startQueued)
+			if (!b.startDone && !b.startQueued)
 			{
 				b.startQueued = true;
 				toStart.Add(b);
@@ -268,8 +263,6 @@ namespace UnityEngine
 					Call(b, Info(b).OnDisable);
 				b.StopAllCoroutines();
 			}
-			else
-				c.OnActivated(false);
 		}
 
 		// Sends activation changes to a subtree whose activeInHierarchy changed to 'on'.
@@ -289,26 +282,20 @@ namespace UnityEngine
 					Propagate(ch.go, on, destroying);
 		}
 
-		internal static void Destroy(Object o, float t)
+		internal static void Destroy(Object o)
 		{
-			if ((object)o == null)
-				return;
-			toDestroy.Add(new KeyValuePair<Object, float>(o, Time.time + t));
+			if ((object)o != null)
+				toDestroy.Add(o);
 		}
 
 		static void ProcessDestroys()
 		{
-			if (toDestroy.Count > 0)
+			while (toDestroy.Count > 0)
 			{
 				var arr = toDestroy.ToArray();
 				toDestroy.Clear();
-				foreach (var p in arr)
-				{
-					if (p.Value <= Time.time)
-						DestroyNow(p.Key);
-					else
-						toDestroy.Add(p);
-				}
+				foreach (var o in arr)
+					DestroyNow(o);
 			}
 			if (anyDestroyed)
 			{
@@ -471,7 +458,6 @@ namespace UnityEngine
 			try { scenes[idx].Value(); }
 			catch (Exception ex) { LogException(ex); }
 			SendAll(i => i.OnLevelWasLoaded, idx);
-			SceneManagement.SceneManager.RaiseLoaded();
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Backend;
@@ -19,17 +20,19 @@ public abstract class JobTest : IDisposable
 	protected Options options;
 	protected Commands commands;
 	protected StringWriter output = new StringWriter();
+	readonly string dataDir = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
 
 	protected JobTest()
 	{
-		options = new Options { Backend = backend.Url, AppKey = "dev", DataDir = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N")) };
+		options = new Options { Backend = backend.Url, AppKey = "dev", DataDir = dataDir };
 	}
 
 	public void Dispose()
 	{
 		backend.Dispose();
 		Engine.Reset();
-		try { Directory.Delete(options.DataDir, true); } catch (IOException) { }
+		foreach (string dir in new[] { dataDir, dataDir + "-b" })
+			try { Directory.Delete(dir, true); } catch (IOException) { }
 	}
 
 	/// <summary>
@@ -66,11 +69,13 @@ public abstract class JobTest : IDisposable
 	}
 
 	/// <summary>
-	/// Frames until the condition holds (answers from the backend take real time).
+	/// Frames until the condition holds, for the simulated seconds given and at least 10 real
+	/// seconds (answers from the backend take real time); 0 seconds: the condition now.
 	/// </summary>
 	protected bool Until(Func<bool> condition, float seconds = 30)
 	{
-		for (float t = 0; t < seconds; t += Dt)
+		Stopwatch clock = Stopwatch.StartNew();
+		for (float t = 0; t < seconds || seconds > 0 && clock.ElapsedMilliseconds < 10000; t += Dt)
 		{
 			if (condition())
 				return true;
@@ -78,6 +83,16 @@ public abstract class JobTest : IDisposable
 			Thread.Sleep(1);
 		}
 		return condition();
+	}
+
+	// Frames for a moment of real time, so that requests in flight are answered.
+	protected void Settle()
+	{
+		for (int i = 0; i < 90; i++)
+		{
+			commands.Step(Dt);
+			Thread.Sleep(5);
+		}
 	}
 
 	protected bool Open(MenuController menu, float seconds = 10)
@@ -88,13 +103,14 @@ public abstract class JobTest : IDisposable
 	/// <summary>
 	/// One throw as a player makes it: on from the last result and past the menus shown between
 	/// throws (achievements, rating, incentive offer, help), feet tapped in turn once the javelin
-	/// points about 45° up, the throw button pressed at the throw start line and released; a foul
-	/// runs over the line instead. Ends when the result is shown.
+	/// points about 45° up, the throw button pressed at the throw start line and released (or, by
+	/// touch: the feet touched on the screen and Space held for the throw); a foul runs over the
+	/// line instead. Ends when the result is shown.
 	/// </summary>
-	protected void Throw(bool foul = false)
+	protected void Throw(bool foul = false, bool touch = false)
 	{
 		Next();
-		Perform(foul);
+		Perform(foul, touch);
 	}
 
 	protected void Next()
@@ -111,12 +127,17 @@ public abstract class JobTest : IDisposable
 		}), Log());
 	}
 
-	protected void Perform(bool foul = false)
+	protected void Perform(bool foul = false, bool touch = false)
 	{
 		Assert.True(Until(() => Math.Abs(Dir.javelin.LocalAngle - 45) < 5, 5));
 		for (int i = 0; i < 600 && Dir.rules.Phase <= ThrowPhase.Running && Dir.thrower.Position.x < (foul ? Scene.ThrowLineX + 2 : Scene.ThrowStartX - 0.5f); i++)
-			Run(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
-		if (!foul)
+			if (touch)
+				Run("touch " + (i % 2 == 0 ? Scene.LeftFootX : Scene.RightFootX) + " " + Scene.ButtonsY, "release");
+			else
+				Run(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
+		if (!foul && touch)
+			Run("key Space down", "key Space up");
+		else if (!foul)
 			Run("press GameHUD.OnThrowButtonPressed", "press GameHUD.OnThrowButtonReleased");
 		Assert.True(Until(() => Dir.mm.IsMenuEnabled(Dir.mm.throwResultMenu)), Log());
 	}
@@ -166,8 +187,10 @@ public class StartJobs : JobTest
 		Run("type PlayerProfileMenuController.nameInputField ab");
 		Assert.StartsWith("Guest ", Dir.acco.PublicName);
 		Assert.Contains("[continueButton] off", Commands.Show());
+		Assert.Contains("nameHintText: Too short name!", Commands.Show());
 		Run("type PlayerProfileMenuController.nameInputField Javelin Ace");
 		Assert.Equal("Javelin Ace", Dir.acco.PublicName);
+		Assert.True(Until(() => !Dir.acco.HasChangesToServer()), Log());
 		Run("press PlayerProfileMenuController.ChooseNationality");
 		Assert.True(Open(Dir.mm.nationalitySelectionMenu));
 		MenuNationalitySelectionEntry entry = UnityEngine.Object.FindObjectsOfType<MenuNationalitySelectionEntry>()[3];
@@ -190,14 +213,46 @@ public class StartJobs : JobTest
 	}
 
 	[Fact]
+	public void Job04_ACredentialOwnedByAnotherAccountOpensTheCombineMenu()
+	{
+		// The test answers as a sign-in provider would (the stand-ins refuse), through the game's
+		// own handler of a successful sign-in.
+		Start();
+		string otherId = Dir.acco.PublicId;
+		Dir.am.OnSocialLogin(Dir.acco, ElriNex.AuthMethod.GooglePlayGames, "gpg-a", "token");
+		Assert.True(Until(() => Dir.acco.gpgId == "gpg-a"), Log());
+
+		options.DataDir += "-b";
+		Start();
+		Dir.am.OnSocialLogin(Dir.acco, ElriNex.AuthMethod.Facebook, "fb-b", "token");
+		Assert.True(Until(() => Dir.acco.fbId == "fb-b"), Log());
+		Dir.am.OnSocialLogin(Dir.acco, ElriNex.AuthMethod.GooglePlayGames, "gpg-a", "token");
+		Assert.True(Open(Dir.mm.playerCombineMenu), Log());
+		Run("press PlayerCombineMenuController.SwitchPlayer");
+		Assert.True(Until(() => Dir.acco.PublicId == otherId), Log());
+	}
+
+	[Fact]
 	public void Job05_AnotherPlayersAccountAndScoresAreFetched()
 	{
 		Start();
-		string otherId = Dir.acco.PublicId, otherName = Dir.acco.PublicName;
+		Dir.acco.RankingLeague = 1;
+		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
+		Assert.True(Open(Dir.mm.profileMenu));
+		Run("type PlayerProfileMenuController.nameInputField Thrower One");
+		string otherId = Dir.acco.PublicId;
+		Dir.mm.ShowStartMenu();
+		Run("press MenuLevelItemController.OnClick 0");
+		Throw();
+		float d = Dir.rules.FinalScore;
+		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").LastSentScore == d, 60), Log());
+		Settle();
+
 		options.DataDir += "-b";
 		Start();
 		Assert.NotEqual(otherId, Dir.acco.PublicId);
 		Dir.mm.ShowPlayerInfoMenu(otherId);
-		Assert.True(Until(() => Commands.Show().Contains(otherName)), Commands.Show());
+		string shown = d.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+		Assert.True(Until(() => Commands.Show().Contains("headingText: Thrower One") && Commands.Show().Contains("levelTopScores0: " + shown)), Commands.Show());
 	}
 }

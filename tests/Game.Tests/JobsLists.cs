@@ -21,7 +21,7 @@ public class ListAndSettingJobs : JobTest
 		Assert.Contains("Thrower One", Commands.Show());
 		Assert.Contains(d.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), Commands.Show());
 		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").LastSentScore == d, 60), Log());
-		Until(() => false, 3);
+		Settle();
 
 		// Another player fetches the lists with this score in them.
 		options.DataDir += "-b";
@@ -65,6 +65,21 @@ public class ListAndSettingJobs : JobTest
 		Run("press LanguageMenuController.SetLanguage fi");
 		Assert.Equal("fi", Dir.acco.LanguageCode);
 		Assert.Equal("fi", Dir.lm.language);
+		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.Continue");
+		Assert.True(Open(Dir.mm.startMenu));
+		// Texts in Finnish where the translations have them, else in English.
+		Assert.Contains("shopButtonText: Kauppa", Commands.Show());
+		Assert.Contains("targetText: Pick a location and start throwing", Commands.Show());
+		Run("press StartMenuController.Settings");
+		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.EnableMusicAdjustment");
+		Dir.mm.settingsMenu.GetComponentInChildren<UnityEngine.UI.Slider>().normalizedValue = 0.25f;
+		Assert.Equal(0.25f, Dir.music.MusicVolume, 3);
+		Run("press SettingsMenuController.GameInfo");
+		Assert.True(Open(Dir.mm.gameInfoMenu));
+		Assert.Contains("versionText: 1.6.0", Commands.Show());
+		Run("press GameInfoMenuController.Continue");
 		Assert.True(Open(Dir.mm.settingsMenu));
 		Run("press SettingsMenuController.ControlsMenu");
 		Assert.True(Open(Dir.mm.adjustControlsMenu));

@@ -38,7 +38,7 @@ public class PlayJobs : JobTest
 		Start();
 		Run("press MenuLevelItemController.OnClick 1");
 		Assert.True(Until(() => SceneManager.GetActiveScene().name == "LA" && Dir.lev.levelId == "LA" && Dir.thrower != null), Log());
-		Throw();
+		Throw(touch: true);
 		Assert.True(Dir.hsm.GetTodaysBestResult("LA") > 0);
 		Assert.Equal(0, Dir.hsm.GetTodaysBestResult("HEL"));
 	}
@@ -88,6 +88,14 @@ public class PlayJobs : JobTest
 		Assert.Equal(CompetitionState.Closed, Dir.cgc.State);
 		Assert.Equal(won ? before + Dir.cgc.Bet : before, Dir.acco.Coins);
 		Assert.Contains(Enumerable.Range(0, Dir.hsm.LeagueCompetitionList.Count), i => Dir.hsm.LeagueCompetitionList.GetPlayerId(i) == Dir.hsm.EntryId);
+
+		// Declining an offer goes to practice.
+		Assert.True(Open(Dir.mm.startMenu), Log());
+		Dir.mm.ShowOfferCompetitionMenu(entry);
+		Assert.True(Open(Dir.mm.offerCompetitionMenu));
+		Run("press OfferCompetitionMenuController.Continue");
+		Assert.Equal(GameMode.Practice, Dir.gm.CurrentMode);
+		Next();
 	}
 
 	[Fact]
@@ -124,12 +132,30 @@ public class PlayJobs : JobTest
 	public void Job10_SpecialThrowsWhenTheThrowerHasThem()
 	{
 		Start();
-		Dir.acco.AddThrowerRage(Dir.acco.ActiveThrowerId);
-		Dir.acco.ActivateThrowerRage(Dir.acco.ActiveThrowerId);
+		string id = Dir.acco.ActiveThrowerId;
+		Dir.acco.AddThrowerRage(id);
+		Dir.acco.ActivateThrowerRage(id);
 		Run("press MenuLevelItemController.OnClick 0");
+		// The first special throw comes after two throws.
 		Throw();
 		Throw();
 		Next();
-		Assert.True(Dir.gm.IsRageThrow() || Dir.gm.CurrentThrowRecord.wasRageOn, "rage");
+		Assert.True(Dir.gm.IsRageThrow(), "rage");
+		Perform();
+		Assert.True(Dir.rules.FinalScore > 0);
+		Dir.acco.DeactivateThrowerRage(id);
+		Dir.acco.AddThrowerZen(id);
+		Dir.acco.ActivateThrowerZen(id);
+		Next();
+		Assert.True(Dir.gm.IsZenThrow(), "zen");
+		Assert.Equal(0.8f, Time.timeScale, 3);
+		Perform();
+		Dir.acco.DeactivateThrowerZen(id);
+		Dir.acco.AddThrowerBunny(id);
+		Dir.acco.ActivateThrowerBunny(id);
+		Next();
+		Assert.True(Dir.gm.IsBunnyThrow(), "bunny");
+		Perform();
+		Assert.True(Dir.rules.FinalScore > 0);
 	}
 }

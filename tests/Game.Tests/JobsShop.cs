@@ -29,12 +29,20 @@ public class ShopJobs : JobTest
 		Dir.acco.Coins = Dir.acco.SafeCoins + 600;
 		Dir.mm.ShowStartMenu();
 		Assert.True(Open(Dir.mm.startMenu));
+		// The shoes last a week, counted by the server's clock.
+		Assert.True(Until(() => Dir.gm.ServerTime != null));
 		ShowEquipment("shoes_speed");
 		Run("press EquipmentInfoMenuController.Buy");
 		Assert.True(Dir.acco.OwnedEquipment.ContainsKey("shoes_speed"));
 		Assert.Contains("shoes_speed", Dir.acco.EnabledEquipment);
 		Assert.Equal(100, Dir.acco.Coins);
 		Assert.True(Open(Dir.mm.equipmentMenu));
+		System.DateTime validTo = Dir.acco.EquipmentValidTo(Dir.gm.GetEquipment("shoes_speed")).Value;
+		Assert.InRange((validTo - Dir.gm.ServerTime.Value).TotalDays, 6, 7);
+		Object.FindObjectsOfType<MenuEquipmentRowController>().First(r => r.Equipment.equipmentId == "shoes_speed").OnClicked();
+		Assert.True(Open(Dir.mm.equipmentInfoMenu));
+		Wait(0.5f);
+		Assert.Contains("ownedText: " + Valrotec.OurTools.FormatTimespanShort(validTo - Dir.gm.ServerTime.Value), Commands.Show());
 	}
 
 	[Fact]
@@ -53,10 +61,18 @@ public class ShopJobs : JobTest
 		Run("press ThrowerUpgradeMenuController.Upgrade");
 		Assert.Equal(2, Dir.acco.ThrowerStrength(Dir.acco.ActiveThrower));
 		Assert.True(Dir.acco.Coins < coins);
+		Dir.mm.ShowSpeedUpgradeMenu("veteran");
+		Assert.True(Open(Dir.mm.throwerUpgradeMenu));
+		Run("press ThrowerUpgradeMenuController.Upgrade");
+		Assert.Equal(2, Dir.acco.ThrowerSpeed(Dir.acco.ActiveThrower));
 		Dir.mm.ShowThrowerRageMenu("veteran");
 		Assert.True(Open(Dir.mm.throwerGoodieMenu));
 		Run("press ThrowerGoodieMenuController.BuyGoodie", "press ThrowerGoodieMenuController.ActivateGoodie");
 		Assert.True(Dir.acco.ThrowerRageActive(Dir.acco.ActiveThrower));
+		Dir.mm.ShowThrowerZenMenu("veteran");
+		Assert.True(Open(Dir.mm.throwerGoodieMenu));
+		Run("press ThrowerGoodieMenuController.BuyGoodie", "press ThrowerGoodieMenuController.ActivateGoodie");
+		Assert.True(Dir.acco.ThrowerZenActive(Dir.acco.ActiveThrower));
 	}
 
 	[Fact]
@@ -64,15 +80,20 @@ public class ShopJobs : JobTest
 	{
 		Start();
 		int coins = Dir.acco.Coins;
-		Dir.mm.ShowBuyMenu(Dir.gm.GetEquipment("javelin_pro"), false);
-		Assert.True(Open(Dir.mm.buyMenu));
-		Run("press BuyMenuController.Buy1");
-		Assert.True(Open(Dir.mm.purchasedMenu), Log());
-		Assert.True(Until(() => Dir.iap.failedPurchases.Count > 0), Log());
-		Wait(1);
-		Run("press PurchasedMenuController.Continue");
-		Wait(1);
-		Assert.Equal(coins, Dir.acco.Coins);
+		for (int pack = 1; pack <= 3; pack++)
+		{
+			Dir.mm.ShowBuyMenu(Dir.gm.GetEquipment("javelin_pro"), false);
+			Assert.True(Open(Dir.mm.buyMenu));
+			Assert.Contains("coins" + pack + ": +" + (pack == 1 ? 1000 : pack == 2 ? 5000 : 15000), Commands.Show());
+			Run("press BuyMenuController.Buy" + pack);
+			Assert.True(Open(Dir.mm.purchasedMenu), Log());
+			Assert.True(Until(() => Dir.iap.failedPurchases.Exists(p => p.productId == new[] { Dir.iap.productId1, Dir.iap.productId2, Dir.iap.productId3 }[pack - 1])), Log());
+			Assert.True(Until(() => Dir.mm.purchasedMenu.failedSection.activeSelf), Log());
+			Assert.False(Dir.mm.purchasedMenu.succeededSection.activeSelf);
+			Run("press PurchasedMenuController.Continue");
+			Wait(1);
+			Assert.Equal(coins, Dir.acco.Coins);
+		}
 		Assert.Empty(Dir.iap.succeededPurchases);
 	}
 
@@ -92,7 +113,9 @@ public class ShopJobs : JobTest
 		Dir.mm.ShowIncentiveEquipmentMenu(drink);
 		Assert.True(Open(Dir.mm.incentiveEquipmentMenu));
 		Run("press IncentiveEquipmentMenuController.WatchAd", "wait 3");
-		Assert.Equal(owned + (Dir.adm.VideoShowCount > 0 ? 1 : 0), Dir.acco.OwnedEquipment["energy_drink"].Count);
+		Assert.Equal(1, Dir.adm.VideoShowCount);
+		Assert.Equal(owned + 1, Dir.acco.OwnedEquipment["energy_drink"].Count);
+		Assert.Equal(1000 - drink.costCoins, Dir.acco.Coins);
 	}
 
 	[Fact]
@@ -107,17 +130,21 @@ public class ShopJobs : JobTest
 		Run("key Escape");
 		Assert.Equal(coins + reward, Dir.acco.Coins);
 		Assert.False(Dir.achm.HasNewAchievements);
+		Assert.True(Until(() => !Dir.acco.HasChangesToServer()), Log());
 	}
 
 	[Fact]
 	public void Job16_SuperSkillBreakdown()
 	{
 		Start();
-		Dir.acco.SetSuperSkillDistance(Dir.gm.GetLevel("HEL"), Dir.gm.Now, 60f, true);
-		Dir.mm.ShowSuperSkillInfoMenu();
+		Run("press MenuLevelItemController.OnClick 0");
+		Throw();
+		Run("press ThrowResultMenuController.ShowSuperSkillInfo");
 		Assert.True(Open(Dir.mm.superSkillInfoMenu));
 		Wait(3);
-		Assert.Contains(Dir.acco.SuperSkill.ToString("0"), Commands.Show());
+		string shown = Commands.Show();
+		Assert.Contains("levelScores0: " + Dir.rules.FinalScore.ToString("F2"), shown);
+		Assert.Contains(Dir.acco.SuperSkill.ToString("F2"), shown);
 	}
 
 	[Fact]
@@ -151,5 +178,6 @@ public class ShopJobs : JobTest
 		Throw();
 		Run("press ThrowResultMenuController.Share", "wait 2");
 		Assert.True(File.Exists(Path.Combine(options.DataDir, Dir.share.shareFilename)), Log());
+		Assert.Contains(AndroidJavaObject.Calls, c => c.Contains(".LaunchShare(") && c.Contains(Path.Combine(options.DataDir, Dir.share.shareFilename)));
 	}
 }

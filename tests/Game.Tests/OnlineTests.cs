@@ -121,6 +121,11 @@ public class OnlineJobs : JobTest, IDisposable
 	{
 		StartServer();
 		GoOnline("Alice");
+		return Pair(bobLog);
+	}
+
+	Process Pair(List<string> bobLog)
+	{
 		Process bob = StartOther(bobLog, "Bob");
 		Run("press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.Pay");
 		Send(bob, "press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.WatchAd");
@@ -246,7 +251,7 @@ public class OnlineJobs : JobTest, IDisposable
 	}
 
 	[Fact]
-	public void Job26_AnAbortedWaitRefundsTheBuyInAndAnotherVersionIsRefused()
+	public void Job26_AnAbortedWaitRefundsADroppedPlayerReconnectsAnotherVersionIsRefused()
 	{
 		StartServer();
 		GoOnline("Alice");
@@ -264,11 +269,19 @@ public class OnlineJobs : JobTest, IDisposable
 		Assert.Equal(coins, Dir.acco.Coins);
 		Assert.True(Real(() => Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu) && Dir.nm.client == null, 10), Log());
 
-		// Connected again, the player introduces itself as a client of version 1.5.0: the server refuses it.
-		Run("press OnlineStartMenuController.StarterGame", "press EnterOnlineCompetitionMenuController.Pay");
-		Assert.True(Real(() => Dir.ogc.WaitingPlayerCount == 1 && Dir.lnp != null, 30), Log() + Text(serverLog));
-		NetworkPlayerInfo info = Dir.lnp.info;
-		typeof(JavelinNetworkPlayer).GetMethod("CmdInitPlayer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Dir.lnp, new object[] { info, "1.5.0", false });
+		// In a game the connection breaks: the game reconnects and the server hands the competition back.
+		List<string> bobLog = new List<string>();
+		Pair(bobLog);
+		NetworkCompetitionState ncs = Dir.ncs;
+		Dir.nm.client.connection.Disconnect();
+		Assert.True(Real(() => Dir.ogc.Reconnecting, 5), Log());
+		Assert.True(Real(() => !Dir.ogc.Reconnecting && Dir.ncs != null && Dir.ncs != ncs && Dir.ogc.CurrentState == OnlineGameState.Playing, 40), Log() + Text(serverLog));
+		Assert.Equal(2, Dir.ogc.Players.Count);
+		Assert.Contains(Dir.ncs.consoleMessages, m => m.msgType == ConsoleMessageType.Dropped && m.message == "Alice");
+		Assert.Contains(Dir.ncs.consoleMessages, m => m.msgType == ConsoleMessageType.Reconnected && m.message == "Alice");
+
+		// The player introduces itself again as a client of version 1.5.0: the server refuses it.
+		typeof(JavelinNetworkPlayer).GetMethod("CmdInitPlayer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Dir.lnp, new object[] { Dir.lnp.info, "1.5.0", false });
 		Assert.True(Real(() => Dir.mm.IsMenuEnabled(Dir.mm.loginRejectedMenu) && Dir.nm.client == null, 20), Log() + Text(serverLog));
 	}
 }

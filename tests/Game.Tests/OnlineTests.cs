@@ -236,7 +236,7 @@ public class OnlineJobs : JobTest, IDisposable
 	}
 
 	[Fact]
-	public void Job25_AChatLineReachesTheOtherPlayer()
+	public void Job25_AChatLineReachesTheOtherPlayerWhoReportsIt()
 	{
 		List<string> bobLog = new List<string>();
 		Process bob = Match(bobLog);
@@ -248,6 +248,12 @@ public class OnlineJobs : JobTest, IDisposable
 		Assert.True(Open(Dir.mm.onlineGameStartsMenu));
 		Run("press OnlineGameStartsMenuController.Continue");
 		Assert.True(Real(() => Commands.Show().Contains("Good luck Alice"), 5), Commands.Show());
+		// Alice reports the line: the report goes with her account's data to the backend.
+		ConsoleMessageRowController row = UnityEngine.Object.FindObjectsOfType<ConsoleMessageRowController>().First(r => r.msg.msgType == ConsoleMessageType.Chat);
+		row.ReportAbusePressed();
+		Assert.True(Open(Dir.mm.reportAbuseMenu));
+		Run("type ReportAbuseMenuController.commentInputField rude", "press ReportAbuseMenuController.Report");
+		Assert.Contains(Dir.acco.PrivDataGetList<Dictionary<string, object>>("AbuseReports"), r => (string)r["account_id"] == line.sender && (string)r["message"] == "Good luck Alice" && (string)r["comment"] == "rude");
 	}
 
 	[Fact]

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UNet NetworkBehaviour: the role and owner of its object (from the NetworkIdentity), SyncVar dirty bits, the serialize / observer hooks the weaver's code overrides, and sync-list message delegates.
+// Stand-in for Unity's UNet NetworkBehaviour: the role and owner of its object (from the NetworkIdentity), SyncVar dirty bits, the serialize / observer hooks (by default what the weaver writes for [SyncVar] fields, found by reflection), and sync-list message delegates.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

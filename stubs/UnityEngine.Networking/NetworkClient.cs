@@ -1,4 +1,4 @@
-// Stand-in for Unity's UNet NetworkClient: the client list, its connection and message handlers. Connect opens no socket here (a transport sets connection and hands messages to InvokeHandler), so a client stays unconnected without one.
+// Stand-in for Unity's UNet NetworkClient: the client list, its connection and message handlers. Connect opens a TCP connection in the background (NetTransport); its messages reach InvokeHandler on the frame loop.
 using System.Collections.Generic;
 
 namespace UnityEngine.Networking

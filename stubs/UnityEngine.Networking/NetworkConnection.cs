@@ -1,4 +1,4 @@
-// Stand-in for Unity's UNet NetworkConnection: one peer's connection, its readiness, its players, the objects it observes and message sending. This base has no transport: SendBytes reports failure; a transport overrides it.
+// Stand-in for Unity's UNet NetworkConnection: one peer's connection, its readiness, its players, the objects it observes and message sending. This base has no transport: SendBytes reports failure; the TCP connection (NetTransport) overrides it.
 using System.Collections.Generic;
 
 namespace UnityEngine.Networking

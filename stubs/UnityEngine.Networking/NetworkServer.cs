@@ -1,4 +1,4 @@
-// Stand-in for Unity's UNet NetworkServer: the server's state, connections, message handlers and spawned objects (ids, players, observers). Listen opens no socket here; a transport adds connections through AddConnection and hands their messages to InvokeHandler.
+// Stand-in for Unity's UNet NetworkServer: the server's state, connections, message handlers and spawned objects (ids, players, observers). Listen opens a TCP listener on 127.0.0.1 (NetTransport), which adds connections through AddConnection and hands their messages to InvokeHandler.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 

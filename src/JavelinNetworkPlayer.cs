@@ -192,11 +192,19 @@ public class JavelinNetworkPlayer : NetworkBehaviour
 
 	[ClientRpc]
 	void RpcFriendRoomClosed(string organizerId, ServerController.FriendRoomCloseReason reason) {
+		if (!isLocalPlayer) {
+			return;
+		}
+
 		Dir.ogc.OnServerSentFriendRoomClosed(organizerId, reason);
 	}
 
 	[ClientRpc]
 	void RpcWaitingCount(int waitingCount) {
+		if (!isLocalPlayer) {
+			return;
+		}
+
 		Dir.ogc.OnServerSentWaitingCount(waitingCount);
 	}
 	#endregion Server messages

@@ -74,6 +74,18 @@ public class MenuManager : MonoBehaviour
 	List<MenuController> knownMenus = new List<MenuController>();
 	List<MenuController> history = new List<MenuController>();
 
+	// Each menu stands as a root of its own, as its parts expect (ContinuingCounterField finds its
+	// window on transform.root), and is kept across level loads as the manager is.
+	void Awake()
+	{
+		foreach (MenuController menu in GetComponentsInChildren<MenuController>(true))
+			if (menu.transform.parent == transform)
+			{
+				menu.transform.SetParent(null, false);
+				DontDestroyOnLoad(menu.gameObject);
+			}
+	}
+
 	#region Menu state
 	/// <summary>
 	/// True while the menu is open or opening, false once it starts closing.

@@ -87,6 +87,10 @@ namespace Example
 			iap.productId1 = "coins_small"; iap.coins1 = 1000;
 			iap.productId2 = "coins_medium"; iap.coins2 = 5000;
 			iap.productId3 = "coins_large"; iap.coins3 = 15000;
+			// The store's own listing of the packs, which the billing stand-in answers with.
+			UnityEngine.Purchasing.TestStore.Catalog["coins_small"] = new UnityEngine.Purchasing.ProductMetadata("0.99 €", "Pile of coins");
+			UnityEngine.Purchasing.TestStore.Catalog["coins_medium"] = new UnityEngine.Purchasing.ProductMetadata("3.99 €", "Sack of coins");
+			UnityEngine.Purchasing.TestStore.Catalog["coins_large"] = new UnityEngine.Purchasing.ProductMetadata("9.99 €", "Chest of coins");
 			Data(gm);
 			// The network prefabs registered with the scene's NetworkManager: the player, and what the server spawns.
 			gm.networkManagerPrefab.playerPrefab = Engine.Prefab("Player");

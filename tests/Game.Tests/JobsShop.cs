@@ -85,6 +85,7 @@ public class ShopJobs : JobTest
 			Dir.mm.ShowBuyMenu(Dir.gm.GetEquipment("javelin_pro"), false);
 			Assert.True(Open(Dir.mm.buyMenu));
 			Assert.Contains("coins" + pack + ": +" + (pack == 1 ? 1000 : pack == 2 ? 5000 : 15000), Commands.Show());
+			Assert.Contains("price" + pack + ": " + (pack == 1 ? "0.99" : pack == 2 ? "3.99" : "9.99"), Commands.Show());
 			Run("press BuyMenuController.Buy" + pack);
 			Assert.True(Open(Dir.mm.purchasedMenu), Log());
 			Assert.True(Until(() => Dir.iap.failedPurchases.Exists(p => p.productId == new[] { Dir.iap.productId1, Dir.iap.productId2, Dir.iap.productId3 }[pack - 1])), Log());

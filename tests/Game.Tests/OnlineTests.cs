@@ -81,6 +81,20 @@ public class OnlineJobs : JobTest, IDisposable
 		p.StandardInput.Flush();
 	}
 
+	/// <summary>
+	/// The other player's screen, past any menu that Return closes, until it shows text.
+	/// </summary>
+	bool Shows(Process p, List<string> log, string text, float seconds)
+	{
+		return Real(() =>
+		{
+			int mark;
+			lock (log) mark = log.Count;
+			Send(p, "key Return", "wait 0.3", "show");
+			return Real(() => { lock (log) return log.Skip(mark).Any(l => l != null && l.Contains(text)); }, 1.5f);
+		}, seconds);
+	}
+
 	static string Text(List<string> log)
 	{
 		lock (log) return string.Join("\n", log);
@@ -162,20 +176,24 @@ public class OnlineJobs : JobTest, IDisposable
 			int done = Dir.ogc.CompletedTurns;
 			if (Dir.ogc.IsCompetitorsTurn)
 			{
-				// Bob, once his turn shows, runs and throws; a late throw is a foul, a result all the same.
+				// Bob, once his feet buttons show, runs and throws; a late throw is a foul, a result all the same.
+				Assert.True(Shows(bob, bobLog, "[leftFootButton] on", 30), Text(bobLog));
 				List<string> run = new List<string>();
 				for (int i = 0; i < 50; i++)
 					run.Add(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
 				run.Add("press GameHUD.OnThrowButtonPressed");
 				run.Add("press GameHUD.OnThrowButtonReleased");
-				Send(bob, "wait 3", "key Return", "wait 0.5", "show");
 				Send(bob, run.ToArray());
 			}
 			else
 			{
-				Assert.True(Real(() => Dir.rules.Phase == ThrowPhase.Starting && Dir.hud.gameObject.activeInHierarchy, 30), Log());
-				if (Dir.mm.IsAnyMenuActive)
-					Run("key Return");
+				// Alice past the standings, with her HUD back.
+				Assert.True(Real(() =>
+				{
+					if (Dir.mm.IsAnyMenuActive)
+						Run("key Return");
+					return !Dir.mm.IsAnyMenuActive && Dir.rules.Phase == ThrowPhase.Starting && Dir.mm.IsMenuEnabled(Dir.hud) && Dir.hud.currentOperation == ElriNex.WindowController.WindowOperation.none;
+				}, 30), Log());
 				for (int i = 0; i < 600 && Dir.rules.Phase <= ThrowPhase.Running && Dir.thrower.Position.x < Scene.ThrowStartX - 0.5f; i++)
 				{
 					Run(i % 2 == 0 ? "press GameHUD.OnLeftFootButtonPressed" : "press GameHUD.OnRightFootButtonPressed");
@@ -240,6 +258,7 @@ public class OnlineJobs : JobTest, IDisposable
 	{
 		List<string> bobLog = new List<string>();
 		Process bob = Match(bobLog);
+		Assert.True(Shows(bob, bobLog, "[chatButton] on", 30), Text(bobLog));
 		Send(bob, "press GameHUD.OnChatButtonPressed", "type GameHUD.chatInputField Good luck Alice");
 		Assert.True(Real(() => Dir.ncs.consoleMessages.Any(m => m.msgType == ConsoleMessageType.Chat), 20), Log() + Text(bobLog));
 		ConsoleMessage line = Dir.ncs.consoleMessages.First(m => m.msgType == ConsoleMessageType.Chat);

@@ -192,7 +192,7 @@ public class OnlineJobs : JobTest, IDisposable
 				{
 					if (Dir.mm.IsAnyMenuActive)
 						Run("key Return");
-					return !Dir.mm.IsAnyMenuActive && Dir.rules.Phase == ThrowPhase.Starting && Dir.mm.IsMenuEnabled(Dir.hud) && Dir.hud.currentOperation == ElriNex.WindowController.WindowOperation.none;
+					return !Dir.mm.IsAnyMenuActive && Dir.rules.Phase == ThrowPhase.Starting && Open(Dir.hud, 0);
 				}, 30), Log());
 				for (int i = 0; i < 600 && Dir.rules.Phase <= ThrowPhase.Running && Dir.thrower.Position.x < Scene.ThrowStartX - 0.5f; i++)
 				{

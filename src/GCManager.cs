@@ -13,15 +13,7 @@ public class GCManager : SocialLoginManager
 
 	public void Login(OurPlayerAccount player, bool silent)
 	{
-		this.player = player;
-		LoginStatus = LoginStatus.LoggingIn;
-		Social.localUser.Authenticate(ok =>
-		{
-			if (ok)
-				OnLoggedIn(AuthMethod.GameCenter, Social.localUser.id, null, Social.localUser.userName);
-			else
-				OnLoginFailed("Game Center refused the sign-in.");
-		});
+		SocialApiLogin(player, AuthMethod.GameCenter, "Game Center");
 	}
 
 	public override void UpdatePlayerBasicInfo(OurPlayerAccount acco)

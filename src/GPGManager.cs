@@ -13,15 +13,7 @@ public class GPGManager : SocialLoginManager
 
 	public void Login(OurPlayerAccount player, bool silent)
 	{
-		this.player = player;
-		LoginStatus = LoginStatus.LoggingIn;
-		Social.localUser.Authenticate(ok =>
-		{
-			if (ok)
-				OnLoggedIn(AuthMethod.GooglePlayGames, Social.localUser.id, null, Social.localUser.userName);
-			else
-				OnLoginFailed("Google Play Games refused the sign-in.");
-		});
+		SocialApiLogin(player, AuthMethod.GooglePlayGames, "Google Play Games");
 	}
 
 	public override void UpdatePlayerBasicInfo(OurPlayerAccount acco)

@@ -26,6 +26,22 @@ public abstract class SocialLoginManager : MonoBehaviour
 		UserName = null;
 	}
 
+	/// <summary>
+	/// A sign-in through Unity's Social API, as Game Center and Google Play Games make it.
+	/// </summary>
+	protected void SocialApiLogin(OurPlayerAccount player, AuthMethod method, string service)
+	{
+		this.player = player;
+		LoginStatus = LoginStatus.LoggingIn;
+		Social.localUser.Authenticate(ok =>
+		{
+			if (ok)
+				OnLoggedIn(method, Social.localUser.id, null, Social.localUser.userName);
+			else
+				OnLoginFailed(service + " refused the sign-in.");
+		});
+	}
+
 	protected void OnLoginFailed(string error)
 	{
 		SLog.w(GetType() + "::Login - sign-in failed: " + error);

@@ -742,7 +742,11 @@ public class GameManager : Singleton<GameManager>
 	public void SetThrower()
 	{
 		if(Dir.thrower != null)
+		{
+			// Off at once: it lives to the end of the frame, and its Update would start the new throw.
+			Dir.thrower.gameObject.SetActive(false);
 			GameObject.Destroy(Dir.thrower.gameObject);
+		}
 		if(Dir.javelin != null)
 			GameObject.Destroy(Dir.javelin.gameObject);
 

@@ -30,6 +30,10 @@ public class PlayJobs : JobTest
 		Assert.Equal(0, Dir.rules.FinalScore);
 		Assert.Equal(0, Dir.rules.ThrowCoinReward);
 		Assert.Equal(d, Dir.hsm.GetTodaysBestResult("HEL"), 3);
+
+		// The throw after a foul scores as a normal throw does.
+		Throw();
+		Assert.InRange(Dir.rules.FinalScore, d - 3, d + 3);
 	}
 
 	[Fact]

@@ -31,6 +31,8 @@ public class PurchasedMenuController : MenuController
 	/// </summary>
 	public override void ActivateWindow()
 	{
+		shownPendingPurchase = shownFailedPurchase = shownSucceededPurchase = null;
+		setWaiting = false;
 		base.ActivateWindow();
 	}
 

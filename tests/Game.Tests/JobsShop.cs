@@ -2,6 +2,7 @@ using Example;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using Xunit;
 
 public class ShopJobs : JobTest
@@ -88,14 +89,19 @@ public class ShopJobs : JobTest
 			Assert.Contains("price" + pack + ": " + (pack == 1 ? "0.99" : pack == 2 ? "3.99" : "9.99"), Commands.Show());
 			Run("press BuyMenuController.Buy" + pack);
 			Assert.True(Open(Dir.mm.purchasedMenu), Log());
-			Assert.True(Until(() => Dir.iap.failedPurchases.Exists(p => p.productId == new[] { Dir.iap.productId1, Dir.iap.productId2, Dir.iap.productId3 }[pack - 1])), Log());
-			Assert.True(Until(() => Dir.mm.purchasedMenu.failedSection.activeSelf), Log());
+			string id = new[] { Dir.iap.productId1, Dir.iap.productId2, Dir.iap.productId3 }[pack - 1];
+			Assert.True(Until(() => Dir.iap.failedPurchases.Exists(p => p.productId == id)), Log());
+			Assert.True(Until(() => Dir.mm.purchasedMenu.failedSection.activeSelf && Commands.Show().Contains("headingText: " + TestStore.Catalog[id].localizedTitle)), Commands.Show());
 			Assert.False(Dir.mm.purchasedMenu.succeededSection.activeSelf);
 			Run("press PurchasedMenuController.Continue");
 			Wait(1);
 			Assert.Equal(coins, Dir.acco.Coins);
 		}
 		Assert.Empty(Dir.iap.succeededPurchases);
+		Run("press EquipmentInfoMenuController.Back", "press EquipmentMenuController.Continue", "press ShopRootMenuController.Cancel", "wait 1");
+		Assert.True(Open(Dir.mm.startMenu), Log());
+		Run("press MenuLevelItemController.OnClick 0");
+		Next();
 	}
 
 	[Fact]

@@ -61,8 +61,10 @@ public class AchievementsMenuController : MenuController
 
 		int achievementNewCoins = 0;
 		Achievement closetUncompletedAchievement = null;
-		// New rows are created on every activation and old ones are never removed here, so
-		// reopening the menu adds duplicate rows.
+		// The rows of the last opening go before new ones are made.
+		foreach ( AchievementRowController oldRow in rowsContainer.GetComponentsInChildren<AchievementRowController>( true ) )
+			if ( oldRow != rowPrefab )
+				Destroy( oldRow.gameObject );
 		for ( int i = 0; i < Dir.achm.allAchievements.Count; i++ )
 		{
 			AchievementRowController nextRow = (AchievementRowController) Instantiate( rowPrefab );

@@ -53,7 +53,9 @@ public class SuperSkillInfoMenuController : MenuController {
     }
 
     void SetMenu() {
-        // Only the list is cleared; rows created by earlier activations are not destroyed here.
+        // The rows of the last opening go before new ones are made.
+        foreach (SuperSkillCalculationRowController row in calculationRows)
+            Destroy(row.gameObject);
         calculationRows.Clear();
 
         calculationRowPrefab.gameObject.SetActive(false);

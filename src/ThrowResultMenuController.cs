@@ -89,6 +89,10 @@ public class ThrowResultMenuController : MenuController {
         var targets = Dir.hsm.ThrowTargets;
         // Order by priority
         targets.Sort((x, y) => (int)(10000f * y.Priority - 10000f * x.Priority));
+        // The rows of the last opening go before new ones are made.
+        foreach (var row in this.targets.GetComponentsInChildren<MenuThrowTargetRowController>(true))
+            if (row != throwTargetRowPrefab)
+                Destroy(row.gameObject);
         foreach (var target in targets) {
             // With the descending order, the first negative priority ends the list, so all
             // negative targets are hidden.
@@ -97,7 +101,6 @@ public class ThrowResultMenuController : MenuController {
 
             var instance = Instantiate(throwTargetRowPrefab);
             instance.Target = target;
-            // Rows are not cleared on reactivation, so repeated openings add further rows.
             instance.transform.SetParent(this.targets.transform);
             instance.gameObject.SetActive(true);
 

@@ -1,6 +1,7 @@
 using Example;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -145,13 +146,19 @@ public class ShopJobs : JobTest
 	{
 		Start();
 		Run("press MenuLevelItemController.OnClick 0");
-		Throw();
-		Run("press ThrowResultMenuController.ShowSuperSkillInfo");
-		Assert.True(Open(Dir.mm.superSkillInfoMenu));
-		Wait(3);
-		string shown = Commands.Show();
-		Assert.Contains("levelScores0: " + Dir.rules.FinalScore.ToString("F2"), shown);
-		Assert.Contains(Dir.acco.SuperSkill.ToString("F2"), shown);
+		// Opened after each of two throws, it shows one row a day.
+		for (int i = 0; i < 2; i++)
+		{
+			Throw();
+			Run("press ThrowResultMenuController.ShowSuperSkillInfo");
+			Assert.True(Open(Dir.mm.superSkillInfoMenu));
+			Wait(3);
+			string shown = Commands.Show();
+			Assert.Contains("levelScores0: " + Dir.hsm.GetTodaysBestResult("HEL").ToString("F2"), shown);
+			Assert.Contains(Dir.acco.SuperSkill.ToString("F2"), shown);
+			Assert.Single(Regex.Matches(shown, "dayName: Today"));
+			Run("press SuperSkillInfoMenuController.Continue");
+		}
 	}
 
 	[Fact]

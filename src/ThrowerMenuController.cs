@@ -204,6 +204,8 @@ public class ThrowerMenuController : MenuController {
         coinsButton.gameObject.SetActive(false);
         backButton.gameObject.SetActive(false);
         modeButton.gameObject.SetActive(false);
+        activateButton.interactable = true;
+        modeButton.interactable = true;
 
         infoSection.SetActive(CurrentMode == Mode.Info);
         specsSection.SetActive(CurrentMode == Mode.Specs);

@@ -75,6 +75,16 @@ public class ShopJobs : JobTest
 		Assert.True(Open(Dir.mm.throwerGoodieMenu));
 		Run("press ThrowerGoodieMenuController.BuyGoodie", "press ThrowerGoodieMenuController.ActivateGoodie");
 		Assert.True(Dir.acco.ThrowerZenActive(Dir.acco.ActiveThrower));
+
+		// The rookie (the first row) can be switched on again and opens in Specs with its mode
+		// button on, though the veteran was shown unowned.
+		Run("press ThrowerMenuController.Continue", "press MenuThrowerRowController.OnClicked 0");
+		Assert.True(Open(Dir.mm.throwerMenu));
+		Assert.Contains("[activateButton] on", Commands.Show());
+		Run("press ThrowerMenuController.ActivateThrower");
+		Assert.Equal("rookie", Dir.acco.ActiveThrowerId);
+		Assert.True(Open(Dir.mm.throwerMenu) && Dir.mm.throwerMenu.specsSection.activeSelf);
+		Assert.Contains("[modeButton] on", Commands.Show());
 	}
 
 	[Fact]

@@ -46,8 +46,8 @@ public class MenuOnlineGameRowController : MonoBehaviour {
       nameText.text = value.OrganizerName;
       buyInText.text = value.BuyIn.ToString();
 
-      // The ad option appears only for a buy-in of exactly 200 with a video ready.
-      if (value.BuyIn == 200 && Dir.adm.VideoAvailable) {
+      // The ad option appears only for the starter buy-in with a video ready.
+      if (value.BuyIn == Dir.ogc.StarterGameBuyIn && Dir.adm.VideoAvailable) {
         watchAdButton.gameObject.SetActive(true);
       } else {
         watchAdButton.gameObject.SetActive(false);

@@ -1,29 +1,55 @@
 // Stand-in for Unity's Social API (UnityEngine.Social, UnityEngine.SocialPlatforms), behind which
-// Game Center and Google Play Games sign in: neither is available here. Authentication is refused,
-// the local user stays unauthenticated with no id, achievement reports fail, and there is no
-// achievements screen to show.
+// Game Center and Google Play Games sign in: neither is available here. Authentication succeeds as
+// the user that the environment variable SIGNIN_USER names (id and name alike); without it, it is
+// refused and the local user stays unauthenticated with no id. LoadFriends gives the authenticated
+// user the friends that SIGNIN_FRIENDS lists (ids separated by commas). Achievement reports fail,
+// and there is no achievements screen to show.
 using System;
 
 namespace UnityEngine.SocialPlatforms
 {
-	public interface ILocalUser
+	public interface IUserProfile
 	{
-		bool authenticated { get; }
 		string id { get; }
 		string userName { get; }
-		void Authenticate(Action<bool> callback);
 	}
 
-	class UnavailableLocalUser : ILocalUser
+	public interface ILocalUser : IUserProfile
 	{
-		public bool authenticated { get { return false; } }
-		public string id { get { return null; } }
-		public string userName { get { return null; } }
+		bool authenticated { get; }
+		IUserProfile[] friends { get; }
+		void Authenticate(Action<bool> callback);
+		void LoadFriends(Action<bool> callback);
+	}
+
+	class UserProfile : IUserProfile
+	{
+		public string id { get; set; }
+		public string userName { get { return id; } }
+	}
+
+	class SignInLocalUser : ILocalUser
+	{
+		public bool authenticated { get { return id != null; } }
+		public string id { get; private set; }
+		public string userName { get { return id; } }
+		public IUserProfile[] friends { get; private set; } = new IUserProfile[0];
 
 		public void Authenticate(Action<bool> callback)
 		{
+			string user = Environment.GetEnvironmentVariable("SIGNIN_USER");
+			id = string.IsNullOrEmpty(user) ? null : user;
+			friends = new IUserProfile[0];
 			if (callback != null)
-				callback(false);
+				callback(authenticated);
+		}
+
+		public void LoadFriends(Action<bool> callback)
+		{
+			if (authenticated)
+				friends = Array.ConvertAll((Environment.GetEnvironmentVariable("SIGNIN_FRIENDS") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries), f => (IUserProfile)new UserProfile { id = f.Trim() });
+			if (callback != null)
+				callback(authenticated);
 		}
 	}
 }
@@ -32,7 +58,7 @@ namespace UnityEngine
 {
 	public static class Social
 	{
-		public static readonly SocialPlatforms.ILocalUser localUser = new SocialPlatforms.UnavailableLocalUser();
+		public static readonly SocialPlatforms.ILocalUser localUser = new SocialPlatforms.SignInLocalUser();
 
 		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
 		{

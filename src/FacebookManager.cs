@@ -3,7 +3,7 @@ using ElriNex;
 using Facebook.Unity;
 
 /// <summary>
-/// Facebook sign-in. The user's name comes afterwards from the Graph API.
+/// Facebook sign-in. The user's name and friends come afterwards from the Graph API.
 /// </summary>
 public class FacebookManager : SocialLoginManager
 {
@@ -37,12 +37,23 @@ public class FacebookManager : SocialLoginManager
 		}
 		OnLoggedIn(AuthMethod.Facebook, result.AccessToken.UserId, result.AccessToken.TokenString, null);
 		FB.API("/me?fields=name", HttpMethod.GET, OnNameResult);
+		FB.API("/me/friends", HttpMethod.GET, OnFriendsResult);
 	}
 
 	private void OnNameResult(IGraphResult result)
 	{
 		if (result.Error == null && result.ResultDictionary != null && result.ResultDictionary.ContainsKey("name"))
 			OnUserName((string) result.ResultDictionary["name"]);
+	}
+
+	private void OnFriendsResult(IGraphResult result)
+	{
+		if (result.Error != null || result.ResultDictionary == null || !result.ResultDictionary.ContainsKey("data"))
+			return;
+		List<string> ids = new List<string>();
+		foreach (object friend in (List<object>) result.ResultDictionary["data"])
+			ids.Add((string) ((IDictionary<string, object>) friend)["id"]);
+		OnFriends(ids);
 	}
 
 	public override void Logout()
@@ -55,5 +66,10 @@ public class FacebookManager : SocialLoginManager
 	{
 		if (UserName != null)
 			acco.fbName = UserName;
+	}
+
+	protected override void UpdatePlayerFriends(OurPlayerAccount acco, Dictionary<string, string> friends)
+	{
+		acco.FBFriends = friends;
 	}
 }

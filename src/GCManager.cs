@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using ElriNex;
 
@@ -20,6 +21,11 @@ public class GCManager : SocialLoginManager
 	{
 		if (UserName != null)
 			acco.gcName = UserName;
+	}
+
+	protected override void UpdatePlayerFriends(OurPlayerAccount acco, Dictionary<string, string> friends)
+	{
+		acco.GCFriends = friends;
 	}
 
 	public void SendSocialAchievements(OurPlayerAccount acco)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using ElriNex;
 
@@ -20,6 +21,11 @@ public class GPGManager : SocialLoginManager
 	{
 		if (UserName != null)
 			acco.gpgName = UserName;
+	}
+
+	protected override void UpdatePlayerFriends(OurPlayerAccount acco, Dictionary<string, string> friends)
+	{
+		acco.GPGFriends = friends;
 	}
 
 	public void SendSocialAchievements(OurPlayerAccount acco)

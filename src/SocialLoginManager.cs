@@ -1,11 +1,13 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using ElriNex;
 
 /// <summary>
 /// What the Facebook, Game Center and Google Play Games sign-in managers share. A sign-in joins
-/// the service's user id to the player's account (Dir.am.OnSocialLogin) and keeps the user's name
-/// with it; a refused one leaves the account as it was.
+/// the service's user id to the player's account (Dir.am.OnSocialLogin), keeps the user's name
+/// with it and puts the user's friends on the service into the account as unresolved ids (the
+/// account manager resolves them on the backend); a refused one leaves the account as it was.
 /// </summary>
 public abstract class SocialLoginManager : MonoBehaviour
 {
@@ -18,6 +20,8 @@ public abstract class SocialLoginManager : MonoBehaviour
 	protected OurPlayerAccount player;
 
 	public abstract void UpdatePlayerBasicInfo(OurPlayerAccount acco);
+
+	protected abstract void UpdatePlayerFriends(OurPlayerAccount acco, Dictionary<string, string> friends);
 
 	public virtual void Logout()
 	{
@@ -36,7 +40,10 @@ public abstract class SocialLoginManager : MonoBehaviour
 		Social.localUser.Authenticate(ok =>
 		{
 			if (ok)
+			{
 				OnLoggedIn(method, Social.localUser.id, null, Social.localUser.userName);
+				Social.localUser.LoadFriends(loaded => { if (loaded) OnFriends(Array.ConvertAll(Social.localUser.friends, f => f.id)); });
+			}
 			else
 				OnLoginFailed(service + " refused the sign-in.");
 		});
@@ -60,6 +67,19 @@ public abstract class SocialLoginManager : MonoBehaviour
 	{
 		UserName = name;
 		UpdatePlayerBasicInfo(player);
+		if (AccountUpdatedCallbacks != null)
+			AccountUpdatedCallbacks(player);
+	}
+
+	/// <summary>
+	/// The friends' service ids, each still to be resolved to a player id.
+	/// </summary>
+	protected void OnFriends(IEnumerable<string> ids)
+	{
+		Dictionary<string, string> friends = new Dictionary<string, string>();
+		foreach (string id in ids)
+			friends[id] = null;
+		UpdatePlayerFriends(player, friends);
 		if (AccountUpdatedCallbacks != null)
 			AccountUpdatedCallbacks(player);
 	}

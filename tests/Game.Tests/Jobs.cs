@@ -21,6 +21,7 @@ public abstract class JobTest : IDisposable
 	protected Commands commands;
 	protected StringWriter output = new StringWriter();
 	readonly string dataDir = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
+	readonly string[] signIn = { Environment.GetEnvironmentVariable("SIGNIN_USER"), Environment.GetEnvironmentVariable("SIGNIN_FRIENDS") };
 
 	protected JobTest()
 	{
@@ -29,6 +30,7 @@ public abstract class JobTest : IDisposable
 
 	public void Dispose()
 	{
+		SignIn(signIn[0], signIn[1]);
 		backend.Dispose();
 		Engine.Reset();
 		foreach (string dir in new[] { dataDir, dataDir + "-b" })
@@ -43,6 +45,16 @@ public abstract class JobTest : IDisposable
 		commands = new Commands(output, Wait);
 		Scene.StartClient(options);
 		Assert.True(Until(() => Dir.acco != null && Dir.acco.ActiveSession != null && !string.IsNullOrEmpty(Dir.acco.PublicId) && Dir.mm.IsMenuEnabled(Dir.mm.startMenu)), Log());
+	}
+
+	/// <summary>
+	/// The user that the sign-in stand-ins sign in from now on, and the user's friends (until the
+	/// test ends); client processes started afterwards inherit them.
+	/// </summary>
+	protected static void SignIn(string user, string friends)
+	{
+		Environment.SetEnvironmentVariable("SIGNIN_USER", user);
+		Environment.SetEnvironmentVariable("SIGNIN_FRIENDS", friends);
 	}
 
 	protected string Log()
@@ -213,23 +225,28 @@ public class StartJobs : JobTest
 	}
 
 	[Fact]
-	public void Job04_ACredentialOwnedByAnotherAccountOpensTheCombineMenu()
+	public void Job04_SignInLinksTheCredentialAndAnotherDeviceGetsTheAccount()
 	{
-		// The test answers as a sign-in provider would (the stand-ins refuse), through the game's
-		// own handler of a successful sign-in.
+		SignIn("ann", "cy");
 		Start();
-		string otherId = Dir.acco.PublicId;
-		Dir.am.OnSocialLogin(Dir.acco, ElriNex.AuthMethod.GooglePlayGames, "gpg-a", "token");
-		Assert.True(Until(() => Dir.acco.gpgId == "gpg-a"), Log());
+		string id = Dir.acco.PublicId;
+		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
+		Assert.True(Open(Dir.mm.profileMenu));
+		Run("press PlayerProfileMenuController.LoginGooglePlayGames");
+		Assert.True(Until(() => Dir.acco.gpgId == "ann" && Dir.acco.gpgName == "ann"), Log());
 
+		// Ann on another device, already signed in with Facebook: her Google Play id is the first account's.
 		options.DataDir += "-b";
 		Start();
-		Dir.am.OnSocialLogin(Dir.acco, ElriNex.AuthMethod.Facebook, "fb-b", "token");
-		Assert.True(Until(() => Dir.acco.fbId == "fb-b"), Log());
-		Dir.am.OnSocialLogin(Dir.acco, ElriNex.AuthMethod.GooglePlayGames, "gpg-a", "token");
+		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
+		Assert.True(Open(Dir.mm.profileMenu));
+		Run("press PlayerProfileMenuController.LoginFacebook");
+		Assert.True(Until(() => Dir.acco.fbId == "ann"), Log());
+		Assert.Contains("cy", Dir.acco.FBFriends.Keys);
+		Run("press PlayerProfileMenuController.LoginGooglePlayGames");
 		Assert.True(Open(Dir.mm.playerCombineMenu), Log());
 		Run("press PlayerCombineMenuController.SwitchPlayer");
-		Assert.True(Until(() => Dir.acco.PublicId == otherId), Log());
+		Assert.True(Until(() => Dir.acco.PublicId == id), Log());
 	}
 
 	[Fact]

@@ -63,13 +63,15 @@ public class OnlineJobs : JobTest, IDisposable
 	}
 
 	/// <summary>
-	/// The second player: a client process named name that goes online; its commands follow.
+	/// The second player: a client process named name that goes online (with the profile commands
+	/// given, in the profile menu that asks for the name); its commands follow.
 	/// </summary>
-	Process StartOther(List<string> log, string name)
+	Process StartOther(List<string> log, string name, params string[] profile)
 	{
 		Process p = Launch(log, "client", "--backend", backend.Url, "--data", options.DataDir + "-" + name);
-		Send(p, "wait 3", "press StartMenuController.GoOnline", "wait 1", "type PlayerProfileMenuController.nameInputField " + name,
-			"press PlayerProfileMenuController.Continue", "wait 1", "press StartMenuController.GoOnline", "wait 1", "show");
+		Send(p, "wait 3", "press StartMenuController.GoOnline", "wait 1", "type PlayerProfileMenuController.nameInputField " + name);
+		Send(p, profile);
+		Send(p, "press PlayerProfileMenuController.Continue", "wait 1", "press StartMenuController.GoOnline", "wait 1", "show");
 		Assert.True(Real(() => Text(log).Contains("== OnlineStartMenuController"), 30), Text(log));
 		return p;
 	}
@@ -101,7 +103,7 @@ public class OnlineJobs : JobTest, IDisposable
 	}
 
 	/// <summary>
-	/// Frames at real time until the condition holds.
+	/// Frames at real time (once this player has started) until the condition holds.
 	/// </summary>
 	bool Real(Func<bool> condition, float seconds)
 	{
@@ -110,20 +112,22 @@ public class OnlineJobs : JobTest, IDisposable
 		{
 			if (condition())
 				return true;
-			commands.Step(Dt);
+			commands?.Step(Dt);
 			Thread.Sleep((int)(Dt * 1000));
 		}
 		return condition();
 	}
 
 	/// <summary>
-	/// This player, named name with coins, online with the server's entry fetched from the backend.
+	/// This player, named name with coins, online with the server's entry fetched from the backend;
+	/// the commands given first, from the start menu back to it.
 	/// </summary>
-	void GoOnline(string name)
+	void GoOnline(string name, params string[] before)
 	{
 		Start();
 		Dir.acco.PublicName = name;
 		Dir.acco.Coins = Dir.acco.SafeCoins + 1000;
+		Run(before);
 		Run("press StartMenuController.GoOnline");
 		Assert.True(Real(() => Dir.ogc.SelectBestServer() != null && Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu), 40), Log() + Text(serverLog));
 	}
@@ -217,17 +221,21 @@ public class OnlineJobs : JobTest, IDisposable
 	[Fact]
 	public void Job24_AFriendJoinsTheRoomAndTheOrganizerStarts()
 	{
+		// Bob and Alice, friends on Google Play, sign in with it in the profile menu.
 		StartServer();
-		GoOnline("Alice");
+		SignIn("bob", "alice");
 		List<string> bobLog = new List<string>();
-		Process bob = StartOther(bobLog, "Bob");
+		Process bob = StartOther(bobLog, "Bob", "press PlayerProfileMenuController.LoginGooglePlayGames", "wait 1");
 		Send(bob, "press OnlineStartMenuController.FriendGame", "wait 0.5", "press JoinFriendGameMenuController.CreateGame", "wait 0.5", "press StartFriendGameMenuController.WatchAd");
-		// Bob's room as the backend lists it; Alice has Bob among her friends, as a social sign-in brings them.
+		SignIn("alice", "bob");
+		GoOnline("Alice", "press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile", "press PlayerProfileMenuController.LoginGooglePlayGames",
+			"press PlayerProfileMenuController.Cancel", "press SettingsMenuController.Continue");
+		// Bob's room as the backend lists it; Alice has Bob among her friends once the game resolves her sign-in's friends.
 		OnlineGameWebObject game = null;
 		Assert.True(Real(() => (game = FetchGame("Bob")) != null, 40), Text(bobLog) + Text(serverLog));
 		Assert.Equal(port, game.Port);
 		Assert.Equal(100, game.BuyIn);
-		Dir.acco.GPGFriends = new Dictionary<string, string> { { "gpg-bob", game.OrganizerId } };
+		Assert.True(Real(() => Dir.acco.IsFriend(game.OrganizerId), 20), Log());
 		Run("press OnlineStartMenuController.FriendGame");
 		Assert.True(Real(() => UnityEngine.Object.FindObjectOfType<MenuOnlineGameRowController>() != null, 20), Log());
 		int coins = Dir.acco.Coins;

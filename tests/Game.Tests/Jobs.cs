@@ -227,17 +227,20 @@ public class StartJobs : JobTest
 	[Fact]
 	public void Job04_SignInLinksTheCredentialAndAnotherDeviceGetsTheAccount()
 	{
-		SignIn("ann", "cy");
+		// Ann signs in once the game runs (the sign-in that the first launch tries is refused).
 		Start();
 		string id = Dir.acco.PublicId;
+		SignIn("ann", "cy");
 		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
 		Assert.True(Open(Dir.mm.profileMenu));
 		Run("press PlayerProfileMenuController.LoginGooglePlayGames");
 		Assert.True(Until(() => Dir.acco.gpgId == "ann" && Dir.acco.gpgName == "ann"), Log());
 
-		// Ann on another device, already signed in with Facebook: her Google Play id is the first account's.
+		// Ann on another device, signed in with Facebook first: her Google Play id is the first account's.
+		SignIn(null, null);
 		options.DataDir += "-b";
 		Start();
+		SignIn("ann", "cy");
 		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
 		Assert.True(Open(Dir.mm.profileMenu));
 		Run("press PlayerProfileMenuController.LoginFacebook");

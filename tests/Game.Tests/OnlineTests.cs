@@ -63,15 +63,13 @@ public class OnlineJobs : JobTest, IDisposable
 	}
 
 	/// <summary>
-	/// The second player: a client process named name that goes online (with the profile commands
-	/// given, in the profile menu that asks for the name); its commands follow.
+	/// The second player: a client process named name that goes online; its commands follow.
 	/// </summary>
-	Process StartOther(List<string> log, string name, params string[] profile)
+	Process StartOther(List<string> log, string name)
 	{
 		Process p = Launch(log, "client", "--backend", backend.Url, "--data", options.DataDir + "-" + name);
-		Send(p, "wait 3", "press StartMenuController.GoOnline", "wait 1", "type PlayerProfileMenuController.nameInputField " + name);
-		Send(p, profile);
-		Send(p, "press PlayerProfileMenuController.Continue", "wait 1", "press StartMenuController.GoOnline", "wait 1", "show");
+		Send(p, "wait 3", "press StartMenuController.GoOnline", "wait 1", "type PlayerProfileMenuController.nameInputField " + name,
+			"press PlayerProfileMenuController.Continue", "wait 1", "press StartMenuController.GoOnline", "wait 1", "show");
 		Assert.True(Real(() => Text(log).Contains("== OnlineStartMenuController"), 30), Text(log));
 		return p;
 	}
@@ -119,15 +117,13 @@ public class OnlineJobs : JobTest, IDisposable
 	}
 
 	/// <summary>
-	/// This player, named name with coins, online with the server's entry fetched from the backend;
-	/// the commands given first, from the start menu back to it.
+	/// This player, named name with coins, online with the server's entry fetched from the backend.
 	/// </summary>
-	void GoOnline(string name, params string[] before)
+	void GoOnline(string name)
 	{
 		Start();
 		Dir.acco.PublicName = name;
 		Dir.acco.Coins = Dir.acco.SafeCoins + 1000;
-		Run(before);
 		Run("press StartMenuController.GoOnline");
 		Assert.True(Real(() => Dir.ogc.SelectBestServer() != null && Dir.mm.IsMenuEnabled(Dir.mm.onlineStartMenu), 40), Log() + Text(serverLog));
 	}
@@ -221,15 +217,14 @@ public class OnlineJobs : JobTest, IDisposable
 	[Fact]
 	public void Job24_AFriendJoinsTheRoomAndTheOrganizerStarts()
 	{
-		// Bob and Alice, friends on Google Play, sign in with it in the profile menu.
+		// Bob, then Alice, friends on Google Play: the game signs each in with it at the first launch.
 		StartServer();
 		SignIn("bob", "alice");
 		List<string> bobLog = new List<string>();
-		Process bob = StartOther(bobLog, "Bob", "press PlayerProfileMenuController.LoginGooglePlayGames", "wait 1");
+		Process bob = StartOther(bobLog, "Bob");
 		Send(bob, "press OnlineStartMenuController.FriendGame", "wait 0.5", "press JoinFriendGameMenuController.CreateGame", "wait 0.5", "press StartFriendGameMenuController.WatchAd");
 		SignIn("alice", "bob");
-		GoOnline("Alice", "press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile", "press PlayerProfileMenuController.LoginGooglePlayGames",
-			"press PlayerProfileMenuController.Cancel", "press SettingsMenuController.Continue");
+		GoOnline("Alice");
 		// Bob's room as the backend lists it; Alice has Bob among her friends once the game resolves her sign-in's friends.
 		OnlineGameWebObject game = null;
 		Assert.True(Real(() => (game = FetchGame("Bob")) != null, 40), Text(bobLog) + Text(serverLog));

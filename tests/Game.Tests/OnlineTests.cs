@@ -101,7 +101,7 @@ public class OnlineJobs : JobTest, IDisposable
 	}
 
 	/// <summary>
-	/// Frames at real time until the condition holds.
+	/// Frames at real time (once this player has started) until the condition holds.
 	/// </summary>
 	bool Real(Func<bool> condition, float seconds)
 	{
@@ -110,7 +110,7 @@ public class OnlineJobs : JobTest, IDisposable
 		{
 			if (condition())
 				return true;
-			commands.Step(Dt);
+			commands?.Step(Dt);
 			Thread.Sleep((int)(Dt * 1000));
 		}
 		return condition();
@@ -217,17 +217,20 @@ public class OnlineJobs : JobTest, IDisposable
 	[Fact]
 	public void Job24_AFriendJoinsTheRoomAndTheOrganizerStarts()
 	{
+		// Bob, then Alice, friends on Google Play: the game signs each in with it at the first launch.
 		StartServer();
-		GoOnline("Alice");
+		SignIn("bob", "alice");
 		List<string> bobLog = new List<string>();
 		Process bob = StartOther(bobLog, "Bob");
 		Send(bob, "press OnlineStartMenuController.FriendGame", "wait 0.5", "press JoinFriendGameMenuController.CreateGame", "wait 0.5", "press StartFriendGameMenuController.WatchAd");
-		// Bob's room as the backend lists it; Alice has Bob among her friends, as a social sign-in brings them.
+		SignIn("alice", "bob");
+		GoOnline("Alice");
+		// Bob's room as the backend lists it; Alice has Bob among her friends once the game resolves her sign-in's friends.
 		OnlineGameWebObject game = null;
 		Assert.True(Real(() => (game = FetchGame("Bob")) != null, 40), Text(bobLog) + Text(serverLog));
 		Assert.Equal(port, game.Port);
 		Assert.Equal(100, game.BuyIn);
-		Dir.acco.GPGFriends = new Dictionary<string, string> { { "gpg-bob", game.OrganizerId } };
+		Assert.True(Real(() => Dir.acco.IsFriend(game.OrganizerId), 20), Log());
 		Run("press OnlineStartMenuController.FriendGame");
 		Assert.True(Real(() => UnityEngine.Object.FindObjectOfType<MenuOnlineGameRowController>() != null, 20), Log());
 		int coins = Dir.acco.Coins;

@@ -1,5 +1,6 @@
 // Stand-in for the game's backend: what it keeps (accounts, credentials, sessions, web objects,
 // scores) and its actions, answering as the client's request classes in src/ElriNex expect.
+// Where the game's server ranks players into leagues, it puts each account without one in league 1.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -133,6 +134,7 @@ namespace Backend
 			if (!CsOk("cs", name + "," + m + "," + id)) return Err(400);
 			if (st.Creds.ContainsKey(m + ":" + id)) return Err(300);
 			Account a = new Account { Id = NewId(), Name = name, Ver = F("nv"), Pub = acc["pubData"] as JObject, Priv = acc["privData"] as JObject };
+			Rank(a);
 			st.Accounts[a.Id] = a;
 			AddCred(a, m, id, F("key"));
 			return new JObject { ["account"] = AccJson(a, true, true), ["session"] = NewSession(a) };
@@ -148,7 +150,15 @@ namespace Backend
 			// ask, so their tokens are taken as given.
 			if (!st.Creds.TryGetValue(m + ":" + id, out c) || (m < 2 && c.Key != F("key"))) return Err(400);
 			Account a = st.Accounts[c.Aid];
+			Rank(a);
 			return new JObject { ["account"] = AccJson(a, true, true), ["session"] = NewSession(a) };
+		}
+
+		// The game's server ranks players into leagues (public data "rl"); here an account without
+		// one is put in league 1.
+		static void Rank(Account a)
+		{
+			if (((int?)a.Pub?["rl"] ?? 0) == 0) (a.Pub ??= new JObject())["rl"] = 1;
 		}
 
 		JObject AccUpdate()

@@ -9,9 +9,7 @@ using Xunit;
 
 /// <summary>
 /// The jobs (../shared/jobs.md) run as the start runs them: the same scene, the backend stand-in
-/// on a free loopback port, the player's commands, frames stepped with simulated time. Where a job
-/// needs a league, the test sets the league the game's server would rank the player into (the
-/// backend stand-in ranks no one).
+/// on a free loopback port, the player's commands, frames stepped with simulated time.
 /// </summary>
 public abstract class JobTest : IDisposable
 {
@@ -236,7 +234,6 @@ public class StartJobs : JobTest
 	public void Job05_AnotherPlayersAccountAndScoresAreFetched()
 	{
 		Start();
-		Dir.acco.RankingLeague = 1;
 		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
 		Assert.True(Open(Dir.mm.profileMenu));
 		Run("type PlayerProfileMenuController.nameInputField Thrower One");

@@ -8,7 +8,6 @@ public class ListAndSettingJobs : JobTest
 	public void Job19_ScoresGoToTheBackendAndTheListsComeBack()
 	{
 		Start();
-		Dir.acco.RankingLeague = 1;
 		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
 		Assert.True(Open(Dir.mm.profileMenu));
 		Run("type PlayerProfileMenuController.nameInputField Thrower One");
@@ -35,7 +34,6 @@ public class ListAndSettingJobs : JobTest
 	public void Job20_LeagueStandingsAndTheLeagueChangedNotice()
 	{
 		Start();
-		Dir.acco.RankingLeague = 1;
 		Run("press StartMenuController.LeagueStandings");
 		Assert.True(Open(Dir.mm.leagueStandingsMenu));
 		Assert.Equal(LeagueStandingsMenuController.Mode.Daily, LeagueStandingsMenuController.CurrentMode);

@@ -56,7 +56,6 @@ public class PlayJobs : JobTest
 
 		options.DataDir += "-b";
 		Start();
-		Dir.acco.RankingLeague = 1;
 		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
 		Assert.True(Open(Dir.mm.profileMenu));
 		Run("type PlayerProfileMenuController.nameInputField Challenger");

@@ -3,7 +3,8 @@
 // as the client's request classes (src/ElriNex) expect.
 // Routing is by path: one base URL http://127.0.0.1:N/ serves WebAccounts at <base>accounts/,
 // WebObjects at <base>objects/ and WebScores at <base>scores/; the query's "action" picks the call.
-// Options: --port N (default 8780), --appkey K (default "dev"), --data DIR (state kept in DIR/backend.json).
+// Options: --port N (default 8780), --appkey K (default "dev"), --data DIR (state kept in DIR/backend.json),
+// --min-version V (requests from app versions below V get error 100, obsolete client).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,14 +20,15 @@ namespace Backend
 		public static void Main(string[] args)
 		{
 			int port = 8780;
-			string key = "dev", data = null;
+			string key = "dev", data = null, minVersion = null;
 			for (int i = 0; i + 1 < args.Length; i++)
 			{
 				if (args[i] == "--port") port = int.Parse(args[++i]);
 				else if (args[i] == "--appkey") key = args[++i];
 				else if (args[i] == "--data") data = args[++i];
+				else if (args[i] == "--min-version") minVersion = args[++i];
 			}
-			using (BackendServer s = BackendServer.Start(port, key, data))
+			using (BackendServer s = BackendServer.Start(port, key, data, minVersion))
 			{
 				Console.WriteLine("backend listening on " + s.Url);
 				Thread.Sleep(Timeout.Infinite);
@@ -59,7 +61,7 @@ namespace Backend
 		/// <summary>
 		/// Port 0 picks a free loopback port.
 		/// </summary>
-		public static BackendServer Start(int port, string appKey, string dataDir)
+		public static BackendServer Start(int port, string appKey, string dataDir, string minVersion = null)
 		{
 			if (port == 0)
 			{
@@ -68,7 +70,7 @@ namespace Backend
 				port = ((IPEndPoint)t.LocalEndpoint).Port;
 				t.Stop();
 			}
-			BackendServer s = new BackendServer(port, new Store(appKey, dataDir));
+			BackendServer s = new BackendServer(port, new Store(appKey, dataDir, minVersion));
 			s.listener.Prefixes.Add(s.Url);
 			s.listener.Start();
 			new Thread(s.Loop) { IsBackground = true }.Start();

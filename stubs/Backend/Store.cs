@@ -1,6 +1,7 @@
 // Stand-in for the game's backend: what it keeps (accounts, credentials, sessions, web objects,
 // scores) and its actions, answering as the client's request classes in src/ElriNex expect.
 // Where the game's server ranks players into leagues, it puts each account without one in league 1.
+// With --min-version V, requests from app versions below V get error 100 (obsolete client).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -66,22 +67,28 @@ namespace Backend
 
 	/// <summary>
 	/// The actions. Auth methods are the client's AuthMethod numbers: SecretKey 0, EmailAndPassword 1,
-	/// Facebook 2, GameCenter 3, GooglePlayGames 4. Error codes as the client reads them: 300 credential
-	/// owned by another account, 400 invalid credentials/session/checksum, 500 concurrent change (with
-	/// the current account/object), 600 not found, 700 access denied (with the object).
+	/// Facebook 2, GameCenter 3, GooglePlayGames 4. Error codes as the client reads them: 100 obsolete
+	/// client, 300 credential owned by another account, 400 invalid credentials/session/checksum, 500
+	/// concurrent change (with the current account/object), 600 not found, 700 access denied (with the
+	/// object).
 	/// </summary>
 	public class Store
 	{
 		const int SessionSecs = 3600;
 		static readonly string[] IdKeys = { null, "email", "fbId", "gcId", "gpgId" };
 		readonly string appKey, file;
+		readonly Version minVersion;
 		readonly State st = new State();
 		Dictionary<string, string> f;
 		DateTime now;
 
-		public Store(string appKey, string dataDir)
+		/// <summary>
+		/// Requests from app versions ("ver") below minVersion get error 100.
+		/// </summary>
+		public Store(string appKey, string dataDir, string minVersion = null)
 		{
 			this.appKey = appKey;
+			this.minVersion = minVersion == null ? null : new Version(minVersion);
 			if (dataDir == null) return;
 			Directory.CreateDirectory(dataDir);
 			file = Path.Combine(dataDir, "backend.json");
@@ -100,7 +107,8 @@ namespace Backend
 				now = DateTime.UtcNow;
 				now = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
 				JObject r;
-				switch (api + "/" + F("action"))
+				if (minVersion != null && new Version(F("ver")) < minVersion) r = Err(100);
+				else switch (api + "/" + F("action"))
 				{
 					case "accounts/create": r = AccCreate(); break;
 					case "accounts/login": r = Login(); break;

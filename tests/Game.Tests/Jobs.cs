@@ -157,6 +157,18 @@ public class StartJobs : JobTest
 	}
 
 	[Fact]
+	public void Job01_AnOlderClientGetsTheUpdateNotice()
+	{
+		backend.Dispose();
+		backend = BackendServer.Start(0, "dev", null, "1.7");
+		options.Backend = backend.Url;
+		commands = new Commands(output, Wait);
+		Scene.StartClient(options);
+		Assert.True(Until(() => Dir.mm != null && Open(Dir.mm.updateGameMenu, 0)), Log());
+		Assert.Contains("(1.6.0)", Commands.Show());
+	}
+
+	[Fact]
 	public void Job02_StartAgainLoadsTheSavedPlayerAndSyncsChanges()
 	{
 		Start();

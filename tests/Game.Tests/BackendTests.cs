@@ -61,6 +61,9 @@ public class BackendTests : IDisposable
 
 	Session Register(WebAccountCore account, Credential cred)
 	{
+		// The league the stand-in gives each account without one: the plain WebAccountCore never
+		// combines changes that a create reply brings.
+		account.PubDataSet("rl", 1);
 		AccountCreateRequest req = Run(accounts.CreateAccount(account, cred));
 		Assert.Equal(WebApiRequest.RequestResult.Ok, req.Result);
 		return req.Session;

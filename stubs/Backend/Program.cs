@@ -5,6 +5,7 @@
 // WebObjects at <base>objects/ and WebScores at <base>scores/; the query's "action" picks the call.
 // Options: --port N (default 8780), --appkey K (default "dev"), --data DIR (state kept in DIR/backend.json),
 // --min-version V (requests from app versions below V get error 100, obsolete client).
+// Without a saved state it starts from Opponents.json beside it: the first recorded opponents (see Store).
 using System;
 using System.Collections.Generic;
 using System.IO;

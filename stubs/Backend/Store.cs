@@ -2,6 +2,8 @@
 // scores) and its actions, answering as the client's request classes in src/ElriNex expect.
 // Where the game's server ranks players into leagues, it puts each account without one in league 1.
 // With --min-version V, requests from app versions below V get error 100 (obsolete client).
+// Without a saved state it starts from Opponents.json: the first recorded opponents, one competition
+// entry per level (that file's "_comment" tells how it was made).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -78,21 +80,24 @@ namespace Backend
 		static readonly string[] IdKeys = { null, "email", "fbId", "gcId", "gpgId" };
 		readonly string appKey, file;
 		readonly Version minVersion;
-		readonly State st = new State();
+		readonly State st;
 		Dictionary<string, string> f;
 		DateTime now;
 
 		/// <summary>
-		/// Requests from app versions ("ver") below minVersion get error 100.
+		/// Without a saved state the backend starts from Opponents.json beside it: the first recorded
+		/// opponents. Requests from app versions ("ver") below minVersion get error 100.
 		/// </summary>
 		public Store(string appKey, string dataDir, string minVersion = null)
 		{
 			this.appKey = appKey;
 			this.minVersion = minVersion == null ? null : new Version(minVersion);
-			if (dataDir == null) return;
-			Directory.CreateDirectory(dataDir);
-			file = Path.Combine(dataDir, "backend.json");
-			if (File.Exists(file)) st = JsonConvert.DeserializeObject<State>(File.ReadAllText(file));
+			if (dataDir != null)
+			{
+				Directory.CreateDirectory(dataDir);
+				file = Path.Combine(dataDir, "backend.json");
+			}
+			st = JsonConvert.DeserializeObject<State>(File.ReadAllText(file != null && File.Exists(file) ? file : Path.Combine(AppContext.BaseDirectory, "Opponents.json")));
 		}
 
 		/// <summary>

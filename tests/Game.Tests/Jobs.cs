@@ -260,7 +260,9 @@ public class StartJobs : JobTest
 		options.DataDir += "-b";
 		Start();
 		Assert.NotEqual(otherId, Dir.acco.PublicId);
-		Dir.mm.ShowPlayerInfoMenu(otherId);
+		// The other player's row in the league standings opens the info.
+		Assert.True(Until(() => Dir.hsm.LeagueDailyTop.Count > 0, 60), Log());
+		Run("press StartMenuController.LeagueStandings", "press MenuLeagueDailyStandingRowController.OpenProfile 0");
 		string shown = d.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
 		Assert.True(Until(() => Commands.Show().Contains("headingText: Thrower One") && Commands.Show().Contains("levelTopScores0: " + shown)), Commands.Show());
 	}

@@ -1,5 +1,9 @@
 // Stand-in for the game's backend: what it keeps (accounts, credentials, sessions, web objects,
 // scores) and its actions, answering as the client's request classes in src/ElriNex expect.
+// Where the game's server ranks players into leagues, it puts each account without one in league 1.
+// With --min-version V, requests from app versions below V get error 100 (obsolete client).
+// Without a saved state it starts from Opponents.json: the first recorded opponents, one competition
+// entry per level (that file's "_comment" tells how it was made).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -65,26 +69,35 @@ namespace Backend
 
 	/// <summary>
 	/// The actions. Auth methods are the client's AuthMethod numbers: SecretKey 0, EmailAndPassword 1,
-	/// Facebook 2, GameCenter 3, GooglePlayGames 4. Error codes as the client reads them: 300 credential
-	/// owned by another account, 400 invalid credentials/session/checksum, 500 concurrent change (with
-	/// the current account/object), 600 not found, 700 access denied (with the object).
+	/// Facebook 2, GameCenter 3, GooglePlayGames 4. Error codes as the client reads them: 100 obsolete
+	/// client, 300 credential owned by another account, 400 invalid credentials/session/checksum, 500
+	/// concurrent change (with the current account/object), 600 not found, 700 access denied (with the
+	/// object).
 	/// </summary>
 	public class Store
 	{
 		const int SessionSecs = 3600;
 		static readonly string[] IdKeys = { null, "email", "fbId", "gcId", "gpgId" };
 		readonly string appKey, file;
-		readonly State st = new State();
+		readonly Version minVersion;
+		readonly State st;
 		Dictionary<string, string> f;
 		DateTime now;
 
-		public Store(string appKey, string dataDir)
+		/// <summary>
+		/// Without a saved state the backend starts from Opponents.json beside it: the first recorded
+		/// opponents. Requests from app versions ("ver") below minVersion get error 100.
+		/// </summary>
+		public Store(string appKey, string dataDir, string minVersion = null)
 		{
 			this.appKey = appKey;
-			if (dataDir == null) return;
-			Directory.CreateDirectory(dataDir);
-			file = Path.Combine(dataDir, "backend.json");
-			if (File.Exists(file)) st = JsonConvert.DeserializeObject<State>(File.ReadAllText(file));
+			this.minVersion = minVersion == null ? null : new Version(minVersion);
+			if (dataDir != null)
+			{
+				Directory.CreateDirectory(dataDir);
+				file = Path.Combine(dataDir, "backend.json");
+			}
+			st = JsonConvert.DeserializeObject<State>(File.ReadAllText(file != null && File.Exists(file) ? file : Path.Combine(AppContext.BaseDirectory, "Opponents.json")));
 		}
 
 		/// <summary>
@@ -99,7 +112,8 @@ namespace Backend
 				now = DateTime.UtcNow;
 				now = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
 				JObject r;
-				switch (api + "/" + F("action"))
+				if (minVersion != null && new Version(F("ver")) < minVersion) r = Err(100);
+				else switch (api + "/" + F("action"))
 				{
 					case "accounts/create": r = AccCreate(); break;
 					case "accounts/login": r = Login(); break;
@@ -133,6 +147,7 @@ namespace Backend
 			if (!CsOk("cs", name + "," + m + "," + id)) return Err(400);
 			if (st.Creds.ContainsKey(m + ":" + id)) return Err(300);
 			Account a = new Account { Id = NewId(), Name = name, Ver = F("nv"), Pub = acc["pubData"] as JObject, Priv = acc["privData"] as JObject };
+			Rank(a);
 			st.Accounts[a.Id] = a;
 			AddCred(a, m, id, F("key"));
 			return new JObject { ["account"] = AccJson(a, true, true), ["session"] = NewSession(a) };
@@ -148,7 +163,15 @@ namespace Backend
 			// ask, so their tokens are taken as given.
 			if (!st.Creds.TryGetValue(m + ":" + id, out c) || (m < 2 && c.Key != F("key"))) return Err(400);
 			Account a = st.Accounts[c.Aid];
+			Rank(a);
 			return new JObject { ["account"] = AccJson(a, true, true), ["session"] = NewSession(a) };
+		}
+
+		// The game's server ranks players into leagues (public data "rl"); here an account without
+		// one is put in league 1.
+		static void Rank(Account a)
+		{
+			if (((int?)a.Pub?["rl"] ?? 0) == 0) (a.Pub ??= new JObject())["rl"] = 1;
 		}
 
 		JObject AccUpdate()

@@ -9,9 +9,7 @@ using Xunit;
 
 /// <summary>
 /// The jobs (../shared/jobs.md) run as the start runs them: the same scene, the backend stand-in
-/// on a free loopback port, the player's commands, frames stepped with simulated time. Where a job
-/// needs a league, the test sets the league the game's server would rank the player into (the
-/// backend stand-in ranks no one).
+/// on a free loopback port, the player's commands, frames stepped with simulated time.
 /// </summary>
 public abstract class JobTest : IDisposable
 {
@@ -171,6 +169,18 @@ public class StartJobs : JobTest
 	}
 
 	[Fact]
+	public void Job01_AnOlderClientGetsTheUpdateNotice()
+	{
+		backend.Dispose();
+		backend = BackendServer.Start(0, "dev", null, "1.7");
+		options.Backend = backend.Url;
+		commands = new Commands(output, Wait);
+		Scene.StartClient(options);
+		Assert.True(Until(() => Dir.mm != null && Open(Dir.mm.updateGameMenu, 0)), Log());
+		Assert.Contains("(1.6.0)", Commands.Show());
+	}
+
+	[Fact]
 	public void Job02_StartAgainLoadsTheSavedPlayerAndSyncsChanges()
 	{
 		Start();
@@ -256,7 +266,6 @@ public class StartJobs : JobTest
 	public void Job05_AnotherPlayersAccountAndScoresAreFetched()
 	{
 		Start();
-		Dir.acco.RankingLeague = 1;
 		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
 		Assert.True(Open(Dir.mm.profileMenu));
 		Run("type PlayerProfileMenuController.nameInputField Thrower One");
@@ -271,7 +280,9 @@ public class StartJobs : JobTest
 		options.DataDir += "-b";
 		Start();
 		Assert.NotEqual(otherId, Dir.acco.PublicId);
-		Dir.mm.ShowPlayerInfoMenu(otherId);
+		// The other player's row in the league standings opens the info.
+		Assert.True(Until(() => Dir.hsm.LeagueDailyTop.Count > 0, 60), Log());
+		Run("press StartMenuController.LeagueStandings", "press MenuLeagueDailyStandingRowController.OpenProfile 0");
 		string shown = d.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
 		Assert.True(Until(() => Commands.Show().Contains("headingText: Thrower One") && Commands.Show().Contains("levelTopScores0: " + shown)), Commands.Show());
 	}

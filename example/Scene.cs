@@ -174,6 +174,16 @@ namespace Example
 			boost.immediateSuperSkillAdd = 100;
 			gm.allEquipment = new List<JavelinEquipment> { basic, pro, shoes, drink, boost };
 			gm.shopEquipment = new List<JavelinEquipment> { pro, shoes, drink, boost };
+			// A grandstand per level for a week: its spectators add to the coins of a throw, and
+			// offline competitions are offered there.
+			foreach (string id in LevelIds)
+			{
+				JavelinEquipment stand = Equipment("grandstand_" + id, "Grandstand " + id, EquipmentType.Consumable, 25);
+				stand.grandStandAccessLevelId = id;
+				stand.lastsDays = 7;
+				gm.allEquipment.Add(stand);
+				gm.shopEquipment.Add(stand);
+			}
 			gm.incentiveEquipment = new List<JavelinEquipment> { drink };
 			gm.startEquipment = new List<JavelinEquipment> { basic };
 

@@ -160,17 +160,17 @@ namespace Example
 
 			JavelinEquipment basic = Equipment("javelin_basic", "Basic Javelin", EquipmentType.Javelin, 0);
 			basic.javelinPrefab = javelin;
-			JavelinEquipment pro = Equipment("javelin_pro", "Pro Javelin", EquipmentType.Javelin, 800);
+			JavelinEquipment pro = Equipment("javelin_pro", "Pro Javelin", EquipmentType.Javelin, 50);
 			pro.javelinPrefab = proJavelin;
-			JavelinEquipment shoes = Equipment("shoes_speed", "Speed Shoes", EquipmentType.Shoes, 500);
+			JavelinEquipment shoes = Equipment("shoes_speed", "Speed Shoes", EquipmentType.Shoes, 40);
 			shoes.runForceAdd = 0.1f;
 			shoes.lastsDays = 7;
 			shoes.shoeColor = Color.red;
-			JavelinEquipment drink = Equipment("energy_drink", "Energy Drink", EquipmentType.Consumable, 150);
+			JavelinEquipment drink = Equipment("energy_drink", "Energy Drink", EquipmentType.Consumable, 15);
 			drink.maxConcurrentActive = 3;
 			drink.lastsSeconds = 600;
 			drink.throwForceAdd = 0.05f;
-			JavelinEquipment boost = Equipment("skill_boost", "Skill Boost", EquipmentType.Consumable, 300);
+			JavelinEquipment boost = Equipment("skill_boost", "Skill Boost", EquipmentType.Consumable, 20);
 			boost.immediateSuperSkillAdd = 100;
 			gm.allEquipment = new List<JavelinEquipment> { basic, pro, shoes, drink, boost };
 			gm.shopEquipment = new List<JavelinEquipment> { pro, shoes, drink, boost };
@@ -187,7 +187,7 @@ namespace Example
 			gm.incentiveEquipment = new List<JavelinEquipment> { drink };
 			gm.startEquipment = new List<JavelinEquipment> { basic };
 
-			gm.availableThrowers = new List<Thrower> { Thrower("rookie", 0), Thrower("veteran", 3000) };
+			gm.availableThrowers = new List<Thrower> { Thrower("rookie", 40), Thrower("veteran", 60) };
 
 			AchievementsManager achm = gm.achievementsManagerPrefab;
 			achm.allAchievements = new List<Achievement>();

@@ -35,7 +35,7 @@ public class ShopJobs : JobTest
 		Run("press EquipmentInfoMenuController.Buy");
 		Assert.True(Dir.acco.OwnedEquipment.ContainsKey("shoes_speed"));
 		Assert.Contains("shoes_speed", Dir.acco.EnabledEquipment);
-		Assert.Equal(100, Dir.acco.Coins);
+		Assert.Equal(560, Dir.acco.Coins);
 		Assert.True(Open(Dir.mm.equipmentMenu));
 		System.DateTime validTo = Dir.acco.EquipmentValidTo(Dir.gm.GetEquipment("shoes_speed")).Value;
 		Assert.InRange((validTo - Dir.gm.ServerTime.Value).TotalDays, 6, 7);

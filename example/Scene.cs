@@ -173,7 +173,7 @@ namespace Example
 			JavelinEquipment boost = Equipment("skill_boost", "Skill Boost", EquipmentType.Consumable, 20);
 			boost.immediateSuperSkillAdd = 100;
 			gm.allEquipment = new List<JavelinEquipment> { basic, pro, shoes, drink, boost };
-			gm.shopEquipment = new List<JavelinEquipment> { pro, shoes, drink, boost };
+			gm.shopEquipment = new List<JavelinEquipment> { basic, pro, shoes, drink, boost };
 			// A grandstand per level for a week: its spectators add to the coins of a throw, and
 			// offline competitions are offered there.
 			foreach (string id in LevelIds)

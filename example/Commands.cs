@@ -140,13 +140,14 @@ namespace Example
 
 		void Touch(TouchPhase phase, string[] w)
 		{
+			Vector2 last = finger;
 			if (phase != TouchPhase.Ended)
 			{
 				string[] xy = (w[1] + " " + (w.Length > 2 ? w[2] : "")).Split(' ', StringSplitOptions.RemoveEmptyEntries);
 				finger = new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture));
 			}
 			touching = phase != TouchPhase.Ended;
-			Input.SetTouches(new[] { new UnityEngine.Touch { fingerId = 0, position = finger, phase = phase } });
+			Input.SetTouches(new[] { new UnityEngine.Touch { fingerId = 0, position = finger, deltaPosition = phase == TouchPhase.Moved ? finger - last : Vector2.zero, phase = phase } });
 		}
 
 		/// <summary>

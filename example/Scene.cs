@@ -68,6 +68,8 @@ namespace Example
 			Place(RightFootX, gm.hudPrefab.rightFootButton, controls.movableRightFootButton);
 			Place(ThrowButtonX, gm.hudPrefab.throwButton, controls.movableThrowButton);
 			gm.menuManagerPrefab.adjustControlsMenu.gameObject.AddComponent<TouchScreenGestureReader>();
+			// The buttons are dragged on the menu, the canvas that covers the screen.
+			controls.canvasRT = (RectTransform)controls.transform;
 			gm.menuManagerPrefab.startMenu.gameObject.AddComponent<AudioSource>();
 			gm.menuManagerPrefab.startMenu.levelItems = new MenuLevelItemController[LevelIds.Length];
 			for (int i = 0; i < LevelIds.Length; i++)

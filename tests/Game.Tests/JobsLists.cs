@@ -85,6 +85,6 @@ public class ListAndSettingJobs : JobTest
 		Assert.True(Open(Dir.mm.adjustControlsMenu));
 		Run("touch " + Scene.ThrowButtonX + " " + Scene.ButtonsY, "move " + (Scene.ThrowButtonX - 100) + " " + (Scene.ButtonsY + 50), "release");
 		Run("press AdjustControlsMenuController.Continue");
-		Assert.NotNull(Dir.acco.preferredThrowButtonPos);
+		Assert.Equal(new Vector2(-100, 50), Dir.acco.preferredThrowButtonPos);
 	}
 }

@@ -151,13 +151,15 @@ namespace Example
 		}
 
 		/// <summary>
-		/// The open menus (and the HUD while it shows), each with its texts, buttons (on = can be
-		/// pressed) and counters.
+		/// The open menus (and the first-time help and the HUD while they show), each with its texts,
+		/// buttons (on = can be pressed) and counters.
 		/// </summary>
 		public static string Show()
 		{
 			StringBuilder sb = new StringBuilder();
 			var menus = Dir.mm == null ? new System.Collections.Generic.List<MenuController>() : Dir.mm.ActiveMenus;
+			if (Dir.help != null && Dir.mm.IsMenuEnabled(Dir.help))
+				menus.Add(Dir.help);
 			if (Dir.hud != null && Dir.mm.IsMenuEnabled(Dir.hud))
 				menus.Add(Dir.hud);
 			foreach (MenuController menu in menus)

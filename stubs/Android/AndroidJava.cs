@@ -1,7 +1,8 @@
 // Stand-in for Unity's AndroidJavaClass/AndroidJavaObject (calls into Java on an Android device):
 // there is no device here, so calls do nothing and return default values (a Java object asked for is
 // an empty one, whose calls again return defaults). Each call is noted in
-// Calls ("class.method(args)") so that a caller can see what would have reached Java. Like the game's
+// Calls ("class.method(args)") and printed, as Application.OpenURL prints its URL, so that a caller
+// can see what would have reached Java. Like the game's
 // activity plugin, it keeps the rewarded video's result that the game relays to it
 // (UnityVideoAdFinished/Failed/Skipped) and answers WasVideoShown with it.
 using System;
@@ -25,6 +26,7 @@ namespace UnityEngine
 			if (methodName.StartsWith("UnityVideoAd") || methodName == "ShowVideoAd")
 				videoShown = methodName == "UnityVideoAdFinished";
 			Calls.Add(className + "." + methodName + "(" + string.Join(", ", args) + ")");
+			Console.WriteLine("Android: " + Calls[Calls.Count - 1]);
 		}
 
 		public T Call<T>(string methodName, params object[] args)

@@ -85,6 +85,11 @@ namespace Example
 				languageRow.languageSelectors[i] = Child<LanguageSelector>(languageRow, "language" + i);
 				Fill(languageRow.languageSelectors[i], 1);
 			}
+			LanguageMenuController languages = gm.menuManagerPrefab.languageMenu;
+			languages.langFrench = "Français";
+			languages.langSpanish = "Español";
+			languages.langRussian = "Русский";
+			languages.langPortuguese = "Português";
 			IAPManager iap = gm.iapManagerPrefab;
 			iap.productId1 = "coins_small"; iap.coins1 = 1000;
 			iap.productId2 = "coins_medium"; iap.coins2 = 5000;

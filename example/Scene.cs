@@ -90,6 +90,13 @@ namespace Example
 			languages.langSpanish = "Español";
 			languages.langRussian = "Русский";
 			languages.langPortuguese = "Português";
+			// The name hint's text lies in the hint, and the upgrade rows in the thrower menu's specs.
+			PlayerProfileMenuController profile = gm.menuManagerPrefab.profileMenu;
+			profile.nameHintText.transform.SetParent(profile.nameHint.transform, false);
+			ThrowerMenuController throwerMenu = gm.menuManagerPrefab.throwerMenu;
+			foreach (FieldInfo f in typeof(ThrowerMenuController).GetFields())
+				if (Array.Exists(new[] { "strength", "speed", "rage", "zen", "bunny" }, f.Name.StartsWith))
+					((f.GetValue(throwerMenu) as GameObject)?.transform ?? ((Component)f.GetValue(throwerMenu)).transform).SetParent(throwerMenu.specsSection.transform, false);
 			IAPManager iap = gm.iapManagerPrefab;
 			iap.productId1 = "coins_small"; iap.coins1 = 1000;
 			iap.productId2 = "coins_medium"; iap.coins2 = 5000;

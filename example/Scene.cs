@@ -90,13 +90,17 @@ namespace Example
 			languages.langSpanish = "Español";
 			languages.langRussian = "Русский";
 			languages.langPortuguese = "Português";
-			// The name hint's text lies in the hint, and the upgrade rows in the thrower menu's specs.
+			// The name hint's text lies in the hint; the thrower menu's upgrade rows in its specs
+			// section, each price in its price section.
 			PlayerProfileMenuController profile = gm.menuManagerPrefab.profileMenu;
 			profile.nameHintText.transform.SetParent(profile.nameHint.transform, false);
 			ThrowerMenuController throwerMenu = gm.menuManagerPrefab.throwerMenu;
 			foreach (FieldInfo f in typeof(ThrowerMenuController).GetFields())
 				if (Array.Exists(new[] { "strength", "speed", "rage", "zen", "bunny" }, f.Name.StartsWith))
-					((f.GetValue(throwerMenu) as GameObject)?.transform ?? ((Component)f.GetValue(throwerMenu)).transform).SetParent(throwerMenu.specsSection.transform, false);
+				{
+					object section = f.Name.EndsWith("PriceText") ? typeof(ThrowerMenuController).GetField(f.Name.Replace("Text", "Section")).GetValue(throwerMenu) : throwerMenu.specsSection;
+					((f.GetValue(throwerMenu) as GameObject)?.transform ?? ((Component)f.GetValue(throwerMenu)).transform).SetParent(((GameObject)section).transform, false);
+				}
 			IAPManager iap = gm.iapManagerPrefab;
 			iap.productId1 = "coins_small"; iap.coins1 = 1000;
 			iap.productId2 = "coins_medium"; iap.coins2 = 5000;

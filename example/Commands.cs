@@ -140,23 +140,26 @@ namespace Example
 
 		void Touch(TouchPhase phase, string[] w)
 		{
+			Vector2 last = finger;
 			if (phase != TouchPhase.Ended)
 			{
 				string[] xy = (w[1] + " " + (w.Length > 2 ? w[2] : "")).Split(' ', StringSplitOptions.RemoveEmptyEntries);
 				finger = new Vector2(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture));
 			}
 			touching = phase != TouchPhase.Ended;
-			Input.SetTouches(new[] { new UnityEngine.Touch { fingerId = 0, position = finger, phase = phase } });
+			Input.SetTouches(new[] { new UnityEngine.Touch { fingerId = 0, position = finger, deltaPosition = phase == TouchPhase.Moved ? finger - last : Vector2.zero, phase = phase } });
 		}
 
 		/// <summary>
-		/// The open menus (and the HUD while it shows), each with its texts, buttons (on = can be
-		/// pressed) and counters.
+		/// The open menus (and the first-time help and the HUD while they show), each with its texts,
+		/// buttons (on = can be pressed) and counters.
 		/// </summary>
 		public static string Show()
 		{
 			StringBuilder sb = new StringBuilder();
 			var menus = Dir.mm == null ? new System.Collections.Generic.List<MenuController>() : Dir.mm.ActiveMenus;
+			if (Dir.help != null && Dir.mm.IsMenuEnabled(Dir.help))
+				menus.Add(Dir.help);
 			if (Dir.hud != null && Dir.mm.IsMenuEnabled(Dir.hud))
 				menus.Add(Dir.hud);
 			foreach (MenuController menu in menus)

@@ -68,6 +68,8 @@ namespace Example
 			Place(RightFootX, gm.hudPrefab.rightFootButton, controls.movableRightFootButton);
 			Place(ThrowButtonX, gm.hudPrefab.throwButton, controls.movableThrowButton);
 			gm.menuManagerPrefab.adjustControlsMenu.gameObject.AddComponent<TouchScreenGestureReader>();
+			// The buttons are dragged on the menu, the canvas that covers the screen.
+			controls.canvasRT = (RectTransform)controls.transform;
 			gm.menuManagerPrefab.startMenu.gameObject.AddComponent<AudioSource>();
 			gm.menuManagerPrefab.startMenu.levelItems = new MenuLevelItemController[LevelIds.Length];
 			for (int i = 0; i < LevelIds.Length; i++)
@@ -83,6 +85,22 @@ namespace Example
 				languageRow.languageSelectors[i] = Child<LanguageSelector>(languageRow, "language" + i);
 				Fill(languageRow.languageSelectors[i], 1);
 			}
+			LanguageMenuController languages = gm.menuManagerPrefab.languageMenu;
+			languages.langFrench = "Français";
+			languages.langSpanish = "Español";
+			languages.langRussian = "Русский";
+			languages.langPortuguese = "Português";
+			// The name hint's text lies in the hint; the thrower menu's upgrade rows in its specs
+			// section, each price in its price section.
+			PlayerProfileMenuController profile = gm.menuManagerPrefab.profileMenu;
+			profile.nameHintText.transform.SetParent(profile.nameHint.transform, false);
+			ThrowerMenuController throwerMenu = gm.menuManagerPrefab.throwerMenu;
+			foreach (FieldInfo f in typeof(ThrowerMenuController).GetFields())
+				if (Array.Exists(new[] { "strength", "speed", "rage", "zen", "bunny" }, f.Name.StartsWith))
+				{
+					object section = f.Name.EndsWith("PriceText") ? typeof(ThrowerMenuController).GetField(f.Name.Replace("Text", "Section")).GetValue(throwerMenu) : throwerMenu.specsSection;
+					((f.GetValue(throwerMenu) as GameObject)?.transform ?? ((Component)f.GetValue(throwerMenu)).transform).SetParent(((GameObject)section).transform, false);
+				}
 			IAPManager iap = gm.iapManagerPrefab;
 			iap.productId1 = "coins_small"; iap.coins1 = 1000;
 			iap.productId2 = "coins_medium"; iap.coins2 = 5000;
@@ -160,24 +178,34 @@ namespace Example
 
 			JavelinEquipment basic = Equipment("javelin_basic", "Basic Javelin", EquipmentType.Javelin, 0);
 			basic.javelinPrefab = javelin;
-			JavelinEquipment pro = Equipment("javelin_pro", "Pro Javelin", EquipmentType.Javelin, 800);
+			JavelinEquipment pro = Equipment("javelin_pro", "Pro Javelin", EquipmentType.Javelin, 50);
 			pro.javelinPrefab = proJavelin;
-			JavelinEquipment shoes = Equipment("shoes_speed", "Speed Shoes", EquipmentType.Shoes, 500);
+			JavelinEquipment shoes = Equipment("shoes_speed", "Speed Shoes", EquipmentType.Shoes, 40);
 			shoes.runForceAdd = 0.1f;
 			shoes.lastsDays = 7;
 			shoes.shoeColor = Color.red;
-			JavelinEquipment drink = Equipment("energy_drink", "Energy Drink", EquipmentType.Consumable, 150);
+			JavelinEquipment drink = Equipment("energy_drink", "Energy Drink", EquipmentType.Consumable, 15);
 			drink.maxConcurrentActive = 3;
 			drink.lastsSeconds = 600;
 			drink.throwForceAdd = 0.05f;
-			JavelinEquipment boost = Equipment("skill_boost", "Skill Boost", EquipmentType.Consumable, 300);
+			JavelinEquipment boost = Equipment("skill_boost", "Skill Boost", EquipmentType.Consumable, 20);
 			boost.immediateSuperSkillAdd = 100;
 			gm.allEquipment = new List<JavelinEquipment> { basic, pro, shoes, drink, boost };
-			gm.shopEquipment = new List<JavelinEquipment> { pro, shoes, drink, boost };
+			gm.shopEquipment = new List<JavelinEquipment> { basic, pro, shoes, drink, boost };
+			// A grandstand per level for a week: its spectators add to the coins of a throw, and
+			// offline competitions are offered there.
+			foreach (string id in LevelIds)
+			{
+				JavelinEquipment stand = Equipment("grandstand_" + id, "Grandstand " + id, EquipmentType.Consumable, 25);
+				stand.grandStandAccessLevelId = id;
+				stand.lastsDays = 7;
+				gm.allEquipment.Add(stand);
+				gm.shopEquipment.Add(stand);
+			}
 			gm.incentiveEquipment = new List<JavelinEquipment> { drink };
 			gm.startEquipment = new List<JavelinEquipment> { basic };
 
-			gm.availableThrowers = new List<Thrower> { Thrower("rookie", 0), Thrower("veteran", 3000) };
+			gm.availableThrowers = new List<Thrower> { Thrower("rookie", 40), Thrower("veteran", 60) };
 
 			AchievementsManager achm = gm.achievementsManagerPrefab;
 			achm.allAchievements = new List<Achievement>();

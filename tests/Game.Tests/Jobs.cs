@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Backend;
 using Example;
@@ -103,6 +104,17 @@ public abstract class JobTest : IDisposable
 			commands.Step(Dt);
 			Thread.Sleep(5);
 		}
+	}
+
+	protected void ShowEquipment(string id)
+	{
+		Run("press StartMenuController.Shop");
+		Assert.True(Open(Dir.mm.shopRootMenu));
+		Run("press ShopRootMenuController.Equipment");
+		Assert.True(Open(Dir.mm.equipmentMenu));
+		MenuEquipmentRowController row = UnityEngine.Object.FindObjectsOfType<MenuEquipmentRowController>().First(r => r.Equipment.equipmentId == id);
+		row.OnClicked();
+		Assert.True(Open(Dir.mm.equipmentInfoMenu), Log());
 	}
 
 	protected bool Open(MenuController menu, float seconds = 10)

@@ -50,23 +50,26 @@ public class PlayJobs : JobTest
 	[Fact]
 	public void Job08_OfflineCompetitionAgainstARecordedOpponent()
 	{
-		// The opponent: another player's three practice throws, made into an entry by the game.
-		Start();
-		Run("press MenuLevelItemController.OnClick 0");
-		for (int i = 0; i < 3; i++)
-			Throw();
-		OurWebScore entry = Dir.cgc.MakeCompetitionEntry(Dir.gm.ThrowRecords.Skip(Dir.gm.ThrowRecords.Count - 3).ToList());
-		Assert.NotNull(entry);
-
-		options.DataDir += "-b";
+		// The backend's recorded opponent is offered on a level with a grandstand, once the player
+		// has a super skill bonus (a Skill Boost) and ten minutes have passed since the last offer.
 		Start();
 		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
 		Assert.True(Open(Dir.mm.profileMenu));
-		Run("type PlayerProfileMenuController.nameInputField Challenger");
+		Run("type PlayerProfileMenuController.nameInputField Challenger", "press PlayerProfileMenuController.Continue", "press SettingsMenuController.Continue");
 		Dir.acco.Coins = Dir.acco.SafeCoins + 1000;
+		foreach (string id in new[] { "grandstand_HEL", "skill_boost" })
+		{
+			Assert.True(Open(Dir.mm.startMenu));
+			ShowEquipment(id);
+			Run("press EquipmentInfoMenuController.Buy", "press EquipmentInfoMenuController.Back", "press EquipmentMenuController.Continue", "press ShopRootMenuController.Cancel");
+		}
+		Assert.True(Open(Dir.mm.startMenu));
+		Wait(600);
+		Run("press MenuLevelItemController.OnClick 0");
+		Assert.True(Open(Dir.mm.offerCompetitionMenu), Log());
+		OurWebScore entry = Dir.mm.offerCompetitionMenu.CompetitorsEntry;
+		Assert.Equal("Recorded Rival", entry.playerName);
 		int coins = Dir.acco.Coins;
-		Dir.mm.ShowOfferCompetitionMenu(entry);
-		Assert.True(Open(Dir.mm.offerCompetitionMenu));
 		Run("press OfferCompetitionMenuController.Pay");
 		Assert.Equal(GameMode.Competition, Dir.gm.CurrentMode);
 		Assert.True(Dir.acco.Coins < coins);

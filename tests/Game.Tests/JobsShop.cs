@@ -8,17 +8,6 @@ using Xunit;
 
 public class ShopJobs : JobTest
 {
-	void ShowEquipment(string id)
-	{
-		Run("press StartMenuController.Shop");
-		Assert.True(Open(Dir.mm.shopRootMenu));
-		Run("press ShopRootMenuController.Equipment");
-		Assert.True(Open(Dir.mm.equipmentMenu));
-		MenuEquipmentRowController row = Object.FindObjectsOfType<MenuEquipmentRowController>().First(r => r.Equipment.equipmentId == id);
-		row.OnClicked();
-		Assert.True(Open(Dir.mm.equipmentInfoMenu), Log());
-	}
-
 	[Fact]
 	public void Job11_EquipmentIsBoughtWithCoinsAndActivated()
 	{

@@ -91,16 +91,13 @@ namespace Example
 			languages.langRussian = "Русский";
 			languages.langPortuguese = "Português";
 			// The name hint's text lies in the hint; the thrower menu's upgrade rows in its specs
-			// section, each price in its price section.
+			// section.
 			PlayerProfileMenuController profile = gm.menuManagerPrefab.profileMenu;
 			profile.nameHintText.transform.SetParent(profile.nameHint.transform, false);
 			ThrowerMenuController throwerMenu = gm.menuManagerPrefab.throwerMenu;
 			foreach (FieldInfo f in typeof(ThrowerMenuController).GetFields())
-				if (Array.Exists(new[] { "strength", "speed", "rage", "zen", "bunny" }, f.Name.StartsWith))
-				{
-					object section = f.Name.EndsWith("PriceText") ? typeof(ThrowerMenuController).GetField(f.Name.Replace("Text", "Section")).GetValue(throwerMenu) : throwerMenu.specsSection;
-					((f.GetValue(throwerMenu) as GameObject)?.transform ?? ((Component)f.GetValue(throwerMenu)).transform).SetParent(((GameObject)section).transform, false);
-				}
+				if (Array.Exists(new[] { "strength", "speed", "rage", "zen", "bunny" }, f.Name.StartsWith) && !f.Name.EndsWith("PriceText"))
+					((f.GetValue(throwerMenu) as GameObject)?.transform ?? ((Component)f.GetValue(throwerMenu)).transform).SetParent(throwerMenu.specsSection.transform, false);
 			IAPManager iap = gm.iapManagerPrefab;
 			iap.productId1 = "coins_small"; iap.coins1 = 1000;
 			iap.productId2 = "coins_medium"; iap.coins2 = 5000;
@@ -439,6 +436,18 @@ namespace Example
 						g.SetActive(false);
 					}
 				}
+			// A text XText lies in the section or button XSection, XButton (or X, when that is one),
+			// which the game switches off with it.
+			foreach (FieldInfo f in c.GetType().GetFields())
+				if (f.Name.EndsWith("Text") && f.GetValue(c) is Component text)
+					foreach (string holder in new[] { "Section", "Button", "" })
+					{
+						string name = f.Name.Substring(0, f.Name.Length - 4) + holder;
+						object h = name.EndsWith("Section") || name.EndsWith("Button") ? c.GetType().GetField(name)?.GetValue(c) : null;
+						Transform into = (h as GameObject)?.transform ?? (h as Component)?.transform;
+						if (into != null && text.transform.parent == c.transform)
+							text.transform.SetParent(into, false);
+					}
 		}
 
 		// An unset array: assets get one blank, the engine's components one child each for up to

@@ -57,7 +57,10 @@ public class EquipmentMenuController : MenuController
     // ties keep no fixed order.
     Dir.gm.shopEquipment.Sort((x, y) => x.costCoins - y.costCoins);
     
-    // New rows are added each time the window activates, with no removal of earlier ones.
+    // The rows of the last opening go before new ones are made.
+    foreach (var oldRow in rowsContainer.GetComponentsInChildren<MenuEquipmentRowController>(true))
+      if (oldRow != equipmentRowPrefab)
+        Destroy(oldRow.gameObject);
     for (int i = 0; i < Dir.gm.shopEquipment.Count; i++) {
       var newRow = Instantiate(equipmentRowPrefab);
       newRow.gameObject.SetActive(true);

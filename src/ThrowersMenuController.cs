@@ -48,10 +48,12 @@ public class ThrowersMenuController : MenuController {
         // changes the order for everything else that reads availableThrowers. The subtraction
         // keeps the comparer correct only while the costs stay far from the int limits.
         Dir.gm.availableThrowers.Sort((x, y) => x.costCoins - y.costCoins);
+        // The rows of the last opening go before new ones are made.
+        foreach (var oldRow in rowsContainer.GetComponentsInChildren<MenuThrowerRowController>(true))
+            if (oldRow != throwerRowPrefab)
+                Destroy(oldRow.gameObject);
         // Gather the thrower rows
         for (int ii = 0; ii < Dir.gm.availableThrowers.Count; ii++) {
-            // A new row is created for every thrower each time the menu activates, and any rows
-            // from earlier activations are not removed here.
             MenuThrowerRowController row = Instantiate(throwerRowPrefab);
             row.gameObject.SetActive(true);
             row.Thr = Dir.gm.availableThrowers[ii];

@@ -30,6 +30,8 @@ public class ShopJobs : JobTest
 		Assert.True(Open(Dir.mm.equipmentMenu));
 		System.DateTime validTo = Dir.acco.EquipmentValidTo(Dir.gm.GetEquipment("shoes_speed")).Value;
 		Assert.InRange((validTo - Dir.gm.ServerTime.Value).TotalDays, 6, 7);
+		// The list, opened a second time, holds one row for each item.
+		Assert.Equal(Dir.gm.shopEquipment.Select(e => e.equipmentId), Dir.mm.equipmentMenu.rowsContainer.GetComponentsInChildren<MenuEquipmentRowController>().Select(r => r.Equipment.equipmentId));
 		Object.FindObjectsOfType<MenuEquipmentRowController>().First(r => r.Equipment.equipmentId == "shoes_speed").OnClicked();
 		Assert.True(Open(Dir.mm.equipmentInfoMenu));
 		Wait(0.5f);
@@ -74,6 +76,10 @@ public class ShopJobs : JobTest
 		Assert.Equal("rookie", Dir.acco.ActiveThrowerId);
 		Assert.True(Open(Dir.mm.throwerMenu) && Dir.mm.throwerMenu.specsSection.activeSelf);
 		Assert.Contains("[modeButton] on", Commands.Show());
+		// The list, opened a second time, holds one row for each thrower.
+		Run("press ThrowerMenuController.Continue");
+		Assert.True(Open(Dir.mm.throwersMenu));
+		Assert.Equal(Dir.gm.availableThrowers, Dir.mm.throwersMenu.rowsContainer.GetComponentsInChildren<MenuThrowerRowController>().Select(r => r.Thr));
 	}
 
 	[Fact]

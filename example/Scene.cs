@@ -436,18 +436,17 @@ namespace Example
 						g.SetActive(false);
 					}
 				}
-			// A text XText lies in the section or button XSection, XButton (or X, when that is one),
+			// A text XText lies in the section XSection, and XButtonText in the button XButton,
 			// which the game switches off with it.
 			foreach (FieldInfo f in c.GetType().GetFields())
 				if (f.Name.EndsWith("Text") && f.GetValue(c) is Component text)
-					foreach (string holder in new[] { "Section", "Button", "" })
-					{
-						string name = f.Name.Substring(0, f.Name.Length - 4) + holder;
-						object h = name.EndsWith("Section") || name.EndsWith("Button") ? c.GetType().GetField(name)?.GetValue(c) : null;
-						Transform into = (h as GameObject)?.transform ?? (h as Component)?.transform;
-						if (into != null && text.transform.parent == c.transform)
-							text.transform.SetParent(into, false);
-					}
+				{
+					string x = f.Name.Substring(0, f.Name.Length - 4);
+					object h = c.GetType().GetField(x.EndsWith("Button") ? x : x + "Section")?.GetValue(c);
+					Transform into = (h as GameObject)?.transform ?? (h as Component)?.transform;
+					if (into != null && text.transform.parent == c.transform)
+						text.transform.SetParent(into, false);
+				}
 		}
 
 		// An unset array: assets get one blank, the engine's components one child each for up to

@@ -30,11 +30,12 @@ public class LanguageMenuController : MenuController
         return newRow;
     }
                  
-    /// <summary>
-    /// Rows are added on every activation and never removed here, so each reopen adds another set.
-    /// </summary>
     public override void ActivateWindow()
     {
+        // The rows of the last opening go before new ones are made.
+        foreach (var oldRow in rowsContainer.GetComponentsInChildren<LanguageRowController>(true))
+            if (oldRow != languageRowPrefab)
+                Destroy(oldRow.gameObject);
 
         LanguageRowController row = AddRow();
         row.languageSelectors[0].SetLanguage("en", "gb", "English");

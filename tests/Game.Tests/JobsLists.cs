@@ -64,6 +64,10 @@ public class ListAndSettingJobs : JobTest
 		Assert.Equal("fi", Dir.acco.LanguageCode);
 		Assert.Equal("fi", Dir.lm.language);
 		Assert.True(Open(Dir.mm.settingsMenu));
+		Run("press SettingsMenuController.LanguageMenu");
+		Assert.Equal(4, Dir.mm.languageMenu.GetComponentsInChildren<LanguageRowController>().Length);
+		Run("press LanguageMenuController.Continue");
+		Assert.True(Open(Dir.mm.settingsMenu));
 		Run("press SettingsMenuController.Continue");
 		Assert.True(Open(Dir.mm.startMenu));
 		// Texts in Finnish where the translations have them, else in English.

@@ -119,6 +119,7 @@ public class ShopJobs : JobTest
 		JavelinEquipment drink = Dir.gm.GetEquipment("energy_drink");
 		Dir.mm.ShowIncentiveEquipmentMenu(drink);
 		Assert.True(Open(Dir.mm.incentiveEquipmentMenu));
+		Assert.Contains("coinsText: " + drink.costCoins, Commands.Show());
 		Run("press IncentiveEquipmentMenuController.Buy");
 		Assert.Equal(1000 - drink.costCoins, Dir.acco.Coins);
 		Assert.True(Dir.acco.OwnedEquipment.ContainsKey("energy_drink"));

@@ -75,6 +75,7 @@ public class AudioPlayer : MonoBehaviour
 		audio.UnPause();
 		if (fadeInTime <= 0f)
 		{
+			activeRoutines.Remove(audio);
 			audio.volume = volume;
 		}
 		else

@@ -119,6 +119,11 @@ public class CoachController : Singleton<CoachController>
             Dir.gm.GameModeChangedCallbacks -= OnGameModeChanged;
             Dir.mm.EnableMenuCallbacks -= OnMenuEnabled;
         }
+
+        if (Dir.thrower != null)
+        {
+            Dir.thrower.StartRunningCallbacks -= OnStartRun;
+        }
     }
 
     void OnNewThrow()
@@ -134,6 +139,7 @@ public class CoachController : Singleton<CoachController>
         }
 
         // The bubble is faded out once the run-up starts.
+        Dir.thrower.StartRunningCallbacks -= OnStartRun;
         Dir.thrower.StartRunningCallbacks += OnStartRun;
         StartCoroutine(DoCoaching());
     }

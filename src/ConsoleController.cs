@@ -16,6 +16,7 @@ public class ConsoleController : MonoBehaviour {
 	
 	private List<ConsoleMessageRowController> rows = new List<ConsoleMessageRowController>();
 	private bool callbacksRegistered = false;
+	private NetworkCompetitionState subscribedNcs;
 
 	public void RegisterCallbacks() {
 		NetworkCompetitionState.NetworkCompetitionCreatedCallbacks += OnNetworkCompetitionCreated;
@@ -34,6 +35,13 @@ public class ConsoleController : MonoBehaviour {
 
 	void OnNetworkCompetitionCreated (NetworkCompetitionState ncs) {
 		ncs.ConsoleMessagesChangedCallbacks += OnConsoleMessagesChanged;
+		subscribedNcs = ncs;
+	}
+
+	void OnDestroy () {
+		NetworkCompetitionState.NetworkCompetitionCreatedCallbacks -= OnNetworkCompetitionCreated;
+		if (subscribedNcs != null)
+			subscribedNcs.ConsoleMessagesChangedCallbacks -= OnConsoleMessagesChanged;
 	}
 	
 	void OnConsoleMessagesChanged(NetworkCompetitionState ncs) {

@@ -45,7 +45,7 @@ public class ConsumablesContainerController : MonoBehaviour
       newItem.gameObject.SetActive(true);
       newItem.Equipment = equipment;
       // Parenting after activation; the order of shownConsumables follows EnabledEquipment.
-      newItem.transform.SetParent(transform);
+      newItem.transform.SetParent(transform, false);
     }
   }
 }

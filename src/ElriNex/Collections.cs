@@ -293,8 +293,8 @@ public static class Collections
         if(a.Count != b.Count)
             return false;
 
-        // Keys are cast to string in the loop, so a dictionary with non-string keys throws here.
-        foreach(string key in a.Keys)
+        // Keys are taken as objects in the loop, so any key type is compared.
+        foreach(object key in a.Keys)
         {
             if(!b.Contains(key))
                 return false;

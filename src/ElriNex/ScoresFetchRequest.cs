@@ -97,10 +97,10 @@ namespace ElriNex
                 
                 // Limit scores between min and max?
                 if ( filter.maxScore.HasValue )
-                    filterDef[ "maxs" ] = filter.maxScore + "";
+                    filterDef[ "maxs" ] = filter.maxScore.Value.ToString( CultureInfo.InvariantCulture );
                 
                 if ( filter.minScore.HasValue )
-                    filterDef[ "mins" ] = filter.minScore + "";
+                    filterDef[ "mins" ] = filter.minScore.Value.ToString( CultureInfo.InvariantCulture );
                 
                 // Attach filter
                 reqFilters.Add( filterDef );
@@ -156,7 +156,7 @@ namespace ElriNex
 
             // Check response object validity.
             Dictionary<string, object> responseScoresDict =
-                (Dictionary<string, object>) this.ResponseObject[ "scores" ];
+                this.ResponseObject[ "scores" ] as Dictionary<string, object>;
             
             if ( responseScoresDict == null )
             {
@@ -233,9 +233,9 @@ namespace ElriNex
                     // Attempt to parse the score as a float
                     float score = 0.0f;
                     // The score must arrive as a JSON string; a numeric JSON value fails the
-                    // string cast with an exception. The parse also follows the device culture, so
-                    // a value like "1.5" can fail where the decimal separator is a comma.
-                    ok = float.TryParse( (string) scoreStr, out score );
+                    // string cast with an exception. The parse uses the invariant culture, so the
+                    // decimal separator is always a dot.
+                    ok = float.TryParse( (string) scoreStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out score );
                     if ( !ok )
                     {
                         SLog.e( "ScoresFetchRequest::HandleRequest - could not parse float score from s '" + (string) scoreStr + "' in JSON object at index " + objectIndex + ". JSON Response: " + this.WWWRequest.text );

@@ -145,7 +145,7 @@ namespace ElriNex
                     Dictionary<string, string> scoreInfo = new Dictionary<string,string>();
                     
                     // Write the score value and convert it to a string
-                    scoreInfo[ "s" ] = score.score.ToString();
+                    scoreInfo[ "s" ] = score.score.ToString( System.Globalization.CultureInfo.InvariantCulture );
 
                     // Write the app data if we have any.
                     if ( score.pubData != null && score.pubData.Count > 0 )

@@ -19,15 +19,26 @@ public class ListAndSettingJobs : JobTest
 		Assert.True(Open(Dir.mm.topsMenu), Log());
 		Assert.Contains("Thrower One", Commands.Show());
 		Assert.Contains(d.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), Commands.Show());
-		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").LastSentScore == d, 60), Log());
-		Settle();
 
-		// Another player fetches the lists with this score in them.
-		options.DataDir += "-b";
-		Start();
-		Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").Count > 0, 60), Log());
-		Assert.Equal("Thrower One", Dir.hsm.GetWorldDailyTop("HEL").GetEntry(0).playerName);
-		Assert.Equal(d, Dir.hsm.GetWorldDailyTop("HEL").GetScore(0).Value, 2);
+		// The score is sent, and the lists fetched, on devices that write decimals with a comma.
+		System.Globalization.CultureInfo device = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		comma.NumberFormat.NumberGroupSeparator = ".";
+		System.Globalization.CultureInfo.CurrentCulture = comma;
+		try {
+			Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").LastSentScore == d, 60), Log());
+			Settle();
+
+			// Another player fetches the lists with this score in them.
+			options.DataDir += "-b";
+			Start();
+			Assert.True(Until(() => Dir.hsm.GetWorldDailyTop("HEL").Count > 0, 60), Log());
+			Assert.Equal("Thrower One", Dir.hsm.GetWorldDailyTop("HEL").GetEntry(0).playerName);
+			Assert.Equal(d, Dir.hsm.GetWorldDailyTop("HEL").GetScore(0).Value, 2);
+		} finally {
+			System.Globalization.CultureInfo.CurrentCulture = device;
+		}
 	}
 
 	[Fact]

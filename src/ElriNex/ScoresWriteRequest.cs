@@ -222,9 +222,9 @@ namespace ElriNex
             }
             
             // Check the last heard server time.
+            DateTime dt = DateTime.Now;
             if ( this.ResponseObject.ContainsKey( "t" ) )
             {
-                DateTime dt;
                 // A present but unparsable "t" fails the whole request, while a missing "t" is
                 // accepted.
                 if ( this.ParseServerTime( (string) this.ResponseObject[ "t" ], out dt ) )
@@ -254,7 +254,7 @@ namespace ElriNex
             // Write last heard server time for these scores
             foreach ( WebScoreSendPackage package in this.scorePackages )
                 foreach ( WebScore writtenScore in package.scores )
-                    writtenScore.ServerSyncTime = DateTime.Now;
+                    writtenScore.ServerSyncTime = dt;
             
             // Callback
             this.Result = WebApiRequest.RequestResult.Ok;

@@ -62,7 +62,7 @@ public static class Serializations
 
 	public static int AsyncSerFS( Type type, object value )
 	{
-		return AsyncSer( type, value, Serializations.SerType.MiniJSON );
+		return AsyncSer( type, value, Serializations.SerType.FullSerializer );
 	}
 
 	public static int AsyncSerMJ( object value )
@@ -72,12 +72,12 @@ public static class Serializations
 
 	public static int AsyncSer( Type type, object value, SerType serType )
 	{
-		return StartSer( type, value, SerType.FullSerializer );
+		return StartSer( type, value, serType );
 	}
 
 	public static int AsyncDesFS( System.Type type, string value )
 	{
-		return AsyncDes( type, value, Serializations.SerType.MiniJSON );
+		return AsyncDes( type, value, Serializations.SerType.FullSerializer );
 	}
 
 	public static int AsyncDesMJ( string value )

@@ -80,6 +80,12 @@ namespace ElriNex {
 			if (o.conflictingCredentials != null) {
 				conflictingCredentials = new Dictionary<Credential, WebAccount>(o.conflictingCredentials);
 			}
+			if (o.mvqAuthMethods != null) {
+				mvqAuthMethods = new Dictionary<WebAccount, List<AuthMethod>>();
+				foreach (KeyValuePair<WebAccount, List<AuthMethod>> entry in o.mvqAuthMethods) {
+					mvqAuthMethods[entry.Key] = entry.Value == null ? null : new List<AuthMethod>(entry.Value);
+				}
+			}
 		}
 
 		// Gets the active session if it is still valid (not expired), null if not authenticated.

@@ -753,8 +753,13 @@ namespace ElriNex
         }
         else
         {
-          // Renews with the first effective credential only. The check above leaves this list
-          // possibly empty when a session still exists.
+          // Renews with the first effective credential only. Without any, it waits and re-evaluates
+          // while the session still exists.
+          if(!account.HasEffectiveCredentials())
+          {
+            yield return new WaitForSeconds(5);
+            continue;
+          }
           LoginRequest request = WebAccounts.Instance.Login(account, account.effectiveCredentials[0], null, null);
           while(request.Result == WebApiRequest.RequestResult.Pending)
             yield return new WaitForSeconds(.15f);

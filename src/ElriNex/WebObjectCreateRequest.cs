@@ -123,8 +123,9 @@ namespace ElriNex {
 			}
 			LocalObject.PublicId = publicId;
 			LocalObject.ServerUpdateTime = serverUpdateTime;
-			// The baseline is the state that was sent, which has no PublicId, so the next
-			// ChangesTo reports publicIdChanges.
+			SyncState.PublicId = publicId;
+			SyncState.ServerUpdateTime = serverUpdateTime;
+			// The baseline is the state that was sent, completed with the server assigned id and update time.
 			SetLastSyncState(LocalObject, SyncState);
 
 			Result = RequestResult.Ok;

@@ -136,7 +136,7 @@ namespace ElriNex
 				// recomputed; any other failure goes straight to the callback with its error.
 				if ( ServerError == ServerErrorCode.ConcurrentChange )
 				{
-					if ( !HandleServerChanges( SyncState, ServerObject ) )
+					if ( !HandleServerChanges( SyncState, ServerObject ) || !HandleServerChanges( LocalObject, ServerObject ) )
 					{
 						SLog.e( "WebObjectUpdateRequest::HandleRequest - local object " + SyncState +
 							" could not handle changed state " + ServerObject + " from server." );

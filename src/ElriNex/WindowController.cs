@@ -44,6 +44,9 @@ namespace ElriNex
         public WindowOperation currentOperation = WindowOperation.none;
         public enum WindowOperation { none, activating, deactivating };
 
+        // The latest started window move routine.
+        private Coroutine moveRoutine = null;
+
         /* Gets the object that signifies the window (moveWindow or this.gameObject if moveWindow is not set). */
         public GameObject MoveObject
         {
@@ -134,7 +137,7 @@ namespace ElriNex
 
             // Start the animation of window move.
             this.latestMoveTarget = adjustedToPosition;
-            this.StartCoroutine( this.MoveWindowRoutine( adjustedFromPosition,
+            this.moveRoutine = this.StartCoroutine( this.MoveWindowRoutine( adjustedFromPosition,
                                                          adjustedToPosition,
                                                          windowRemainsActive,
                                                          animationTime,
@@ -236,9 +239,13 @@ namespace ElriNex
                 // Set activation position, Vector.zero by default!
                 this.MoveObject.transform.localPosition = this.ActivateStartPosition;
                 
+                // Stop any ongoing Hide operation
+                if ( this.moveRoutine != null )
+                    this.StopCoroutine( this.moveRoutine );
+
                 // Move the window to initial position (it will not be activated immediately)
                 this.latestMoveTarget = this.ActivatedTargetPosition;
-                this.StartCoroutine( this.MoveWindowRoutine( this.ActivateStartPosition,
+                this.moveRoutine = this.StartCoroutine( this.MoveWindowRoutine( this.ActivateStartPosition,
                                                              this.ActivatedTargetPosition,
                                                              true,
                                                              this.moveAnimationTime ) );
@@ -255,12 +262,13 @@ namespace ElriNex
                 Vector3 currentPosition = this.moveWindow == null ? this.transform.localPosition : this.moveWindow.transform.localPosition;
                 
                 // Stop any ongoing Show operation
-                this.StopCoroutine( "MoveWindowRoutine" );
+                if ( this.moveRoutine != null )
+                    this.StopCoroutine( this.moveRoutine );
                     
                 this.currentOperation = WindowOperation.deactivating;
                 // Deactivation always goes to the inactivated position and never to its reverse.
                 this.latestMoveTarget = this.InactivatedTargetPosition;
-                this.StartCoroutine( this.MoveWindowRoutine( currentPosition,
+                this.moveRoutine = this.StartCoroutine( this.MoveWindowRoutine( currentPosition,
                                                              this.InactivatedTargetPosition,
                                                              false,
                                                              this.moveAnimationTime ) );

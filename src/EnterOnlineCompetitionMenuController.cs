@@ -51,9 +51,12 @@ public class EnterOnlineCompetitionMenuController : MenuController
       if (value <= Dir.ogc.StarterGameBuyIn && Dir.adm.VideoAvailable) {
         leftCoinsButton.gameObject.SetActive(false);
         watchAdButton.gameObject.SetActive(true);
+        watchAdButton.interactable = true;
       } else if (!leftCoinsButton.gameObject.activeInHierarchy) {
         watchAdButton.gameObject.SetActive(true);
         watchAdButton.interactable = false;
+      } else {
+        watchAdButton.gameObject.SetActive(false);
       }
     }
   }

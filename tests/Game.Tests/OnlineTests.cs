@@ -164,6 +164,13 @@ public class OnlineJobs : JobTest, IDisposable
 		Assert.Equal(Dir.gm.GameVersion, server.GameVersion);
 		Assert.True(server.AcceptingConnections);
 		Assert.Equal(0, server.ActiveConnections);
+
+		// An ad pays the entry in the starter tier only, also after a tier that the coins don't reach.
+		Run("press OnlineStartMenuController.MastersGame", "wait 1", "press EnterOnlineCompetitionMenuController.Cancel", "wait 1", "press OnlineStartMenuController.StarterGame", "wait 1");
+		Assert.Contains("[watchAdButton] on", Commands.Show());
+		Run("press EnterOnlineCompetitionMenuController.Cancel", "wait 1", "press OnlineStartMenuController.ProGame", "wait 1");
+		Assert.Contains("[payButton] on", Commands.Show());
+		Assert.DoesNotContain("[watchAdButton]", Commands.Show());
 	}
 
 	[Fact]

@@ -268,6 +268,21 @@ public class GameHUD : MenuController
     }
 
 
+    void OnDestroy()
+    {
+        if (!callbacksRegistered)
+            return;
+
+        Dir.gm.NewThrowCallbacks -= OnNewThrow;
+        Dir.gm.HelpEnabledCallbacks -= OnHelpEnabled;
+        Dir.gm.HelpDisabledCallbacks -= OnHelpDisabled;
+        Dir.mm.EventCallbacks -= OnMenuEvent;
+        Dir.rules.RunStartCallbacks -= OnRunStart;
+
+        callbacksRegistered = false;
+    }
+
+
     void OnHelpEnabled()
     {
         helpOn = true;

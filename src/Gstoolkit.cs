@@ -42,6 +42,9 @@ public class Gstoolkit : MonoBehaviour {
 	public class OperationResult {
 		private Error error;
 		private GameState remoteGameState;
+
+		public Error Error { get { return error; } }
+		public GameState RemoteGameState { get { return remoteGameState; } }
 	}
 
 	/// <summary>

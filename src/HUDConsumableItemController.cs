@@ -32,7 +32,8 @@ public class HUDConsumableItemController: MonoBehaviour {
             amountText.gameObject.SetActive( true );
         }
 
-        // Every assignment adds another subscription, while OnDestroy removes only one.
+        // Each assignment keeps a single subscription, which OnDestroy removes.
+        Dir.rules.RunStartCallbacks -= OnRunStarted;
         Dir.rules.RunStartCallbacks += OnRunStarted;
     } }
 

@@ -89,6 +89,7 @@ public class IncentiveEquipmentMenuController : MenuController
         Dir.adm.VideoShownHandlers += OnVideoFinished;
         Dir.adm.VideoShowFailedHandlers += OnVideoFailed;
         // Stays disabled until the polling routine sees an available video.
+        videoStarted = false;
         videoButton.interactable = false;
 
         base.ActivateWindow();

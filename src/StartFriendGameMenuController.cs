@@ -18,6 +18,7 @@ public class StartFriendGameMenuController : MenuController
 	{
 		Dir.adm.VideoShownHandlers += OnVideoFinished;
 		Dir.adm.VideoShowFailedHandlers += OnVideoFailed;
+		adStarted = false;
 		
 		base.ActivateWindow();
 	}
@@ -116,8 +117,7 @@ public class StartFriendGameMenuController : MenuController
 	{
 		GameAnalytics.NewDesignEvent("StartFriendGameMenu:WatchAd");
 		Dir.adm.ShowVideo();
-		// Never reset in this class, so after one ad the button stays disabled for the life of the
-		// object.
+		// The button stays disabled until the window is opened again.
 		adStarted = true;
 	}
 }

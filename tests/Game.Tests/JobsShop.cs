@@ -130,6 +130,11 @@ public class ShopJobs : JobTest
 		Assert.Equal(1, Dir.adm.VideoShowCount);
 		Assert.Equal(owned + 1, Dir.acco.OwnedEquipment["energy_drink"].Count);
 		Assert.Equal(1000 - drink.costCoins, Dir.acco.Coins);
+		// A later offer can be paid with an ad again.
+		Dir.mm.ShowIncentiveEquipmentMenu(drink);
+		Assert.True(Open(Dir.mm.incentiveEquipmentMenu));
+		Run("wait 2");
+		Assert.Contains("[videoButton] on", Commands.Show());
 	}
 
 	[Fact]

@@ -262,7 +262,7 @@ public class JavelinController : MonoBehaviour2D
 				tipDirection = CalculateVelocity(throwVelocity, throwAimError, edf, ecf, iteratedMillis / 1000f).normalized;
 				tipPosition = CalculatePosition(throwPosition, throwVelocity, throwAimError, edf, ecf, iteratedMillis / 1000f);
 
-				if (iteratedMillis == 0) {
+				if (iteratedMillis <= 0) {
 					SLog.e("JavelinController::ResolveTrajectoryMillis - trajectory seems to start from underground! Returning zero.");
 					return 0;
 				}

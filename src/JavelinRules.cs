@@ -129,13 +129,16 @@ public class JavelinRules : MonoBehaviour
 		// throw.
 		TodaysPrevBestScore = Dir.hsm.TodaysBestResult;
 
-		// Adds handlers again on every new throw with no removal, so each thrower or javelin event
-		// runs once per registration.
+		// Registers the handlers for this throw, replacing any registered for an earlier throw.
 		RegisterThrowEventHandlers();
 	}
 
 	private void RegisterThrowEventHandlers()
 	{
+		Dir.thrower.StartRunningCallbacks -= OnStartRunning;
+		Dir.thrower.StartAimingCallbacks -= OnStartAiming;
+		Dir.thrower.ThrowCallbacks -= OnThrow;
+		Dir.javelin.LandedCallbacks -= OnJavelinLanded;
 		Dir.thrower.StartRunningCallbacks += OnStartRunning;
 		Dir.thrower.StartAimingCallbacks += OnStartAiming;
 		Dir.thrower.ThrowCallbacks += OnThrow;

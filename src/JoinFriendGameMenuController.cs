@@ -28,6 +28,8 @@ public class JoinFriendGameMenuController : MenuController
     
     private List<GameObject> rows = new List<GameObject>();
 
+    private Coroutine gameListRoutine;
+
     #endregion
     
     #region Public and Overridden Methods
@@ -74,7 +76,11 @@ public class JoinFriendGameMenuController : MenuController
         base.ActivateWindow();
         // The routine's first fetch happens right away, so SetMenu here shows the previous list or
         // the empty message until it returns.
-        StartCoroutine(MaintainGameListRoutine());
+        if (gameListRoutine != null)
+        {
+            StopCoroutine(gameListRoutine);
+        }
+        gameListRoutine = StartCoroutine(MaintainGameListRoutine());
         SetMenu();
     }
 

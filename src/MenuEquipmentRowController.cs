@@ -26,6 +26,7 @@ public class MenuEquipmentRowController : MonoBehaviour {
     public DateTime? validTo; //Day at which this equipment is no longer valid
 
     JavelinEquipment _equipment;
+    Coroutine _updateRoutine;
     public JavelinEquipment Equipment {
         get { return _equipment; }
         set {
@@ -33,6 +34,10 @@ public class MenuEquipmentRowController : MonoBehaviour {
             if(value == null) {
                 SLog.e ("MenuEquipmentRowController::Equipment_set - trying to set equiptment to null. No-op.");
                 return;
+            }
+            if(_updateRoutine != null) {
+                StopCoroutine(_updateRoutine);
+                _updateRoutine = null;
             }
             _equipment = value;
             // Hidden first so a reused row drops a count left from earlier equipment.
@@ -62,7 +67,7 @@ public class MenuEquipmentRowController : MonoBehaviour {
                         } else {
                             // The countdown overwrites ownedText, so the owned section below shows
                             // the time left instead of its label.
-                            StartCoroutine(UpdateRoutine());
+                            _updateRoutine = StartCoroutine(UpdateRoutine());
                         }
                     }
                 }

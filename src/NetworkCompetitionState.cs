@@ -203,7 +203,7 @@ public partial class NetworkCompetitionState : NetworkBehaviour {
         ThrowSimuInfo tsi = GetSimuInfo(turnState.turnNum);
 		// Jumps straight to the newest received state instead of replaying along the timeline.
 		if (!Dir.rules.Phase.In(ThrowPhase.Starting, ThrowPhase.Thrown, ThrowPhase.Landed)) ApplyThrowerState(tsi.LatestReceivedEventTime);
-		if (!turnState.throwPhase.In(ThrowPhase.Thrown, ThrowPhase.Landed) && tsi.throwState.elapsedTime != 0f) ApplyThrow(tsi.LatestReceivedEventTime);
+		if (!Dir.rules.Phase.In(ThrowPhase.Thrown, ThrowPhase.Landed) && tsi.throwState.elapsedTime != 0f) ApplyThrow(tsi.LatestReceivedEventTime);
 	}
 
 	/// <summary>

@@ -325,9 +325,9 @@ public class NetworkRoom : NetworkBehaviour
 			SyncListString.ReadReference(reader, this.players);
 			SyncListString.ReadReference(reader, this.leftPlayers);
 			Unity.GeneratedNetworkCode._ReadStructSyncListConsoleMessage_None(reader, this.consoleMessages);
-			// On the first state the field is set without the hook, so _config stays null until a
-			// later change arrives.
+			// On the first state the field is set and the hook rebuilds _config from it.
 			this.serializedConfig = reader.ReadString();
+			this.OnSerializedConfigChanged(this.serializedConfig);
 			return;
 		}
 		int num = (int)reader.ReadPackedUInt32();

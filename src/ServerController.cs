@@ -918,6 +918,9 @@ public class ServerController : Singleton<ServerController> {
 	// === INPUT HANDLING ===
 	// Generic - returns false if the client request doesn't apply to the player's current competition state
 	private bool CheckChangeRequestBasics(JavelinNetworkPlayer player, NetworkCompetitionState comp, int turnNumber) {
+		if (comp == null) {
+			return false;
+		}
 		if (comp.turnState.turnNum != turnNumber) {
 			return false;
 		}
@@ -980,6 +983,9 @@ public class ServerController : Singleton<ServerController> {
 
 	public void HandleThrowRequest(JavelinNetworkPlayer player, int turnNumber, float elapsed, Vector2 pos, Vector2 javelinPos, Vector2 throwVel, float aimErr) {
 		NetworkCompetitionState comp = player.srvCompetition;
+		if (!CheckChangeRequestBasics(player, comp, turnNumber)) {
+			return;
+		}
 		if (!comp.turnState.throwPhase.In(ThrowPhase.Running, ThrowPhase.Aiming)) {
 			return;
 		}
@@ -1019,7 +1025,7 @@ public class ServerController : Singleton<ServerController> {
 	
 	private void AddThrowResult(NetworkCompetitionState comp, float resultDistance) {
 		ThrowResultState trs = new ThrowResultState() {
-			playerNum= (byte) (comp.turnState.turnNum%comp.players.Count),
+			playerNum= (byte) (comp.throwResults.Count%comp.players.Count),
 			result=resultDistance
 		};
 		comp.throwResults.Add(trs);

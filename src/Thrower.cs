@@ -852,11 +852,11 @@ public class Thrower : MonoBehaviour2D
 					- Dir.lev.ThrowStartLine.transform.position.x
 					- simulatedThrow.aimError);
 				// simulationTapIndex - 1 is read only when the index equals the tap count; with an
-				// empty tapTimes array it would be -1.
+				// empty tapTimes array the run start, time 0, is used instead.
 				if (curError < nextError || 
 					(simulationTapIndex == simulatedThrow.tapTimes.Length
 					&& Time.time - runStartTime - 
-					simulatedThrow.tapTimes[simulationTapIndex - 1] > 1.0f)
+					(simulationTapIndex > 0 ? simulatedThrow.tapTimes[simulationTapIndex - 1] : 0.0f) > 1.0f)
 					)
 				{
 					throwButtonPressed = true;
@@ -875,7 +875,7 @@ public class Thrower : MonoBehaviour2D
 				if (curError < nextError ||
 					(simulationTapIndex == simulatedThrow.tapTimes.Length
 					&& Time.time - runStartTime -
-					simulatedThrow.tapTimes[simulationTapIndex - 1] > 1.5f)
+					(simulationTapIndex > 0 ? simulatedThrow.tapTimes[simulationTapIndex - 1] : 0.0f) > 1.5f)
 					)
 				{
 					throwButtonReleased = true;

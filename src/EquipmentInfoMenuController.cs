@@ -211,6 +211,7 @@ public class EquipmentInfoMenuController : MenuController
           buyButton.interactable = false;
         } else if (Dir.acco.SafeCoins >= value.costCoins) {
           buyButton.gameObject.SetActive(true);
+          buyButton.interactable = true;
           if (ownAmount > 0) {
             buyButtonText.text = OurTools.Translate("Buttons_More");
           } else {

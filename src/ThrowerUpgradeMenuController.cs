@@ -210,6 +210,7 @@ public class ThrowerUpgradeMenuController : MenuController {
             costText.text = UpgradePrice.ToString();
             // Buy and coins are mutually exclusive: exactly one of them shows, depending on the
             // coins.
+            buyButton.interactable = true;
             buyButton.gameObject.SetActive(Dir.acco.SafeCoins >= UpgradePrice);
             coinsButton.gameObject.SetActive(Dir.acco.SafeCoins < UpgradePrice);
         }

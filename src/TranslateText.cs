@@ -40,6 +40,7 @@ public class TranslateText : MonoBehaviour
 				+ transform.GetPath());
 			return;
 		}
+		translationKey = key;
 
 		string translated = OurTools.Translate(key);
 		text.text = translated;

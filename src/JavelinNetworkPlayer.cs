@@ -211,9 +211,9 @@ public class JavelinNetworkPlayer : NetworkBehaviour
 
 	public void SendThrowerState() {
 		ThrowerStateMessage p = new ThrowerStateMessage();
-		p.elapsedTime = (ElriNex.SmallFloat)Dir.rules.ElapsedThrowSimulationTime;
-		p.position = (ElriNex.SmallVector2)Dir.thrower.Position;
-		p.velocity = (ElriNex.SmallVector2)Dir.thrower.Rigid.velocity;		
+		p.elapsedTime = Dir.rules.ElapsedThrowSimulationTime;
+		p.position = Dir.thrower.Position;
+		p.velocity = Dir.thrower.Rigid.velocity;		
 		client.SendByChannel(MyMsgType.ThrowerState, p, 1);
 	}
 

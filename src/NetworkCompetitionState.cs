@@ -528,16 +528,16 @@ public partial class NetworkCompetitionState : NetworkBehaviour {
 	static NetworkCompetitionState() {
 		// These ids must match on server and clients or sync list messages are sent to the wrong
 		// list.
-		kListplayers = (int)1249114096;
-		NetworkBehaviour.RegisterSyncListDelegate(typeof(NetworkCompetitionState), (int)kListplayers, new NetworkBehaviour.CmdDelegate(InvokeSyncListplayers));
+		kListplayers = 1249114096;
+		NetworkBehaviour.RegisterSyncListDelegate(typeof(NetworkCompetitionState), kListplayers, new NetworkBehaviour.CmdDelegate(InvokeSyncListplayers));
 			
 		
-		kListthrowResults = (int)890683058;
-		NetworkBehaviour.RegisterSyncListDelegate(typeof(NetworkCompetitionState), (int)kListthrowResults, new NetworkBehaviour.CmdDelegate(InvokeSyncListthrowResults));
+		kListthrowResults = 890683058;
+		NetworkBehaviour.RegisterSyncListDelegate(typeof(NetworkCompetitionState), kListthrowResults, new NetworkBehaviour.CmdDelegate(InvokeSyncListthrowResults));
 			
 		
-		kListconsoleMessages = (int)376380417;
-		NetworkBehaviour.RegisterSyncListDelegate(typeof(NetworkCompetitionState), (int)kListconsoleMessages, new NetworkBehaviour.CmdDelegate(InvokeSyncListconsoleMessages));
+		kListconsoleMessages = 376380417;
+		NetworkBehaviour.RegisterSyncListDelegate(typeof(NetworkCompetitionState), kListconsoleMessages, new NetworkBehaviour.CmdDelegate(InvokeSyncListconsoleMessages));
 			
 		
 		NetworkCRC.RegisterBehaviour("NetworkCompetitionState", 0);

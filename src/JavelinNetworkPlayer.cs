@@ -214,7 +214,7 @@ public class JavelinNetworkPlayer : NetworkBehaviour
 		p.elapsedTime = Dir.rules.ElapsedThrowSimulationTime;
 		p.position = Dir.thrower.Position;
 		p.velocity = Dir.thrower.Rigid.velocity;		
-		client.SendByChannel(MyMsgType.ThrowerState, p, 1);
+		client.SendByChannel(MyMsgType.ThrowerState, p, Channels.DefaultUnreliable);
 	}
 
 	public void SendChatMessage(string message) {

@@ -110,8 +110,7 @@ public class GameManager : Singleton<GameManager>
 	{
 		get
 		{
-			bool returnValue = false;
-			return returnValue;
+			return false;
 		}
 	}
 	[HideInInspector]public int assumedScreenDpi = 219;

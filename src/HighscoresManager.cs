@@ -66,8 +66,7 @@ public class HighscoresManager : Singleton<HighscoresManager>
             var proLeagueGroupString = OurTools.Translate("League_ProGroup_" + proLeagueGroups[group]);
             var proLeagueSubString = OurTools.Translate("League_ProSubGroup_" + proLeagueSubs[subleague]);
 
-            var x = subGroupString + proLeagueGroupString + " " + proLeagueSubString + " " + OurTools.Translate("League");
-            return x;
+            return subGroupString + proLeagueGroupString + " " + proLeagueSubString + " " + OurTools.Translate("League");
         }
         else
         {

@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The jobs (../shared/jobs.md) run as the start runs them: the same scene, the backend stand-in
+/// The jobs run as the start runs them: the same scene, the backend stand-in
 /// on a free loopback port, the player's commands, frames stepped with simulated time.
 /// </summary>
 public abstract class JobTest : IDisposable
@@ -168,7 +168,7 @@ public abstract class JobTest : IDisposable
 public class StartJobs : JobTest
 {
 	[Fact]
-	public void Job01_FirstLaunchRegistersAGuestAndShowsTheLevels()
+	public void FirstLaunchRegistersAGuestAndShowsTheLevels()
 	{
 		Start();
 		Assert.StartsWith("Guest ", Dir.acco.PublicName);
@@ -181,7 +181,7 @@ public class StartJobs : JobTest
 	}
 
 	[Fact]
-	public void Job01_AnOlderClientGetsTheUpdateNotice()
+	public void AnOlderClientGetsTheUpdateNotice()
 	{
 		backend.Dispose();
 		backend = BackendServer.Start(0, "dev", null, "1.7");
@@ -193,7 +193,7 @@ public class StartJobs : JobTest
 	}
 
 	[Fact]
-	public void Job02_StartAgainLoadsTheSavedPlayerAndSyncsChanges()
+	public void StartAgainLoadsTheSavedPlayerAndSyncsChanges()
 	{
 		Start();
 		string id = Dir.acco.PublicId;
@@ -211,7 +211,7 @@ public class StartJobs : JobTest
 	}
 
 	[Fact]
-	public void Job03_ProfileNameAndNationality()
+	public void ProfileNameAndNationality()
 	{
 		Start();
 		Run("press StartMenuController.Settings");
@@ -234,7 +234,7 @@ public class StartJobs : JobTest
 	}
 
 	[Fact]
-	public void Job04_SocialSignInIsRefusedAndTheAccountStays()
+	public void SocialSignInIsRefusedAndTheAccountStays()
 	{
 		Start();
 		string id = Dir.acco.PublicId;
@@ -247,7 +247,7 @@ public class StartJobs : JobTest
 	}
 
 	[Fact]
-	public void Job04_SignInLinksTheCredentialAndAnotherDeviceGetsTheAccount()
+	public void SignInLinksTheCredentialAndAnotherDeviceGetsTheAccount()
 	{
 		// Ann signs in once the game runs (the sign-in that the first launch tries is refused).
 		Start();
@@ -275,7 +275,7 @@ public class StartJobs : JobTest
 	}
 
 	[Fact]
-	public void Job05_AnotherPlayersAccountAndScoresAreFetched()
+	public void AnotherPlayersAccountAndScoresAreFetched()
 	{
 		Start();
 		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");

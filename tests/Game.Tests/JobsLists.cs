@@ -5,7 +5,7 @@ using Xunit;
 public class ListAndSettingJobs : JobTest
 {
 	[Fact]
-	public void Job19_ScoresGoToTheBackendAndTheListsComeBack()
+	public void ScoresGoToTheBackendAndTheListsComeBack()
 	{
 		Start();
 		Run("press StartMenuController.Settings", "press SettingsMenuController.PlayerProfile");
@@ -42,7 +42,7 @@ public class ListAndSettingJobs : JobTest
 	}
 
 	[Fact]
-	public void Job20_LeagueStandingsAndTheLeagueChangedNotice()
+	public void LeagueStandingsAndTheLeagueChangedNotice()
 	{
 		Start();
 		Run("press StartMenuController.LeagueStandings");
@@ -60,7 +60,7 @@ public class ListAndSettingJobs : JobTest
 	}
 
 	[Fact]
-	public void Job21_SoundLanguageAndControls()
+	public void SoundLanguageAndControls()
 	{
 		Start();
 		Run("press StartMenuController.Settings");

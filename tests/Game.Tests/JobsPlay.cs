@@ -9,7 +9,7 @@ using Xunit;
 public class PlayJobs : JobTest
 {
 	[Fact]
-	public void Job06_PracticeThrowScoresFromTheLandingAndAFoulScoresZero()
+	public void PracticeThrowScoresFromTheLandingAndAFoulScoresZero()
 	{
 		Start();
 		int coins = Dir.acco.Coins;
@@ -37,7 +37,7 @@ public class PlayJobs : JobTest
 	}
 
 	[Fact]
-	public void Job07_ChangeLevelLoadsItsSceneAndPlayGoesOn()
+	public void ChangeLevelLoadsItsSceneAndPlayGoesOn()
 	{
 		Start();
 		Run("press MenuLevelItemController.OnClick 1");
@@ -48,7 +48,7 @@ public class PlayJobs : JobTest
 	}
 
 	[Fact]
-	public void Job08_OfflineCompetitionAgainstARecordedOpponent()
+	public void OfflineCompetitionAgainstARecordedOpponent()
 	{
 		// The backend's recorded opponent is offered on a level with a grandstand, once the player
 		// has a super skill bonus (a Skill Boost) and ten minutes have passed since the last offer.
@@ -105,7 +105,7 @@ public class PlayJobs : JobTest
 	}
 
 	[Fact]
-	public void Job09_FastForwardAbortMenuAndHelp()
+	public void FastForwardAbortMenuAndHelp()
 	{
 		Start();
 		Run("press MenuLevelItemController.OnClick 0");
@@ -135,7 +135,7 @@ public class PlayJobs : JobTest
 	}
 
 	[Fact]
-	public void Job10_SpecialThrowsWhenTheThrowerHasThem()
+	public void SpecialThrowsWhenTheThrowerHasThem()
 	{
 		Start();
 		string id = Dir.acco.ActiveThrowerId;

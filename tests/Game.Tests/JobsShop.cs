@@ -9,7 +9,7 @@ using Xunit;
 public class ShopJobs : JobTest
 {
 	[Fact]
-	public void Job11_EquipmentIsBoughtWithCoinsAndActivated()
+	public void EquipmentIsBoughtWithCoinsAndActivated()
 	{
 		Start();
 		ShowEquipment("shoes_speed");
@@ -39,7 +39,7 @@ public class ShopJobs : JobTest
 	}
 
 	[Fact]
-	public void Job12_ThrowersAreBoughtUpgradedAndGivenGoodies()
+	public void ThrowersAreBoughtUpgradedAndGivenGoodies()
 	{
 		Start();
 		Dir.acco.Coins = Dir.acco.SafeCoins + 100000;
@@ -83,7 +83,7 @@ public class ShopJobs : JobTest
 	}
 
 	[Fact]
-	public void Job13_BuyingCoinsFailsAndNoCoinsAreAdded()
+	public void BuyingCoinsFailsAndNoCoinsAreAdded()
 	{
 		Start();
 		int coins = Dir.acco.Coins;
@@ -111,7 +111,7 @@ public class ShopJobs : JobTest
 	}
 
 	[Fact]
-	public void Job14_IncentiveOfferForCoinsOrAnAd()
+	public void IncentiveOfferForCoinsOrAnAd()
 	{
 		Start();
 		Dir.acco.Coins = Dir.acco.SafeCoins + 1000;
@@ -138,7 +138,7 @@ public class ShopJobs : JobTest
 	}
 
 	[Fact]
-	public void Job15_NewAchievementsAreClaimedForCoins()
+	public void NewAchievementsAreClaimedForCoins()
 	{
 		Start();
 		Dir.acco.SetSuperSkillDistance(Dir.gm.GetLevel("HEL"), Dir.gm.Now, 150f, true);
@@ -153,7 +153,7 @@ public class ShopJobs : JobTest
 	}
 
 	[Fact]
-	public void Job16_SuperSkillBreakdown()
+	public void SuperSkillBreakdown()
 	{
 		Start();
 		Run("press MenuLevelItemController.OnClick 0");
@@ -173,7 +173,7 @@ public class ShopJobs : JobTest
 	}
 
 	[Fact]
-	public void Job17_RatingPromptAndLinksOpenUrls()
+	public void RatingPromptAndLinksOpenUrls()
 	{
 		Start();
 		Run("press StartMenuController.Settings");
@@ -196,7 +196,7 @@ public class ShopJobs : JobTest
 	}
 
 	[Fact]
-	public void Job18_ShareWritesAScreenshot()
+	public void ShareWritesAScreenshot()
 	{
 		Start();
 		Run("press MenuLevelItemController.OnClick 0");

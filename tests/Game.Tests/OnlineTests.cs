@@ -154,7 +154,7 @@ public class OnlineJobs : JobTest, IDisposable
 	}
 
 	[Fact]
-	public void Job22_DedicatedServerAdvertisesItselfOnTheBackend()
+	public void DedicatedServerAdvertisesItselfOnTheBackend()
 	{
 		StartServer();
 		GoOnline("Alice");
@@ -174,7 +174,7 @@ public class OnlineJobs : JobTest, IDisposable
 	}
 
 	[Fact]
-	public void Job23_TwoPlayersAreMatchedAndPlayACompetition()
+	public void TwoPlayersAreMatchedAndPlayACompetition()
 	{
 		List<string> bobLog = new List<string>();
 		Process bob = Match(bobLog);
@@ -222,7 +222,7 @@ public class OnlineJobs : JobTest, IDisposable
 	}
 
 	[Fact]
-	public void Job24_AFriendJoinsTheRoomAndTheOrganizerStarts()
+	public void AFriendJoinsTheRoomAndTheOrganizerStarts()
 	{
 		// Bob, then Alice, friends on Google Play: the game signs each in with it at the first launch.
 		StartServer();
@@ -264,7 +264,7 @@ public class OnlineJobs : JobTest, IDisposable
 	}
 
 	[Fact]
-	public void Job25_AChatLineReachesTheOtherPlayerWhoReportsIt()
+	public void AChatLineReachesTheOtherPlayerWhoReportsIt()
 	{
 		List<string> bobLog = new List<string>();
 		Process bob = Match(bobLog);
@@ -286,7 +286,7 @@ public class OnlineJobs : JobTest, IDisposable
 	}
 
 	[Fact]
-	public void Job26_AnAbortedWaitRefundsADroppedPlayerReconnectsAnotherVersionIsRefused()
+	public void AnAbortedWaitRefundsADroppedPlayerReconnectsAnotherVersionIsRefused()
 	{
 		StartServer();
 		GoOnline("Alice");

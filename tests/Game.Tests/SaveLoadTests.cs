@@ -12,7 +12,7 @@ public class SaveLoadTests
 		return go.AddComponent<T>();
 	}
 
-	// Job 2 rests on this: the saved player comes back equal, and its purchases still check out.
+	// The saved player comes back equal, and its purchases still check out.
 	[Fact]
 	public void SavedPlayerLoadsBackEqual()
 	{

@@ -85,9 +85,9 @@ public class CompetitionGameController : GameController {
 		rankingsShown = false;
 		SessionTotalScore = 0;
 		PrivTurnNumber = 0;
-		// Throws must have been created by SetupCompetition; after Reset it is null and this
-		// throws.
-		Throws.Clear();
+		// Throws is null when SetupCompetition failed; the check below then falls back to practice.
+		if (Throws != null)
+			Throws.Clear();
 		
 		// Needs exactly throwsPerPlayer opponent throws. If the entry is short or broken, it falls
 		// back to practice.
@@ -258,6 +258,8 @@ public class CompetitionGameController : GameController {
 	// - saves our score to the league competition list for the current level.
 	// - gives the bet as reward if player wins.
 	public void CloseCompetition() {
+		// Read before the state closes, so an aborted competition pays no bet.
+		bool won = PlayerWon;
 		// Set before the null check, so the state closes even when nothing is saved.
 		State = CompetitionState.Closed;
 		
@@ -266,7 +268,7 @@ public class CompetitionGameController : GameController {
 			return;
 		}
 		
-		if (PlayerWon) {
+		if (won) {
 			// Winnings are added to SafeCoins, and the total is written back to Coins.
 			Dir.acco.Coins = Dir.acco.SafeCoins + Bet;
 			Dir.hsm.AddWorldWeeklyEarnings(Bet);

@@ -76,8 +76,8 @@ public class SuperSkillInfoMenuController : MenuController {
             this.calculationRows.Add(clone);
         }
 
-        // After the loop day is already seven days back, so this extra step reads from eight days
-        // back, skipping one day.
+        // After the loop day is seven days back; seven and eight days back both read the "old"
+        // total, which holds every day from seven days back.
         day = day.AddDays(-1);
         oldSuperskill = Dir.acco.GetTotalSuperSkill(day, finalAssessmentDay);
         if (oldSuperskill > 0) {

@@ -102,6 +102,14 @@ public class PlayJobs : JobTest
 		Run("press OfferCompetitionMenuController.Continue");
 		Assert.Equal(GameMode.Practice, Dir.gm.CurrentMode);
 		Next();
+
+		// An entry without a super skill fails the setup, and the start falls back to practice.
+		entry.pubData.Remove("ss");
+		Dir.mm.ShowOfferCompetitionMenu(entry);
+		Assert.True(Open(Dir.mm.offerCompetitionMenu));
+		Run("press OfferCompetitionMenuController.Pay");
+		Assert.Equal(GameMode.Practice, Dir.gm.CurrentMode);
+		Next();
 	}
 
 	[Fact]
